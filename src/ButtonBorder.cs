@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class ButtonBorder : MonoBehaviour
+{
+    public RectTransform buttonTranform;
+    public float topPadding;
+    public float bottomPadding;
+    public float leftPadding;
+    public float rightPadding;
+
+    private void Start()
+    {
+        if (Resources.Load("Prefabs/Border"))
+        {
+            var temp = Instantiate(Resources.Load("Prefabs/Border"));
+
+            (temp as GameObject).transform.SetParent(buttonTranform);
+            (temp as GameObject).transform.localScale = new Vector3(1, 1, 1);
+            (temp as GameObject).transform.localPosition = new Vector3();
+
+            var rTransform = (temp as GameObject).GetComponent<RectTransform>();
+            rTransform.anchorMax = new Vector2(1, 1);
+            rTransform.anchorMin = new Vector2(0, 0);
+            rTransform.offsetMin = new Vector2(-leftPadding, -bottomPadding);
+            rTransform.offsetMax = new Vector2(rightPadding, topPadding);
+        }
+    }
+}

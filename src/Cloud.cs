@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class Cloud : MonoBehaviour {
+	
+	private void Start () {
+	}
+	
+	private void Update () {
+	}
+}
