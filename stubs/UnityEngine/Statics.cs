@@ -1,0 +1,152 @@
+// Stand-in for Unity's static services: Time, Application, Debug, Input, Screen, SystemInfo, Handheld, Physics2D,
+// and the Android bridge (plain: nothing happens, defaults are returned).
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float time { get { return EngineLoop.CurrentTime; } }
+		public static float deltaTime { get { return EngineLoop.CurrentDeltaTime; } }
+		public static float realtimeSinceStartup { get { return EngineLoop.RealTime; } }
+		public static float maximumDeltaTime = 1f / 3f;
+		public static int frameCount { get { return EngineLoop.FrameCount; } }
+	}
+
+	public static class Application
+	{
+		internal static string _dataPath = ".";
+		internal static string _persistentDataPath = ".";
+		internal static string _temporaryCachePath = ".";
+		internal static string _levelToLoad;
+
+		public static string dataPath { get { return _dataPath; } }
+		public static string persistentDataPath { get { return _persistentDataPath; } }
+		public static string temporaryCachePath { get { return _temporaryCachePath; } }
+		public static bool isEditor { get { return false; } }
+		public static int targetFrameRate = -1;
+
+		public static void OpenURL(string url)
+		{
+			lock (EngineLoop.OpenedUrls) EngineLoop.OpenedUrls.Add(url);
+			Debug.Log("OpenURL " + url);
+		}
+
+		public static void LoadLevel(string name) { _levelToLoad = name; }
+
+		public static void LoadLevel(int index) { _levelToLoad = index.ToString(); }
+
+		public static void Quit() { EngineLoop.QuitRequested = true; }
+	}
+
+	public static class Debug
+	{
+		private static readonly object _lock = new object();
+
+		public static void Log(object message)
+		{
+			lock (_lock) Console.WriteLine(message);
+		}
+
+		public static void LogError(object message)
+		{
+			lock (_lock) Console.WriteLine("ERROR: " + message);
+		}
+	}
+
+	public enum KeyCode { None = 0, Escape = 27 }
+
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+	public struct Touch
+	{
+		public Vector2 position { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+
+	// Plain settable input: a driver sets the pointer and touches, or a key or mouse button down for one frame.
+	public static class Input
+	{
+		private static KeyCode _keyDown;
+		private static bool[] _buttons = new bool[3], _down = new bool[3], _up = new bool[3];
+
+		public static Vector3 mousePosition;
+		public static Touch[] touches = new Touch[0];
+		public static Vector3 acceleration;
+		public static bool multiTouchEnabled = true;
+		public static int touchCount { get { return touches.Length; } }
+		public static Touch GetTouch(int index) { return touches[index]; }
+		public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && _keyDown == key; }
+		public static bool GetMouseButton(int button) { return _buttons[button]; }
+		public static bool GetMouseButtonDown(int button) { return _down[button]; }
+		public static bool GetMouseButtonUp(int button) { return _up[button]; }
+
+		public static void PressKey(KeyCode key) { _keyDown = key; }
+
+		public static void SetMouseButton(int button, bool pressed)
+		{
+			if (_buttons[button] == pressed) return;
+			_buttons[button] = pressed;
+			(pressed ? _down : _up)[button] = true;
+		}
+
+		internal static void EndFrame()
+		{
+			_keyDown = KeyCode.None;
+			_down = new bool[3];
+			_up = new bool[3];
+		}
+	}
+
+	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+
+	public static class Screen
+	{
+		public static int width = 1080;
+		public static int height = 1920;
+		public static float dpi = 420f;
+		public static bool fullScreen;
+		public static ScreenOrientation orientation = ScreenOrientation.Portrait;
+		public static int sleepTimeout;
+	}
+
+	public static class SystemInfo
+	{
+		// A stable id for this machine, in the form a device reports it.
+		public static string deviceUniqueIdentifier
+		{
+			get
+			{
+				var hash = MD5.HashData(Encoding.UTF8.GetBytes(Environment.MachineName));
+				return new Guid(hash).ToString();
+			}
+		}
+	}
+
+	public static class Handheld
+	{
+		public static void PlayFullScreenMovie(string path) { Debug.Log("PlayFullScreenMovie " + path); }
+		public static void Vibrate() { }
+	}
+
+	public static class Physics2D
+	{
+		public static void IgnoreCollision(Collider2D a, Collider2D b) { }
+	}
+
+	public class AndroidJavaObject
+	{
+		public AndroidJavaObject(string className, params object[] args) { }
+		public T Call<T>(string method, params object[] args) { return default(T); }
+		public void Call(string method, params object[] args) { }
+		public T CallStatic<T>(string method, params object[] args) { return default(T); }
+		public T GetStatic<T>(string field) { return default(T); }
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+}
