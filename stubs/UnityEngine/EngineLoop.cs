@@ -572,19 +572,19 @@ namespace UnityEngine
 		}
 
 		// A placeholder answers GetComponent<T> by adding T: always for the engine's own components, and for a game
-		// script only while the object holds no game script of its own (a prefab's script is what it was loaded as).
+		// script only while the object holds no script of the game's own (a prefab's script is what it was loaded as).
 		internal static Component PlaceholderComponent(GameObject go, Type type)
 		{
 			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) return null;
 			var engineType = type.Assembly == typeof(EngineLoop).Assembly;
-			if (!engineType && go._components.Any(c => !c._destroyed && c is MonoBehaviour && c.GetType().Assembly != typeof(EngineLoop).Assembly))
+			if (!engineType && go._components.Any(c => !c._destroyed && c is MonoBehaviour && c.GetType().Assembly == type.Assembly))
 				return null;
 			return go.AddComponent(type);
 		}
 
 		// What a scene would have wired: each public or [SerializeField] field of an Object type that is still null
-		// gets a component of that type from the same root hierarchy, else a new placeholder child holding one; a
-		// GameObject, Sprite or Texture gets a blank one; arrays and lists get empty ones, strings an empty string.
+		// (and each empty slot of such an array) gets a placeholder (below); unset arrays and lists get empty ones,
+		// strings an empty string.
 		private static void Wire(Behaviour b)
 		{
 			if (b.GetType().Assembly == typeof(EngineLoop).Assembly) return;
@@ -593,22 +593,20 @@ namespace UnityEngine
 			{
 				foreach (var f in SerializedFields(b.GetType(), false))
 				{
-					if (f.GetValue(b) != null) continue;
 					var t = f.FieldType;
-					object value = null;
+					var current = f.GetValue(b);
+					var array = current as Array;
+					if (array != null && typeof(Object).IsAssignableFrom(t.GetElementType()))
+					{
+						for (var i = 0; i < array.Length; i++)
+							if (array.GetValue(i) == null) array.SetValue(Placeholder(b, t.GetElementType(), f.Name + i, false), i);
+					}
+					if (current != null) continue;
+					object value;
 					if (t == typeof(string)) value = string.Empty;
 					else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
 					else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
-					else if (t == typeof(GameObject)) value = PlaceholderChild(b.gameObject, f.Name);
-					else if (typeof(Transform).IsAssignableFrom(t)) value = PlaceholderChild(b.gameObject, f.Name).transform;
-					else if (t == typeof(Sprite)) value = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
-					else if (t == typeof(Texture2D) || t == typeof(Texture)) value = new Texture2D(1, 1);
-					else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
-					{
-						value = b.transform.root.gameObject.GetComponentsInChildren(t, true).FirstOrDefault();
-						if (value == null && _wiringDepth < 4) value = PlaceholderChild(b.gameObject, f.Name).AddComponent(t);
-					}
-					else if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null) value = Activator.CreateInstance(t);
+					else value = Placeholder(b, t, f.Name, true);
 					if (value != null) f.SetValue(b, value);
 				}
 			}
@@ -616,6 +614,24 @@ namespace UnityEngine
 			{
 				_wiringDepth--;
 			}
+		}
+
+		// A game script's field finds that script in the same root hierarchy (the scene's singletons); an engine
+		// component (a Text, an Image...) is one of its own, on a new child named after the field, as are the scripts
+		// not found; a GameObject or Transform is a new child, a Sprite or Texture a blank one.
+		private static object Placeholder(Behaviour b, Type t, string name, bool shared)
+		{
+			if (t == typeof(GameObject)) return PlaceholderChild(b.gameObject, name);
+			if (typeof(Transform).IsAssignableFrom(t)) return PlaceholderChild(b.gameObject, name).transform;
+			if (t == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+			if (t == typeof(Texture2D) || t == typeof(Texture)) return new Texture2D(1, 1);
+			if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
+			{
+				var found = shared && t.Assembly != typeof(EngineLoop).Assembly ? b.transform.root.gameObject.GetComponentsInChildren(t, true).FirstOrDefault() : null;
+				return found != null || _wiringDepth >= 4 ? found : PlaceholderChild(b.gameObject, name).AddComponent(t);
+			}
+			if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(t);
+			return null;
 		}
 
 		// ---- levels ----
