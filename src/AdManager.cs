@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets;
 using Assets.Code.Managers;
-using Assets.Code.UIControllers;
 using UnityEngine;
 
 public sealed class AdManager

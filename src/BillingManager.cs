@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets;
 using Assets.Code.Managers;
-using Assets.Code.Scenes;
 using Soomla.Store;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Assets;
 using Assets.Code;
-using Assets.Code.Ads;
 using UnityEngine;
 using UnityEngine.UI;
 

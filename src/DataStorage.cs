@@ -91,6 +91,7 @@ public sealed class DataStorage
 
     public void Awake()
     {
+        Player.Instance.PlayerLogout += Player_Logout;
     }
 
     #region Save Data Functions

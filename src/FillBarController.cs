@@ -147,7 +147,7 @@ public class FillBarController : MonoBehaviour
     public void FlipWaitTime()
     {
         isRunningCoRoutineToFlip = true;
-        StartCoroutine(Assets.Code.UtilityFunctions.fadeAlphaOnGroup(TapPositionGameObject, 1f, 0f, 1.0f, FadeBack));
+        StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionGameObject, 1f, 0f, 1.0f, FadeBack));
     }
     public void FadeBack()
     {
@@ -165,7 +165,7 @@ public class FillBarController : MonoBehaviour
                 isShowingWait = false;
             }
             StartCoroutine(WaitAndReturn());
-            StartCoroutine(Assets.Code.UtilityFunctions.fadeAlphaOnGroup(TapPositionGameObject, 0f, 1f, 1.0f, null));
+            StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionGameObject, 0f, 1f, 1.0f, null));
         }
         else
         {

@@ -13,6 +13,7 @@ public class GenericSprite : MonoBehaviour
 	public void Start ()
     {
         Image im = GetComponent<Image>();        
+        ImageManager.Instance.GetAvatar((int)type, SpriteReturn);
     }
 
     public void Update()

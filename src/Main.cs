@@ -5,22 +5,13 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using MiniJSON;
 using ThreadNinja;
 using Assets;
 using Assets.Code;
 using Assets.Code.ThreadsAndTasks;
-using SimpleHttp;
 using HTTP;
 using Assets.Code.Modals;
-using Assets.Code.Caches;
-using Assets.Code.Crashlytics;
-using Assets.Code.MilestonePanelControllers;
 using Assets.Code.Managers;
-using Assets.Code.Widgets;
-using Prime31;
-using PrimaryMiniGames;
-using Clipboard = Assets.Clipboard;
 
 public class Main : MonoBehaviour {
 
@@ -38,7 +29,7 @@ public class Main : MonoBehaviour {
 
 	public LoadingScreen LoadingScreen;
 
-	public ThreadsAndTasks.BackgroundUpdateTask BackgroundUpdateTask;
+	public BackgroundUpdateTask BackgroundUpdateTask;
 
 	public Scroller PrizeScroller;
 	private long _leaveTicks;
@@ -216,7 +207,7 @@ public class Main : MonoBehaviour {
 
 		var updateThread = MainBackgroundThread.Instance;
 
-		BackgroundUpdateTask = new ThreadsAndTasks.BackgroundUpdateTask
+		BackgroundUpdateTask = new BackgroundUpdateTask
 								{
 									EndTime = DateTime.UtcNow.AddDays (7),
 									NeedsToRunOnMainThread = true,

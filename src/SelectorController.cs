@@ -1,5 +1,4 @@
 using Assets.Code.Managers;
-using Assets.Code.Structs;
 using UnityEngine;
 
 public class SelectorController : MonoBehaviour

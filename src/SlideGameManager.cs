@@ -6,7 +6,6 @@ using System;
 using UnityEngine.UI;
 using Assets;
 using Assets.Code.Managers;
-using Assets.Code.State;
 using SimpleJSON;
 using System.Threading;
 using ThreadNinja;
@@ -722,7 +721,7 @@ public class SlideGameManager : MonoBehaviour
 
     public void finishShuffle(Hashtable parameters)
     {
-        ((parameters[0] as BoardPiece).transform.localPosition = (Vector3)parameters[1]);
+        (parameters[0] as BoardPiece).transform.localPosition = (Vector3)parameters[1];
         RunShuffle();
     }
 

@@ -1,5 +1,4 @@
-using Assets.APIManager;
-using Assets.Code.Structs;
+using Assets;
 using Facebook.MiniJSON;
 using SimpleJSON;
 using UnityEngine;

@@ -146,7 +146,7 @@ public class SoundManager : MonoBehaviour {
         Player.Instance.SaveData();
     }
 
-    public void PlaySound(SoundEffectsList clip, ulong delay, float volume = 1, bool shouldLoop = false)
+    public void PlaySound(SoundEffectsList clip, ulong delay = 0, float volume = 1, bool shouldLoop = false)
     {
         if (_soundEffectsAudio == null) return;
 

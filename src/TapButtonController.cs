@@ -8,8 +8,6 @@ using System.Linq;
 using Assets.Code.Managers;
 using Assets.Code.Modals;
 using Assets;
-using Assets.Code.Enums;
-using Assets.Code.Modals.Individual;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;

@@ -132,6 +132,7 @@ public partial class GameServer
 		public int UserId;
 		public int TapPosition;
 		public int BoostId;
+		public DateTime Utc = DateTime.UtcNow;
 	}
 
 	public class BoostData
@@ -250,6 +251,16 @@ public partial class GameServer
 		public int JackpotBase;
 		public int JackpotPercent; // of each bet, added to the jackpot
 		public int JackpotAmount;
+		public List<JackpotWin> Winners = new List<JackpotWin>(); // newest last
+	}
+
+	/// <summary>A coin prize won: a slot machine jackpot or a prize milestone (the recent winners' JACKPOTS and MILESTONES).</summary>
+	public class JackpotWin
+	{
+		public int coins_won;
+		public DateTime awarded_utc;
+		public int avatar_id;
+		public string display_name;
 	}
 
 	public class MessageData
@@ -335,6 +346,8 @@ public partial class GameServer
 		public string Zipcode;
 		public string EmailAddress;
 		public string PlayerInviteCode;
+		public int CoinsSpent;
+		public List<int> Gifts = new List<int>(); // store ids of the merchandise bought
 	}
 
 	public class PrizeState

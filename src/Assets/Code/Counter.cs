@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Assets.Scripts.BootServices;
 using UnityEngine;
 using UnityEngine.UI;
 

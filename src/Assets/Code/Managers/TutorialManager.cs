@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Code.Pages;
 using UnityEngine;
 using UnityEngine.UI;
 

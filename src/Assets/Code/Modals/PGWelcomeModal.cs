@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using SimpleJSON;
-using Assets.Code.Pages;
 using System.Linq;
 using Assets.Code.Managers;
 using System.Threading;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Code.Survey;
 using UnityEngine.UI;
 using Assets.Code.Modals;
 

@@ -113,7 +113,7 @@ namespace Assets.Code.Scroller
 
             if (imageUrl != string.Empty && imageUrl != "prizeImages/-750.jpg")
             {
-                ImageManager.Instance.GetOnlineImageOrFile(imageUrl, imageUrl.Split('/').Last(), ImageReturn);
+                ImageManager.Instance.GetOnlineImageOrFile(imageUrl, imageUrl.Split('/').Last(), ImageReturn, 0);
                 ShouldShowLogoSpinner = true;
                 Main.Instance.StartCoroutineAsync(CheckLogoDelay(500));
             }

@@ -128,7 +128,7 @@ namespace Assets.Code.Scroller
 
         public override void GetMoreIfAvailable(ReturnFunctionWithVal callbackFunction, bool isLeft = false)
         {
-            callbackFunction();
+            callbackFunction(string.Empty);
         }
 
         private IEnumerator CheckDelay(int msDelay)

@@ -1,0 +1,7 @@
+//What a leaderboard entry counts (TopTapper.currencyType).
+public enum CurrencyType
+{
+    seconds,
+    taps,
+    coins
+}

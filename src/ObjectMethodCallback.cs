@@ -1,0 +1,4 @@
+//Type of FacebookManager.waitingObjectCallback, which nothing sets.
+public class ObjectMethodCallback
+{
+}
