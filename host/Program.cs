@@ -71,9 +71,10 @@ namespace Host
 			Child(root, "Lightning");
 			Child(root, "LightningTapBurst");
 			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(BonusAnimationControllerScript), typeof(RaffleFillbarController));
-			Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
+			var page = Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
 				typeof(BoostButtonController), typeof(TapBarAnimationControllerScript), typeof(SponsorAnimationControllerScript),
 				typeof(TapOffAvatarController));
+			page.GetComponent<Scroller>().AttachedGameObject = page; // the scroller's animations report back to it
 			Child(root, "TapOffNotification", typeof(TapOffNotification));
 			root.AddComponent<Main>();
 			root.SetActive(true);

@@ -25,17 +25,18 @@ namespace AlmeRia.Tests
 			}
 		}
 
-		public static void Run(Delegate body, params object[] args)
+		public static object Run(Delegate body, params object[] args)
 		{
 			var assembly = new Context().LoadFromAssemblyName(typeof(Launch).Assembly.GetName());
 			var method = assembly.ManifestModule.ResolveMethod(body.Method.MetadataToken);
 			try
 			{
-				method.Invoke(null, args);
+				return method.Invoke(null, args);
 			}
 			catch (TargetInvocationException e)
 			{
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				return null;
 			}
 		}
 

@@ -1,6 +1,8 @@
-using System.IO;
+using System;
 using System.Linq;
 using Assets;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace AlmeRia.Tests
@@ -8,13 +10,18 @@ namespace AlmeRia.Tests
 	// Jobs 1-3: launch, staying in sync, keeping the player's state across launches.
 	public class LaunchTests
 	{
-		[Fact]
-		public void FirstLaunchRegistersAGuestAndLoadsTheServersPrizes()
+		private static void WithServer(Action<GameServer> test)
 		{
 			var server = new GameServer();
 			server.Start(GameServer.FreePort());
-			try { Launch.Run(FirstLaunch, server, Launch.NewFolder()); }
+			try { test(server); }
 			finally { server.Stop(); }
+		}
+
+		[Fact]
+		public void FirstLaunchRegistersAGuestAndLoadsTheServersPrizes()
+		{
+			WithServer(server => Launch.Run(FirstLaunch, server, Launch.NewFolder()));
 		}
 
 		private static void FirstLaunch(GameServer server, string folder)
@@ -25,6 +32,67 @@ namespace AlmeRia.Tests
 			Assert.Equal(Game.VisiblePrizes(server), PrizeManager.Instance.Prizes.Keys.OrderBy(i => i).ToArray());
 			Assert.Equal(Player.Instance.RefreshToken, Game.Account(server).RefreshToken);
 			Assert.StartsWith(Player.Instance.AuthToken + ";" + Player.Instance.RefreshToken + ";", DataStorage.Instance.LoadData("UserInfo.txt", FilePath.Basic));
+		}
+
+		[Fact]
+		public void BackgroundSyncAddsAndRemovesPrizes()
+		{
+			WithServer(server => Launch.Run(Sync, server, Launch.NewFolder()));
+		}
+
+		private static void Sync(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var gone = PrizeManager.Instance.Prizes.Keys.First(id => id != PrizeManager.Instance.CurrentlySelectedPrizeID && id > 0);
+			lock (server.Sync)
+			{
+				var added = System.Text.Json.JsonSerializer.Deserialize<GameServer.PrizeData>(System.Text.Json.JsonSerializer.Serialize(server.Data.Prizes.First(p => p.Id == gone), GameServer.DataJson), GameServer.DataJson);
+				added.Id = 900;
+				server.Data.Prizes.Add(added);
+				server.Data.Prizes.RemoveAll(p => p.Id == gone);
+			}
+			var synced = false;
+			DataManager.Instance.UpdateFinished += () => synced = true;
+			Main.Instance.BackgroundUpdateTask.StartTime = DateTime.UtcNow; // the minute to the next sync has passed
+			Game.Until(() => synced, "the next sync");
+			Assert.True(PrizeManager.Instance.Prizes.ContainsKey(900));
+			Assert.False(PrizeManager.Instance.Prizes.ContainsKey(gone));
+		}
+
+		[Fact]
+		public void NextLaunchSignsInWithTheSavedTokenAndRestoresTheSelectedPrize()
+		{
+			WithServer(server =>
+			{
+				var folder = Launch.NewFolder();
+				var selected = (int)Launch.Run(FirstLaunchSwipingToAnotherPrize, server, folder);
+				var accounts = server.Data.Accounts.Count;
+				Launch.Run(NextLaunch, server, folder, selected);
+				Assert.Equal(accounts, server.Data.Accounts.Count);
+			});
+		}
+
+		private static int FirstLaunchSwipingToAnotherPrize(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var first = PrizeManager.Instance.CurrentlySelectedPrizeID;
+			var scroller = Main.Instance.PrizeScroller;
+			Input.mousePosition = new Vector3(800, 900);
+			scroller.OnBeginDrag(new PointerEventData { position = new Vector2(800, 900) });
+			scroller.OnDrag(new PointerEventData { position = new Vector2(300, 900) });
+			scroller.OnEndDrag(new PointerEventData { position = new Vector2(300, 900) });
+			Game.Until(() => PrizeManager.Instance.CurrentlySelectedPrizeID != first, "the swipe selects the next prize");
+			EngineLoop.Pause(true); // the player leaves the app
+			return PrizeManager.Instance.CurrentlySelectedPrizeID;
+		}
+
+		private static void NextLaunch(GameServer server, string folder, int selected)
+		{
+			Game.Start(folder, server.Port);
+			Assert.True(Player.Instance.IsLoggedIn());
+			Assert.Null(ModalManager.Instance.GetReferenceToModal(ModalTypes.Welcome));
+			Assert.Equal(selected, PrizeManager.Instance.CurrentlySelectedPrizeID);
+			Assert.Equal(Game.Account(server).UserId, Player.Instance.UserID);
 		}
 	}
 }
