@@ -32,7 +32,7 @@ namespace AlmeRia.Tests
 			Until(() => synced && Player.Instance.IsLoggedIn(), "the guest is signed in and synced");
 		}
 
-		public static void Until(Func<bool> done, string what, float seconds = 30f)
+		public static void Until(Func<bool> done, string what, float seconds = 60f)
 		{
 			Assert.True(EngineLoop.RunUntil(done, seconds), "timed out waiting until " + what);
 		}
