@@ -35,6 +35,10 @@ namespace UnityEngine
 		// Urls given to Application.OpenURL, newest last (nothing is opened).
 		public static readonly List<string> OpenedUrls = new List<string>();
 
+		// The content of a prefab that Resources.Load finds no file for, by path: builds on the blank prefab what the
+		// project's prefab asset holds (the host's stand-in for those assets).
+		public static readonly Dictionary<string, Action<GameObject>> Prefabs = new Dictionary<string, Action<GameObject>>();
+
 		// Called by Application.LoadLevel with the level's name, after the scene's objects are destroyed.
 		public static Action<string> LevelLoader;
 
