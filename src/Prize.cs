@@ -253,6 +253,7 @@ public class Prize
 	{
 		if (!data["Success"].AsBool)
 		{
+			ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, data["Message"], "Subtitle");
 			return;
 		}
 

@@ -105,7 +105,7 @@ public class Scroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
 
 	public void LoadInitalScreen(){
 		try{
-			Prize currentPrize = PrizeManager.Instance.GetCurrentPrize();
+			Prize currentPrize = PrizeManager.Instance.GetPrize(PrizeManager.Instance.CurrentlySelectedPrizeID);
 			int backgroundID = currentPrize != null ? currentPrize.BackgroundID : 0;
 
 			if(currentPrize != null){

@@ -218,7 +218,7 @@ public partial class GameServer
 				t.BoostId,
 				UserDisplayName = players[t.UserId].DisplayName
 			}),
-			TopTappers = players.Values.Where(a => a.Prizes.ContainsKey(prizeId)).OrderByDescending(a => a.Prizes[prizeId].TapsUsed).Take(10).Select(a => new
+			TopTappers = players.Values.Where(a => a.Prizes.ContainsKey(prizeId) && a.Prizes[prizeId].TapsUsed > 0).OrderByDescending(a => a.Prizes[prizeId].TapsUsed).Take(10).Select(a => new
 			{
 				a.Prizes[prizeId].TapsUsed,
 				a.UserId,
