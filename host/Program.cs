@@ -39,6 +39,7 @@ namespace Host
 			Directory.CreateDirectory(cache);
 			EngineLoop.SetPaths(data, persistent, cache);
 			EngineLoop.LevelLoader = level => BuildScene();
+			Prefabs.Register();
 			return BuildScene();
 		}
 
@@ -66,9 +67,16 @@ namespace Host
 			Child(root, "Lightning");
 			Child(root, "LightningTapBurst");
 			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(BonusAnimationControllerScript), typeof(RaffleFillbarController));
-			Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
+			var prizePage = Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
 				typeof(BoostButtonController), typeof(TapBarAnimationControllerScript), typeof(SponsorAnimationControllerScript),
 				typeof(TapOffAvatarController));
+			// the page's tweens send their "oncomplete" to the page itself
+			prizePage.GetComponent<Scroller>().AttachedGameObject = prizePage;
+			// the tap meter: its nine milestone markers, and the tap position text inside the group that fades it
+			var tapMeter = prizePage.GetComponent<FillBarController>();
+			tapMeter.MilestoneMarker = new TapMeterMilestonMarker[9];
+			tapMeter.TapPositionGroup = Child(prizePage, "TapPositionGroup", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+			tapMeter.TapPosition = Child(tapMeter.TapPositionGroup.gameObject, "TapPosition", typeof(Text)).GetComponent<Text>();
 			Child(root, "TapOffNotification", typeof(TapOffNotification));
 			root.AddComponent<Main>();
 			root.SetActive(true);
