@@ -39,11 +39,7 @@ namespace Host
 			Directory.CreateDirectory(cache);
 			EngineLoop.SetPaths(data, persistent, cache);
 			EngineLoop.LevelLoader = level => BuildScene();
-			// the scripts on the root of the page prefabs that Main and MainMenu load by path
-			EngineLoop.PrefabScripts["Prefabs/RecentPrizes"] = new[] { typeof(RecentPrizePage) };
-			EngineLoop.PrefabScripts["Prefabs/TopTappers"] = new[] { typeof(TopTapperPage) };
-			EngineLoop.PrefabScripts["Prefabs/Messages"] = new[] { typeof(MessagesPage) };
-			EngineLoop.PrefabScripts["Prefabs/MyAccount"] = new[] { typeof(MyAccount) };
+			Prefabs.Register();
 			return BuildScene();
 		}
 
@@ -71,10 +67,16 @@ namespace Host
 			Child(root, "Lightning");
 			Child(root, "LightningTapBurst");
 			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(BonusAnimationControllerScript), typeof(RaffleFillbarController));
-			var page = Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
+			var prizePage = Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
 				typeof(BoostButtonController), typeof(TapBarAnimationControllerScript), typeof(SponsorAnimationControllerScript),
 				typeof(TapOffAvatarController));
-			page.GetComponent<Scroller>().AttachedGameObject = page; // the scroller's animations report back to it
+			// the page's tweens send their "oncomplete" to the page itself
+			prizePage.GetComponent<Scroller>().AttachedGameObject = prizePage;
+			// the tap meter: its nine milestone markers, and the tap position text inside the group that fades it
+			var tapMeter = prizePage.GetComponent<FillBarController>();
+			tapMeter.MilestoneMarker = new TapMeterMilestonMarker[9];
+			tapMeter.TapPositionGroup = Child(prizePage, "TapPositionGroup", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+			tapMeter.TapPosition = Child(tapMeter.TapPositionGroup.gameObject, "TapPosition", typeof(Text)).GetComponent<Text>();
 			Child(root, "TapOffNotification", typeof(TapOffNotification));
 			root.AddComponent<Main>();
 			root.SetActive(true);
