@@ -7,6 +7,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Assets.Code;
+using Assets.Code.Modals;
+using Assets.Code.Scroller;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -40,11 +42,69 @@ namespace Host
 			EngineLoop.SetPaths(data, persistent, cache);
 			EngineLoop.LevelLoader = level => BuildScene();
 			// the scripts on the root of the page prefabs that Main and MainMenu load by path
-			EngineLoop.PrefabScripts["Prefabs/RecentPrizes"] = new[] { typeof(RecentPrizePage) };
-			EngineLoop.PrefabScripts["Prefabs/TopTappers"] = new[] { typeof(TopTapperPage) };
-			EngineLoop.PrefabScripts["Prefabs/Messages"] = new[] { typeof(MessagesPage) };
 			EngineLoop.PrefabScripts["Prefabs/MyAccount"] = new[] { typeof(MyAccount) };
+			BuildPrefabs();
 			return BuildScene();
+		}
+
+		// The page and modal prefabs that hold lists: an AvatarScroller repeating an item prefab. The menu scrollers
+		// sit three levels below the page, where their items look for it.
+		private static void BuildPrefabs()
+		{
+			// the recent winners: the list (its rows of virtual prizes, then of tap-offs, milestones and jackpots) and its menu
+			var recent = Prefab("Prefabs/RecentPrizes", typeof(RecentPrizePage));
+			List(recent, "List", Item(typeof(RecentPrizeScrollerItem)), Item(typeof(RecenVirtualPrizeScrollerItem)), Item(typeof(RecentPrizeScrollerItem)));
+			List(recent, "Menu/Panel/List", Item(typeof(RecentPrizeMenuScrollerItem)));
+			var leaders = Prefab("Prefabs/TopTappers", typeof(TopTapperPage));
+			leaders.GetComponent<TopTapperPage>().RowPrefab = Item(typeof(LeaderboardPanel)).GetComponent<LeaderboardPanel>();
+			List(leaders, "Menu/Panel/List", Item(typeof(LeaderboardMenuScrollerItem)));
+			List(Prefab("Prefabs/Messages", typeof(MessagesPage)), "List", Item(typeof(MessageScrollerItem)));
+			List(Prefab("Prefabs/MyInvites", typeof(MyInvitesPage)), "List", Item(typeof(InvitesScrollerItem)));
+			List(Prefab("Prefabs/PrivateGames", typeof(PrivateGamePage)), "List", Item(typeof(PrivateGamesScrollerItem)));
+			List(Prefab("Prefabs/Modals/CoinCenter"), "List", Item(typeof(CoinScrollerItem)));
+			var store = Prefab("Prefabs/Modals/AvatarBoostModal", typeof(BoostModal)).GetComponent<BoostModal>();
+			store.Boosts = List(store.gameObject, "Boosts", Item(typeof(BoostScrollerItem))).gameObject;
+			store.Avatars = List(store.gameObject, "Avatars", Item(typeof(AvatarScrollerItem))).gameObject;
+			store.Merchandise = List(store.gameObject, "Merchandise", Item(typeof(MerchandiseScrollerItem))).gameObject;
+			// the raffle's details: a carousel of pages, each filling one of five detail panels (no prize's Buy Now on them)
+			var raffle = Item(typeof(RaffleDetailsinfoScrollerItem));
+			raffle.GetComponent<RaffleDetailsinfoScrollerItem>().PrefabsToUse = Enumerable.Range(0, 5).Select(i => Item(typeof(PrizeDetailsPrefab))).ToList();
+			foreach (var panel in raffle.GetComponent<RaffleDetailsinfoScrollerItem>().PrefabsToUse)
+				panel.GetComponent<PrizeDetailsPrefab>().BuyNowButton = Unset<Button>();
+			var carousel = List(Prefab("Prefabs/Modals/RaffleDetails"), "Details", raffle);
+			carousel.IsVertical = false;
+			carousel.IsInfinit = carousel.StartFromCenter = carousel.ShouldSnapToCenter = true;
+		}
+
+		private static GameObject Prefab(string path, params Type[] scripts)
+		{
+			return EngineLoop.Prefabs[path] = EngineLoop.CreatePrefab(Path.GetFileName(path), scripts);
+		}
+
+		// A reference the prefab leaves unset: null to the game, as Unity's unset reference is, and left so by the wiring.
+		private static T Unset<T>() where T : Component
+		{
+			var unset = EngineLoop.CreatePrefab("Unset").AddComponent<T>();
+			UnityEngine.Object.DestroyImmediate(unset);
+			return unset;
+		}
+
+		private static GameObject Item(Type script)
+		{
+			return EngineLoop.CreatePrefab(script.Name, script);
+		}
+
+		// A vertical list at the path in the prefab, 15 items high; the first item prefab is the default, the others
+		// are picked by the items (ScrollerItem.GetIndexOfPrefabAt).
+		private static AvatarScroller List(GameObject prefab, string path, GameObject item, params GameObject[] others)
+		{
+			var list = prefab.transform.Find(path).gameObject.AddComponent<AvatarScroller>();
+			list.StartingPrefabToUse = list.OverrideStartPrefab = item;
+			list.PossiblePrefabsToUse = others.ToList();
+			list.IsVertical = true;
+			list.GetComponent<RectTransform>().sizeDelta = new Vector2(1000f, 1500f);
+			list.IsInfinit = list.StartFromCenter = list.ShouldSnapToCenter = false;
+			return list;
 		}
 
 		private static void Copy(string from, string to)

@@ -168,8 +168,9 @@ namespace UnityEngine
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
-		// A path with no file gives a placeholder prefab named after the path, holding the scripts the host says that
-		// prefab holds (EngineLoop.PrefabScripts) and the asked-for component.
+		// A path with no file gives the prefab the host built for it (EngineLoop.Prefabs), else a placeholder prefab
+		// named after the path, holding the scripts the host says that prefab holds (EngineLoop.PrefabScripts) and the
+		// asked-for component.
 		public static Object Load(string path, Type type)
 		{
 			var file = FileFor(path);
@@ -179,10 +180,10 @@ namespace UnityEngine
 				if (asset != null) return asset;
 			}
 			if (type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
-			var prefab = new GameObject(Path.GetFileName(path), true) { _isPlaceholder = true };
+			GameObject prefab;
 			Type[] scripts;
-			if (EngineLoop.PrefabScripts.TryGetValue(path, out scripts))
-				foreach (var script in scripts) prefab.AddComponent(script);
+			if (!EngineLoop.Prefabs.TryGetValue(path, out prefab))
+				prefab = EngineLoop.CreatePrefab(Path.GetFileName(path), EngineLoop.PrefabScripts.TryGetValue(path, out scripts) ? scripts : new Type[0]);
 			return typeof(Component).IsAssignableFrom(type) ? (Object)(prefab.GetComponent(type) ?? prefab.AddComponent(type)) : prefab;
 		}
 

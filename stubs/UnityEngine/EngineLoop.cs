@@ -39,6 +39,9 @@ namespace UnityEngine
 		// the project's prefab assets).
 		public static readonly Dictionary<string, Type[]> PrefabScripts = new Dictionary<string, Type[]>();
 
+		// The prefabs the host builds (CreatePrefab) for paths with no file, by path: Resources.Load gives that asset.
+		public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
+
 		// Called by Application.LoadLevel with the level's name, after the scene's objects are destroyed.
 		public static Action<string> LevelLoader;
 
@@ -57,6 +60,14 @@ namespace UnityEngine
 		public static GameObject CreatePlaceholder(string name)
 		{
 			return new GameObject(name) { _isPlaceholder = true };
+		}
+
+		// A blank prefab asset holding the scripts: outside the scene until instantiated, wired then as a placeholder.
+		public static GameObject CreatePrefab(string name, params Type[] scripts)
+		{
+			var prefab = new GameObject(name, true) { _isPlaceholder = true };
+			foreach (var script in scripts) prefab.AddComponent(script);
+			return prefab;
 		}
 
 		public static void Run(float realSeconds) { RunUntil(() => false, realSeconds); }
