@@ -66,7 +66,8 @@ namespace Assets
 			GetLeaderboard,
 			GetMessages,
 			GetInvites,
-			GetPrivateGames
+			GetPrivateGames,
+			GetPrivateGame
 		}
 
 		public class Request

@@ -17,6 +17,7 @@ public class MyInvitesPage : ScrollerUpdatePage
 	{
 		base.Awake();
 		Instance = this;
+		tag = "menu";
 	}
 
 	public override void Start()
@@ -64,6 +65,7 @@ public class MyInvitesPage : ScrollerUpdatePage
 	public override void OnDestroy()
 	{
 		base.OnDestroy();
+		tag = "Untagged";
 		Instance = null;
 	}
 }

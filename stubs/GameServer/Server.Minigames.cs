@@ -49,6 +49,7 @@ public partial class GameServer
 		if (account.Coins < cost)
 			return Fail("You don't have enough COINS.");
 		account.Coins -= cost;
+		account.CoinsSpent += cost;
 		account.Plays[gameId] = account.Plays.GetValueOrDefault(gameId) + 1;
 		return new { Success = true, CoinsRemining = account.Coins, PlaysRemining = account.Plays[gameId] };
 	}
@@ -165,6 +166,7 @@ public partial class GameServer
 		if (account.Coins < bet)
 			return Fail("You don't have enough COINS.");
 		account.Coins -= bet;
+		account.CoinsSpent += bet;
 		slot.JackpotAmount += bet * slot.JackpotPercent / 100;
 
 		var wheels = new int[5][];
@@ -204,7 +206,10 @@ public partial class GameServer
 		int paid = linesWon * (bet / 100) + (isJackpot ? slot.JackpotAmount : 0);
 		int coinsWon = isJackpot ? paid : linesWon;
 		if (isJackpot)
+		{
+			slot.Winners.Add(new JackpotWin { coins_won = paid, awarded_utc = DateTime.UtcNow, avatar_id = account.AvatarId, display_name = account.DisplayName });
 			slot.JackpotAmount = slot.JackpotBase;
+		}
 		account.Coins += paid;
 		return new
 		{

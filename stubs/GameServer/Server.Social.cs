@@ -52,10 +52,27 @@ public partial class GameServer
 		return new { Success = true };
 	}
 
+	/// <summary>Argument: a private game's code. The game, for its welcome, where the player asks to join it.</summary>
+	object GetPrivateGame(Account account, JsonElement[] args)
+	{
+		var game = PrivateGameByCode(Str(args, 0));
+		if (game == null)
+			return Fail("No private game has that code.");
+		var reply = Json(game).AsObject();
+		reply["Success"] = true;
+		reply["StatusMessage"] = "Enter your " + game.IdentifierText + " to join " + game.Name + ".";
+		return reply;
+	}
+
+	private PrivateGameData PrivateGameByCode(string code)
+	{
+		return Data.PrivateGames.FirstOrDefault(g => string.Equals(g.Code, code, StringComparison.OrdinalIgnoreCase));
+	}
+
 	/// <summary>Arguments: the game's code, the player's identifier. Accepted at once when the identifier fits the game, else requested.</summary>
 	object PrivateGame_Join(Account account, JsonElement[] args)
 	{
-		var game = Data.PrivateGames.FirstOrDefault(g => string.Equals(g.Code, Str(args, 0), StringComparison.OrdinalIgnoreCase));
+		var game = PrivateGameByCode(Str(args, 0));
 		string identifier = Str(args, 1) ?? string.Empty;
 		if (game == null)
 			return new { Success = false, IsErrorIgnorable = false, Message = "No private game has that code." };

@@ -178,6 +178,7 @@ public partial class GameServer
 			Data.Prizes.Add(game);
 		}
 		account.Coins -= cost;
+		account.CoinsSpent += cost;
 		game.TapoffPlayers.Add(new TapOffPlayer { UserId = account.UserId, AvatarId = account.AvatarId, DisplayName = account.DisplayName });
 		if (game.TapoffPlayers.Count >= game.TapOffPlayersNeeded)
 		{
