@@ -1,0 +1,392 @@
+using System;
+using System.Linq;
+using Assets;
+using Assets.Code.Modals;
+using Assets.Code.Scroller;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace AlmeRia.Tests
+{
+	// Jobs 18-26: raffle, tap statistics, avatars, invites, leaderboards, messages, private games, recent winners,
+	// coin center. The pages open from the main menu (the avatar's tap), their rows are the items of their lists.
+	public class PagesTests
+	{
+		private static void Run(params Action<GameServer, string>[] launches)
+		{
+			var server = new GameServer();
+			server.Start(GameServer.FreePort());
+			var folder = Launch.NewFolder();
+			try { foreach (var body in launches) Launch.Run(body, server, folder); }
+			finally { server.Stop(); }
+		}
+
+		private static MainMenu Menu()
+		{
+			Main.Instance.GetComponentInChildren<AvatarController>().avatarTapped();
+			return GameObject.FindWithTag("Modals").GetComponentInChildren<MainMenu>();
+		}
+
+		// the rows of the open pages and modals, once their list holds one that fits
+		private static T Row<T>(Func<T, bool> fits) where T : ScrollerItem
+		{
+			Game.Until(() => Rows<T>().Any(fits), "a " + typeof(T).Name + " fits");
+			Game.Frames(1);
+			return Rows<T>().First(fits);
+		}
+
+		private static T[] Rows<T>() { return GameObject.FindWithTag("Modals").GetComponentsInChildren<T>(); }
+
+		private static T Top<T>(ModalTypes type)
+		{
+			Game.Until(() => ModalManager.Instance.GetTopModalType() == type, type + " is on top");
+			return ModalManager.Instance.GetReferenceToModal(type).GetComponent<T>();
+		}
+
+		private static string Text(ModalTypes type, string field)
+		{
+			return Top<Modal>(type).transform.Find(field).GetComponent<Text>().text;
+		}
+
+		private static GameServer.Account Account(GameServer server) { lock (server.Sync) return Game.Account(server); }
+
+		private static void Change(GameServer server, Action<GameServer.Account> change) { lock (server.Sync) change(Game.Account(server)); }
+
+		[Fact]
+		public void RaffleCenterShowsTicketsAndWinnerAndBuyNowSendsBuyNow() { Run(Raffle); }
+
+		private static void Raffle(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Change(server, a => a.RaffleTickets = 3);
+			TopBarController.Instance.GoToRaffleCenter();
+			var raffle = server.Data.Raffle;
+			Game.Until(() => RaffleCenter.Instance != null && RaffleCenter.Instance.ID == raffle.Id, "the raffle is shown");
+			Assert.StartsWith("YOU HAVE 3 TICKETS", RaffleCenter.Instance.CurrentlyInText.text);
+			Assert.EndsWith(raffle.LastWinnerName, RaffleCenter.Instance.PrevWinnerText.text);
+
+			RaffleCenter.Instance.SpawnRaffleDetails();
+			Row<RaffleDetailsinfoScrollerItem>(i => i.HeaderText.text == raffle.Name.ToUpper()).BuyNowButtonClicked();
+			Game.Until(() => raffle.BuyNowClicks == 1 && EngineLoop.OpenedUrls.Contains(raffle.BuynowUrl), "Buy Now is sent and its page opened");
+			ModalManager.Instance.RemoveAllModals();
+			Game.Frames(2);
+			Assert.Contains(":" + raffle.Id + ":1:", DataStorage.Instance.LoadData("RaffleMetrics.txt", FilePath.Basic));
+		}
+
+		[Fact]
+		public void TapCenterShowsTheTapTotals() { Run(TapTotals); }
+
+		private static void TapTotals(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var today = DateTime.UtcNow.Date;
+			Change(server, a =>
+			{
+				a.TapsByDay[today] = 7;
+				a.TapsByDay[today.AddDays(-6)] = 5;
+				a.TapsByDay[today.AddDays(-7)] = 10;
+			});
+			TopBarController.Instance.GoToTapCenter();
+			var center = Top<TapCenter>(ModalTypes.TapCenter);
+			Game.Until(() => center.DayTaps.text != string.Empty, "the totals are shown");
+			Assert.Equal(new[] { "7", "12", "22", server.Data.Prizes.Sum(p => p.TapCount).ToString("N0"), "1" },
+				new[] { center.DayTaps.text, center.WeekTaps.text, center.TotalUsedTaps.text, center.GameTotalTaps.text, center.PrizesWon.text });
+		}
+
+		[Fact]
+		public void BuyingAnAvatarAddsItAndChoosingItSetsAndSavesIt() { Run(Avatars); }
+
+		private static void Avatars(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var menu = Menu();
+			menu.LaunchAvatarSelection();
+			Row<AvatarScrollerItem>(i => i.ID == 11).ButtonClick(string.Empty);
+			Top<Modal>(ModalTypes.YesNoModal).PositiveButtonPressed();
+			Game.Until(() => Player.Instance.AvatarInventory.Contains(11), "the avatar is bought");
+			Assert.Equal(700, Player.Instance.Coins);
+			Assert.Equal(700, Account(server).Coins);
+			Assert.Contains(11, Account(server).AvatarInventory);
+			Assert.EndsWith(":11:", DataStorage.Instance.LoadData("AvatarInventory.txt"));
+			Assert.False(ModalManager.Instance.ModalExistsOnScreen(ModalTypes.AvatarBoostModal));
+
+			menu.LaunchAvatarSelection();
+			Row<AvatarScrollerItem>(i => i.ID == 11).ButtonClick(string.Empty);
+			Game.Until(() => !ModalManager.Instance.ModalExistsOnScreen(ModalTypes.AvatarBoostModal), "the choice is saved");
+			Assert.Equal(11, Player.Instance.GetAvatar());
+			Assert.Equal(11, Account(server).AvatarId);
+			Assert.Equal("11", DataStorage.Instance.LoadData("UserData.txt").Split(';')[4]);
+		}
+
+		[Fact]
+		public void ClaimingInviteRewardsAddsThem() { Run(Invites); }
+
+		private static void Invites(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var spins = Player.Instance.Spins;
+			Menu().changeScene("MyInvites");
+			Row<InvitesScrollerItem>(i => i.PlayerName.text == "BuddyBob").ButtonClick(string.Empty);
+			Game.Until(() => Player.Instance.Spins == spins + 5, "the spins are added");
+			var account = Account(server);
+			Assert.Equal(new[] { spins + 5, 1, 0 }, new[] { account.Spins, account.RaffleTickets, Player.Instance.InviteRewardsCount });
+			Assert.Equal(0, account.Invites.Single(i => i.DisplayName == "BuddyBob").PendingSpins);
+		}
+
+		[Fact]
+		public void LeaderboardMenuOpensTheBoardWithRankedRows() { Run(Leaderboard); }
+
+		private static void Leaderboard(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			lock (server.Sync) server.Data.Accounts["rich"] = new GameServer.Account { UserId = 99, DisplayName = "Rich", Coins = 9999 };
+			Menu().changeScene("TopTappers");
+			Row<LeaderboardMenuScrollerItem>(i => i.Title.text == "TOP COIN HOARDERS").ButtonClick(string.Empty);
+			Game.Until(() => TopTapperPage.Instance.Title.text == "TOP COIN HOARDERS" && Rows<LeaderboardPanel>().Any(r => r.displayNameText.text == "Rich"), "the board is shown");
+			var rows = Rows<LeaderboardPanel>().Take(3).Select(r => r.placeText.text + " " + r.displayNameText.text + " " + r.tapcountText.text);
+			Assert.Equal(new[] { "1. Rich 9,999", "2. " + Player.Instance.DisplayName + " 1,000", "3. Empty -" }, rows);
+		}
+
+		[Fact]
+		public void MessagesPageListsMessagesAndACoinMessageOpensItsModal() { Run(Messages); }
+
+		private static void Messages(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Menu().changeScene("Messages");
+			Row<MessageScrollerItem>(i => i.ID == 3);
+			Assert.Equal(new[] { "NEW PRIZES EVERY WEEK", "BONUS SPINS", "WELCOME TO ALMERIA" }, Rows<MessageScrollerItem>().Select(i => i.MessageSubject.text));
+			Rows<MessageScrollerItem>().Single(i => i.ID == 1).ButtonClick(string.Empty);
+			Assert.Equal("WELCOME TO ALMERIA", Text(ModalTypes.PrizeCoinMessage, "Title"));
+			Assert.Equal("+100", Text(ModalTypes.PrizeCoinMessage, "Coins"));
+			Assert.True(Account(server).Messages.All(m => m.Read));
+		}
+
+		[Fact]
+		public void JoiningAPrivateGameByCodeAndLeavingIt() { Run(PrivateGames); }
+
+		private static void PrivateGames(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Menu().changeScene("PrivateGames");
+			PrivateGamePage.Instance.Code.text = "PICNIC2025";
+			PrivateGamePage.Instance.EnterCodeClick();
+			var welcome = Top<PGWelcomeModal>(ModalTypes.PGWelcomeModal);
+			Assert.Equal("ACME COMPANY PICNIC", welcome.Header.text);
+			welcome.Identifier.text = "pat@acme.example";
+			welcome.SendRequestClick();
+			Row<PrivateGamesScrollerItem>(i => i.Name.text == "Acme Company Picnic").OnClick();
+			Game.Until(() => PrizeManager.Instance.Prizes.ContainsKey(103), "the game's prize comes");
+
+			var status = Top<PGWelcomeModal>(ModalTypes.PGStatusModal);
+			Assert.Equal("REMOVE", status.ButtonText.text);
+			status.CancelOrRemoveClick();
+			Game.Until(() => PrivateGamePage.Instance.PrivateGameIds.Count == 0, "the game is left");
+			Assert.Empty(Account(server).PrivateGames);
+			Assert.Empty(Rows<PrivateGamesScrollerItem>());
+		}
+
+		[Fact]
+		public void RecentWinnersListAnEndedPrizeAndOpenItsDetails() { Run(RecentWinners); }
+
+		private static void RecentWinners(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Menu().changeScene("RecentPrizes");
+			Row<RecentPrizeMenuScrollerItem>(i => i.Title.text == "PRIZES").ButtonClick(string.Empty);
+			var row = Row<RecentPrizeScrollerItem>(i => i.ID == 100);
+			Assert.Equal(new[] { "AlmeRia T-Shirt", "TapQueen" }, new[] { row.Name.text, row.WinnerName.text });
+			row.SpawnDetailsModal();
+			var details = Top<PrizeDescrptionModal>(ModalTypes.PrizeDescription);
+			Assert.Equal(new[] { "AlmeRia T-Shirt", "TapQueen" }, new[] { details.prizeTitle.text, details.WinnerName.text });
+		}
+
+		[Fact]
+		public void MerchandiseIsRefusedWithTooFewCoinsAndBoughtWithEnough() { Run(TooFewCoins, EnoughCoins); }
+
+		// the coin center's merchandise: the confirm modal of the stickers
+		private static void ConfirmStickers()
+		{
+			TopBarController.Instance.GoToCoinCenter();
+			Row<CoinScrollerItem>(i => i.Category.text == "MERCHANDISE").ButtonClick(string.Empty);
+			Row<MerchandiseScrollerItem>(i => i.Title.text == "AlmeRia Stickers").ButtonClick(string.Empty);
+			Top<Modal>(ModalTypes.YesNoModal).PositiveButtonPressed();
+		}
+
+		private static void TooFewCoins(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			ConfirmStickers();
+			Assert.Equal("1,500 COINS", Text(ModalTypes.NotEnoughCoins, "Cost"));
+			Game.Frames(20);
+			Assert.Equal(1000, Account(server).Coins);
+			Assert.Empty(Account(server).Gifts);
+			Change(server, a => a.Coins = 2000);
+		}
+
+		// the next launch, with the coins the player earned since
+		private static void EnoughCoins(GameServer server, string folder)
+		{
+			Game.Start(folder, server.Port);
+			Game.Until(() => Player.Instance.Coins == 2000, "the coins are synced");
+			ConfirmStickers();
+			Game.Until(() => Player.Instance.Coins == 500, "the stickers are bought");
+			Assert.Equal(new[] { 402 }, Account(server).Gifts);
+			Assert.Equal(500, Account(server).Coins);
+		}
+		// ---- the rules these jobs rest on ----
+
+		[Fact]
+		public void RaffleDrawingPicksTheWinnerByTicketsAndBuyNowPaysItsBonusOnce() { Run(RaffleRules); }
+
+		private static void RaffleRules(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var raffle = server.Data.Raffle;
+			var id = raffle.Id;
+			lock (server.Sync)
+			{
+				Game.Account(server).RaffleTickets = 2;
+				raffle.DrawingUtc = DateTime.UtcNow;
+			}
+			for (var clicks = 1; clicks <= 2; clicks++)
+			{
+				TopBarController.Instance.GoToRaffleCenter();
+				Game.Until(() => RaffleCenter.Instance != null && RaffleCenter.Instance.ID == id + 1, "the next raffle is shown");
+				Assert.StartsWith("YOU HAVE 0 TICKETS", RaffleCenter.Instance.CurrentlyInText.text);
+				Assert.EndsWith(Player.Instance.DisplayName, RaffleCenter.Instance.PrevWinnerText.text);
+				RaffleCenter.Instance.SpawnRaffleDetails();
+				Row<RaffleDetailsinfoScrollerItem>(i => i.HeaderText.text == raffle.Name.ToUpper()).BuyNowButtonClicked();
+				Game.Until(() => raffle.BuyNowClicks == clicks, "Buy Now is sent");
+				ModalManager.Instance.RemoveAllModals();
+				Game.Frames(2);
+			}
+			Assert.Equal(1025, Player.Instance.Coins);
+			Assert.Equal(1025, Account(server).Coins);
+		}
+
+		[Fact]
+		public void AnInviteClaimedTwicePaysOnceAndOneWithNothingPendingShowsItsStatus() { Run(InviteRules); }
+
+		private static void InviteRules(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var spins = Player.Instance.Spins;
+			Menu().changeScene("MyInvites");
+			var bob = Row<InvitesScrollerItem>(i => i.PlayerName.text == "BuddyBob");
+			bob.ButtonClick(string.Empty);
+			Game.Until(() => Player.Instance.Spins == spins + 5, "the spins are added");
+			bob.ButtonClick(string.Empty);
+			Assert.Equal("There is nothing to claim for this invite.", Text(ModalTypes.ErrorOneLine, "Subtitle"));
+			Assert.Equal(spins + 5, Player.Instance.Spins);
+			Assert.Equal(new[] { spins + 5, 1 }, new[] { Account(server).Spins, Account(server).RaffleTickets });
+
+			Row<InvitesScrollerItem>(i => i.PlayerName.text == "PalPam").ButtonClick(string.Empty);
+			Assert.Equal("28 BONUS DAYS LEFT", Text(ModalTypes.InviteStatusModal, "BonusDaysLeft"));
+		}
+
+		[Fact]
+		public void AnUnknownCodeIsRefusedAndAnIdentifierThatDoesNotFitWaitsAsARequest() { Run(PrivateGameRules); }
+
+		private static void PrivateGameRules(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var menu = Menu();
+			menu.changeScene("PrivateGames");
+			PrivateGamePage.Instance.Code.text = "NOSUCHCODE";
+			PrivateGamePage.Instance.EnterCodeClick();
+			Assert.Equal("No private game has that code.", Text(ModalTypes.ErrorOneLine, "Subtitle"));
+			Top<Modal>(ModalTypes.ErrorOneLine).PositiveButtonPressed();
+			PrivateGamePage.Instance.Code.text = "picnic2025";
+			PrivateGamePage.Instance.EnterCodeClick();
+			var welcome = Top<PGWelcomeModal>(ModalTypes.PGWelcomeModal);
+			welcome.Identifier.text = "pat@mail.example";
+			welcome.SendRequestClick();
+			Game.Until(() => PrivateGamePage.Instance.PrivateGameIds.Contains(1), "the request is sent");
+
+			// the page opened again lists the request from the server
+			Input.PressKey(KeyCode.Escape);
+			Game.Until(() => PrivateGamePage.Instance == null, "the page is closed");
+			menu.changeScene("PrivateGames");
+			Row<PrivateGamesScrollerItem>(i => i.Name.text == "Acme Company Picnic").OnClick();
+			Assert.Equal("CANCEL REQUEST", Top<PGWelcomeModal>(ModalTypes.PGStatusModal).ButtonText.text);
+			Assert.Equal(0, Account(server).PrivateGames[1]);
+			Assert.DoesNotContain(103, Game.VisiblePrizes(server));
+		}
+
+		[Fact]
+		public void RecentDrawingsOpenTheRaffleWithItsWinnerAndJackpotsListNewestFirst() { Run(RecentRules); }
+
+		private static void RecentRules(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Menu().changeScene("RecentPrizes");
+			Row<RecentPrizeMenuScrollerItem>(i => i.Title.text == "DRAWINGS").ButtonClick(string.Empty);
+			var drawing = Row<RecentPrizeScrollerItem>(i => i.Name.text == "Weekend Getaway");
+			Assert.Equal("LuckyLou", drawing.WinnerName.text);
+			drawing.SpawnDetailsModal();
+			var winner = Row<RaffleDetailsinfoScrollerItem>(i => i.HeaderText.text == "WINNING TAPPER");
+			Assert.Equal("LuckyLou", winner.GetComponentInChildren<PrizeDetailsPrefab>().TextBox.text);
+			ModalManager.Instance.RemoveAllModals();
+
+			Row<RecentPrizeMenuScrollerItem>(i => i.Title.text == "JACKPOTS").ButtonClick(string.Empty);
+			Game.Until(() => RecentPrizePage.Instance.Jackpots.Count == 2, "the jackpots are listed");
+			Assert.Equal(new[] { "TapQueen", "SpinSam" }, RecentPrizePage.Instance.Jackpots.Select(j => j.WinnerName));
+			Assert.Equal("10,800 COINS", Row<RecentPrizeScrollerItem>(i => i.WinnerName.text == "TapQueen").Name.text);
+		}
+
+		[Fact]
+		public void APurchaseTheServerRefusesShowsWhyAndChangesNothing() { Run(RefusedPurchase); }
+
+		private static void RefusedPurchase(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Change(server, a => a.Coins = 100);
+			Menu().LaunchAvatarSelection();
+			Row<AvatarScrollerItem>(i => i.ID == 10).ButtonClick(string.Empty);
+			Top<Modal>(ModalTypes.YesNoModal).PositiveButtonPressed();
+			Assert.Equal("You don't have enough COINS to buy Avatar 10.", Text(ModalTypes.ErrorOneLine, "Subtitle"));
+			Assert.Equal(1000, Player.Instance.Coins);
+			Assert.DoesNotContain(10, Player.Instance.AvatarInventory);
+			Assert.DoesNotContain(10, Account(server).AvatarInventory);
+		}
+
+		[Fact]
+		public void MessagesComeAPageAtATimeNewestFirst() { Run(MessagePages); }
+
+		private static void MessagePages(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Change(server, a => a.Messages = Enumerable.Range(1, 25).Select(i => new GameServer.MessageData { Id = i, MessageType = 3, Subject = "Note " + i }).ToList());
+			Menu().changeScene("Messages");
+			Row<MessageScrollerItem>(i => i.ID == 25);
+			Assert.Equal(20, MessagesPage.Instance.Messages.Count);
+			MessagesPage.Instance.GetComponentInChildren<AvatarScroller>().GetMoreRight();
+			Game.Until(() => MessagesPage.Instance.Messages.Count == 25, "the next page is added");
+			Assert.Equal(Enumerable.Range(1, 25).Reverse(), MessagesPage.Instance.Messages.Select(m => m.ID));
+		}
+
+		[Fact]
+		public void DailyMiniGameBoardsRankTheFastestTimes() { Run(DailyBoard); }
+
+		private static void DailyBoard(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			lock (server.Sync)
+			{
+				var level = server.Data.Minigames.First(g => g.Id == 0).Levels.First(l => l.Level == 1);
+				server.Data.Leaderboards[level.LevelId + "/" + DateTime.UtcNow.ToString("yyyy-MM-dd")] = new System.Collections.Generic.List<GameServer.Leader>
+				{
+					new GameServer.Leader { UserId = 7, UserDisplayName = "Slow", UserScore = 75.5f },
+					new GameServer.Leader { UserId = 8, UserDisplayName = "Fast", UserScore = 12.25f }
+				};
+			}
+			Menu().changeScene("TopTappers");
+			Row<LeaderboardMenuScrollerItem>(i => i.Title.text == "DAILY 3x3 PUZZLE").ButtonClick(string.Empty);
+			Game.Until(() => Rows<LeaderboardPanel>().Any(r => r.displayNameText.text == "Fast"), "the board is shown");
+			var rows = Rows<LeaderboardPanel>().Take(3).Select(r => r.placeText.text + " " + r.displayNameText.text + " " + r.tapcountText.text);
+			Assert.Equal(new[] { "1. Fast 0:12.25", "2. Slow 1:15.50", "3. Empty -" }, rows);
+		}
+	}
+}
