@@ -1,10 +1,14 @@
-// The prefabs the game loads by path that hold a script the code does not ask for, or more than one script: what the project's prefab assets
-// would hold, built on the blank prefab the engine stand-in makes (EngineLoop.Prefabs). Only the objects the game's
-// code reaches are named; every other field is wired blank, as for any placeholder.
+// The prefabs the game loads by path that hold more than the one script it loads them as: what the project's prefab
+// assets would hold, built as blank prefab assets (EngineLoop.CreatePrefab) that Resources.Load then gives
+// (EngineLoop.Prefabs). Only what the game's code reaches is named: the page scripts the code does not ask for, and the
+// lists (an AvatarScroller repeating an item prefab); every other field is wired blank, as for any placeholder.
+using System;
+using System.IO;
 using System.Linq;
 using Assets.Code.Modals;
 using Assets.Code.Scroller;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -12,43 +16,71 @@ namespace Host
 	{
 		public static void Register()
 		{
-			// the pages that Main and MainMenu load by path: their script on the root
-			EngineLoop.Prefabs["Prefabs/RecentPrizes"] = page => page.AddComponent<RecentPrizePage>();
-			EngineLoop.Prefabs["Prefabs/TopTappers"] = page => page.AddComponent<TopTapperPage>();
-			EngineLoop.Prefabs["Prefabs/Messages"] = page => page.AddComponent<MessagesPage>();
-			EngineLoop.Prefabs["Prefabs/MyAccount"] = page => page.AddComponent<MyAccount>();
+			Prefab("Prefabs/MyAccount", typeof(MyAccount));
+			// the recent winners: the list (its rows of virtual prizes, then of tap-offs, milestones and jackpots) and its
+			// menu; the menu lists sit three levels below their page, where their items look for it
+			var recent = Prefab("Prefabs/RecentPrizes", typeof(RecentPrizePage));
+			List(recent, "List", Item(typeof(RecentPrizeScrollerItem)), true, Item(typeof(RecenVirtualPrizeScrollerItem)), Item(typeof(RecentPrizeScrollerItem)));
+			List(recent, "Menu/Panel/List", Item(typeof(RecentPrizeMenuScrollerItem)), true);
+			var leaders = Prefab("Prefabs/TopTappers", typeof(TopTapperPage));
+			leaders.GetComponent<TopTapperPage>().RowPrefab = Item(typeof(LeaderboardPanel)).GetComponent<LeaderboardPanel>();
+			List(leaders, "Menu/Panel/List", Item(typeof(LeaderboardMenuScrollerItem)), true);
+			List(Prefab("Prefabs/Messages", typeof(MessagesPage)), "List", Item(typeof(MessageScrollerItem)), true);
+			List(Prefab("Prefabs/MyInvites", typeof(MyInvitesPage)), "List", Item(typeof(InvitesScrollerItem)), true);
+			List(Prefab("Prefabs/PrivateGames", typeof(PrivateGamePage)), "List", Item(typeof(PrivateGamesScrollerItem)), true);
+			List(Prefab("Prefabs/Modals/CoinCenter"), "List", Item(typeof(CoinScrollerItem)), true);
+			// the store: boosts, avatars and merchandise
+			var store = Prefab("Prefabs/Modals/AvatarBoostModal", typeof(BoostModal)).GetComponent<BoostModal>();
+			store.Boosts = List(store.gameObject, "Boosts", Item(typeof(BoostScrollerItem)), true).gameObject;
+			store.Avatars = List(store.gameObject, "Avatars", Item(typeof(AvatarScrollerItem)), true).gameObject;
+			store.Merchandise = List(store.gameObject, "Merchandise", Item(typeof(MerchandiseScrollerItem)), true).gameObject;
+			// the prize details: a carousel of five panels (description and Buy Now, sponsor, top tappers, recent tappers,
+			// winning tapper); the tapper panels list the tappers in a carousel of their own
+			var info = Item(typeof(PrizeDetailsInfoScrollerItem));
+			var panels = info.GetComponent<PrizeDetailsInfoScrollerItem>().PrefabsToUse = Enumerable.Range(0, 5).Select(i => Item(typeof(PrizeDetailsPrefab))).ToList();
+			List(panels[2], "Tappers", Item(typeof(PrizeTopTapperScrollerItem)), false);
+			List(panels[3], "Tappers", Item(typeof(RecentTapperScrollerItem)), false);
+			List(Prefab("Prefabs/Modals/PrizeDescription"), "Panels", info, false);
+			// the raffle's details: a carousel of pages, each filling one of five detail panels (no prize's Buy Now on them)
+			var raffle = Item(typeof(RaffleDetailsinfoScrollerItem));
+			raffle.GetComponent<RaffleDetailsinfoScrollerItem>().PrefabsToUse = Enumerable.Range(0, 5).Select(i => Item(typeof(PrizeDetailsPrefab))).ToList();
+			foreach (var panel in raffle.GetComponent<RaffleDetailsinfoScrollerItem>().PrefabsToUse)
+				panel.GetComponent<PrizeDetailsPrefab>().BuyNowButton = Unset<Button>();
+			List(Prefab("Prefabs/Modals/RaffleDetails"), "Details", raffle, false);
+		}
 
-			// the store (boosts, avatars, merchandise): the boosts are listed by a scroller of boost items
-			EngineLoop.Prefabs["Prefabs/Modals/AvatarBoostModal"] = store =>
-				store.AddComponent<BoostModal>().Boosts = Scroller(store, "Boosts", Item<BoostScrollerItem>("Prefabs/Store/BoostItem"));
+		private static GameObject Prefab(string path, params Type[] scripts)
+		{
+			return EngineLoop.Prefabs[path] = EngineLoop.CreatePrefab(Path.GetFileName(path), scripts);
+		}
 
-			// the prize details: a scroller of five panels (description and Buy Now, sponsor, top tappers, recent
-			// tappers, winning tapper); the tapper panels list the tappers in a scroller of their own
-			EngineLoop.Prefabs["Prefabs/Modals/PrizeDescription"] = details =>
+		private static GameObject Item(Type script)
+		{
+			return EngineLoop.CreatePrefab(script.Name, script);
+		}
+
+		// A reference the prefab leaves unset: null to the game, as Unity's unset reference is, and left so by the wiring.
+		private static T Unset<T>() where T : Component
+		{
+			var unset = EngineLoop.CreatePrefab("Unset").AddComponent<T>();
+			UnityEngine.Object.DestroyImmediate(unset);
+			return unset;
+		}
+
+		// A list at the path in the prefab repeating the item prefab (the others are picked by the items,
+		// ScrollerItem.GetIndexOfPrefabAt): a vertical list 15 items high, else a carousel (the scroller's defaults).
+		private static AvatarScroller List(GameObject prefab, string path, GameObject item, bool vertical, params GameObject[] others)
+		{
+			var list = prefab.transform.Find(path).gameObject.AddComponent<AvatarScroller>();
+			list.StartingPrefabToUse = list.OverrideStartPrefab = item;
+			list.PossiblePrefabsToUse = others.ToList();
+			if (vertical)
 			{
-				var info = Item<PrizeDetailsInfoScrollerItem>("Prefabs/PrizeDetails/Info");
-				info.PrefabsToUse = new[] { "Description", "Sponsor", "TopTappers", "RecentTappers", "WinningTapper" }
-					.Select(name => Item<PrizeDetailsPrefab>("Prefabs/PrizeDetails/" + name).gameObject).ToList();
-				Scroller(info.PrefabsToUse[2], "Tappers", Item<PrizeTopTapperScrollerItem>("Prefabs/PrizeDetails/TopTapper"));
-				Scroller(info.PrefabsToUse[3], "Tappers", Item<RecentTapperScrollerItem>("Prefabs/PrizeDetails/RecentTapper"));
-				Scroller(details, "Panels", info);
-			};
-		}
-
-		// A prefab holding the script.
-		private static T Item<T>(string path) where T : Component
-		{
-			return (T)Resources.Load(path, typeof(T));
-		}
-
-		// A child of the prefab with a scroller listing copies of the item prefab (its first item too: that field would
-		// otherwise be wired blank).
-		private static GameObject Scroller(GameObject parent, string name, Component item)
-		{
-			var child = parent.transform.Find(name).gameObject;
-			var scroller = child.AddComponent<AvatarScroller>();
-			scroller.StartingPrefabToUse = scroller.OverrideStartPrefab = item.gameObject;
-			return child;
+				list.IsVertical = true;
+				list.GetComponent<RectTransform>().sizeDelta = new Vector2(1000f, 1500f);
+				list.IsInfinit = list.StartFromCenter = list.ShouldSnapToCenter = false;
+			}
+			return list;
 		}
 	}
 }

@@ -168,8 +168,8 @@ namespace UnityEngine
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
-		// A path with no file gives a placeholder prefab named after the path, with the content the host gives that
-		// prefab (EngineLoop.Prefabs), holding the asked-for component.
+		// A path with no file gives the prefab the host built for it (EngineLoop.Prefabs), else a placeholder prefab named
+		// after the path; it answers with the asked-for component.
 		public static Object Load(string path, Type type)
 		{
 			var file = FileFor(path);
@@ -179,10 +179,8 @@ namespace UnityEngine
 				if (asset != null) return asset;
 			}
 			if (type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
-			var prefab = new GameObject(Path.GetFileName(path), true) { _isPlaceholder = true };
-			Action<GameObject> content;
-			if (EngineLoop.Prefabs.TryGetValue(path, out content))
-				content(prefab);
+			GameObject prefab;
+			if (!EngineLoop.Prefabs.TryGetValue(path, out prefab)) prefab = EngineLoop.CreatePrefab(Path.GetFileName(path));
 			return typeof(Component).IsAssignableFrom(type) ? (Object)(prefab.GetComponent(type) ?? prefab.AddComponent(type)) : prefab;
 		}
 

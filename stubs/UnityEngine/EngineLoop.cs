@@ -35,9 +35,8 @@ namespace UnityEngine
 		// Urls given to Application.OpenURL, newest last (nothing is opened).
 		public static readonly List<string> OpenedUrls = new List<string>();
 
-		// The content of a prefab that Resources.Load finds no file for, by path: builds on the blank prefab what the
-		// project's prefab asset holds (the host's stand-in for those assets).
-		public static readonly Dictionary<string, Action<GameObject>> Prefabs = new Dictionary<string, Action<GameObject>>();
+		// The prefabs the host builds (CreatePrefab) for paths with no file, by path: Resources.Load gives that asset.
+		public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
 
 		// Called by Application.LoadLevel with the level's name, after the scene's objects are destroyed.
 		public static Action<string> LevelLoader;
@@ -57,6 +56,14 @@ namespace UnityEngine
 		public static GameObject CreatePlaceholder(string name)
 		{
 			return new GameObject(name) { _isPlaceholder = true };
+		}
+
+		// A blank prefab asset holding the scripts: outside the scene until instantiated, wired then as a placeholder.
+		public static GameObject CreatePrefab(string name, params Type[] scripts)
+		{
+			var prefab = new GameObject(name, true) { _isPlaceholder = true };
+			foreach (var script in scripts) prefab.AddComponent(script);
+			return prefab;
 		}
 
 		public static void Run(float realSeconds) { RunUntil(() => false, realSeconds); }
