@@ -39,6 +39,7 @@ namespace Host
 			Directory.CreateDirectory(cache);
 			EngineLoop.SetPaths(data, persistent, cache);
 			EngineLoop.LevelLoader = level => BuildScene();
+			EngineLoop.PrefabLoader = Prefabs.Fill;
 			return BuildScene();
 		}
 
@@ -65,7 +66,7 @@ namespace Host
 			Child(root, "Modals").tag = "Modals";
 			Child(root, "Lightning");
 			Child(root, "LightningTapBurst");
-			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(BonusAnimationControllerScript), typeof(RaffleFillbarController));
+			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(RaffleFillbarController));
 			Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
 				typeof(BoostButtonController), typeof(TapBarAnimationControllerScript), typeof(SponsorAnimationControllerScript),
 				typeof(TapOffAvatarController));

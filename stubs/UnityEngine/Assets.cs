@@ -179,7 +179,9 @@ namespace UnityEngine
 			}
 			if (type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
 			var prefab = new GameObject(Path.GetFileName(path), true) { _isPlaceholder = true };
-			return typeof(Component).IsAssignableFrom(type) ? (Object)prefab.AddComponent(type) : prefab;
+			var loaded = typeof(Component).IsAssignableFrom(type) ? (Object)prefab.AddComponent(type) : prefab;
+			if (EngineLoop.PrefabLoader != null) EngineLoop.PrefabLoader(path, prefab);
+			return loaded;
 		}
 
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }

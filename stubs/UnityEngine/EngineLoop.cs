@@ -38,6 +38,10 @@ namespace UnityEngine
 		// Called by Application.LoadLevel with the level's name, after the scene's objects are destroyed.
 		public static Action<string> LevelLoader;
 
+		// Called by Resources.Load with the path and the placeholder prefab it made, so that the host can add what that
+		// prefab's file holds besides the loaded component (its other scripts and their wiring).
+		public static Action<string, GameObject> PrefabLoader;
+
 		public static bool IsMainThread { get { return _mainThread == null || Thread.CurrentThread == _mainThread; } }
 
 		public static bool Quit { get { return QuitRequested; } }
