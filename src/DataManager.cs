@@ -119,6 +119,7 @@ public sealed class DataManager {
         if(jsonData["JackpotAmount"] != null) {
             CurrencyManager.Instance.SL_JackpotAmount = jsonData["JackpotAmount"].AsInt;
         }
+        CurrencyManager.Instance.ParseCurrency(jsonData["Settings"].AsArray);
 
         _monoBehaviour.StartCoroutineAsync(ProcessUserProperties(jsonData["UserProperties"], data));
         SetUpdatedRefresh();
