@@ -28,7 +28,9 @@ public partial class GameServer
 	{
 		string message = null;
 		int taps = 0, coins = 0, spins = 0;
-		if (account.SpinId == 0 || Int(args, 0) != account.SpinId)
+		if (account.SpinId == 0)
+			NextSpin(account);
+		if (Int(args, 0) != account.SpinId)
 			message = "There was a problem with the spin. Please spin again.";
 		else if (account.Spins < 1)
 			message = "You're out of SPINS.";
