@@ -47,6 +47,31 @@ namespace Host
 			foreach (var panel in raffle.GetComponent<RaffleDetailsinfoScrollerItem>().PrefabsToUse)
 				panel.GetComponent<PrizeDetailsPrefab>().BuyNowButton = Unset<Button>();
 			List(Prefab("Prefabs/Modals/RaffleDetails"), "Details", raffle, false);
+			// the Spin Center: the wheel (found by its tag), its 16 slices each showing an icon and a number, and the cover
+			// over it while a spin's result is awaited, hidden until then; the strip of ways to earn spins, as wide as the
+			// screen with room for all six; the bonus spin's animation, played when it opens with the bonus due
+			var spinCenter = Prefab("Prefabs/Modals/SpinCenter", typeof(SpinCenter));
+			var wheel = Part<SpinWheel>(spinCenter, "SpinWheel");
+			wheel.gameObject.tag = "SpinWheel";
+			for (var i = 0; i < wheel.slices.Length; i++)
+			{
+				wheel.slices[i] = wheel.transform.Find("TheWheel/Slice" + i).gameObject;
+				Part<Image>(wheel.slices[i], "Icon");
+				Part<Image>(wheel.slices[i], "Number");
+			}
+			wheel.TheWheel = wheel.transform.Find("TheWheel").gameObject;
+			wheel.Blocker = wheel.transform.Find("Blocker").gameObject;
+			wheel.Blocker.SetActive(false);
+			var option = Item(typeof(SpinOptionsScrollerItem));
+			((RectTransform)option.transform).sizeDelta = new Vector2(Screen.width / 6f, 300);
+			((RectTransform)List(spinCenter, "Options", option, false).transform).sizeDelta = new Vector2(Screen.width, 300);
+			Part<BonusAnimationControllerScript>(spinCenter, "BonusAnimation");
+			List(Prefab("Prefabs/Modals/SharePrize"), "Scroller", Item(typeof(ShareImageScrollerItem)), false);
+		}
+
+		private static T Part<T>(GameObject parent, string name) where T : Component
+		{
+			return parent.transform.Find(name).gameObject.AddComponent<T>();
 		}
 
 		private static GameObject Prefab(string path, params Type[] scripts)
