@@ -39,6 +39,11 @@ namespace Host
 			Directory.CreateDirectory(cache);
 			EngineLoop.SetPaths(data, persistent, cache);
 			EngineLoop.LevelLoader = level => BuildScene();
+			// the scripts on the root of the page prefabs that Main and MainMenu load by path
+			EngineLoop.PrefabScripts["Prefabs/RecentPrizes"] = new[] { typeof(RecentPrizePage) };
+			EngineLoop.PrefabScripts["Prefabs/TopTappers"] = new[] { typeof(TopTapperPage) };
+			EngineLoop.PrefabScripts["Prefabs/Messages"] = new[] { typeof(MessagesPage) };
+			EngineLoop.PrefabScripts["Prefabs/MyAccount"] = new[] { typeof(MyAccount) };
 			return BuildScene();
 		}
 

@@ -168,7 +168,8 @@ namespace UnityEngine
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
-		// A path with no file gives a placeholder prefab named after the path, holding the asked-for component.
+		// A path with no file gives a placeholder prefab named after the path, holding the scripts the host says that
+		// prefab holds (EngineLoop.PrefabScripts) and the asked-for component.
 		public static Object Load(string path, Type type)
 		{
 			var file = FileFor(path);
@@ -179,7 +180,10 @@ namespace UnityEngine
 			}
 			if (type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
 			var prefab = new GameObject(Path.GetFileName(path), true) { _isPlaceholder = true };
-			return typeof(Component).IsAssignableFrom(type) ? (Object)prefab.AddComponent(type) : prefab;
+			Type[] scripts;
+			if (EngineLoop.PrefabScripts.TryGetValue(path, out scripts))
+				foreach (var script in scripts) prefab.AddComponent(script);
+			return typeof(Component).IsAssignableFrom(type) ? (Object)(prefab.GetComponent(type) ?? prefab.AddComponent(type)) : prefab;
 		}
 
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }

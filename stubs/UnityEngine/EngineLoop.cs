@@ -35,6 +35,10 @@ namespace UnityEngine
 		// Urls given to Application.OpenURL, newest last (nothing is opened).
 		public static readonly List<string> OpenedUrls = new List<string>();
 
+		// The scripts on the root of a prefab that Resources.Load finds no file for, by path (the host's stand-in for
+		// the project's prefab assets).
+		public static readonly Dictionary<string, Type[]> PrefabScripts = new Dictionary<string, Type[]>();
+
 		// Called by Application.LoadLevel with the level's name, after the scene's objects are destroyed.
 		public static Action<string> LevelLoader;
 
