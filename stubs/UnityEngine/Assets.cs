@@ -169,7 +169,7 @@ namespace UnityEngine
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
 		// A path with no file gives a placeholder prefab named after the path, holding the scripts the host says that
-		// prefab holds (EngineLoop.PrefabScripts) and the asked-for component.
+		// prefab holds (EngineLoop.PrefabScripts), filled as the host says (EngineLoop.PrefabContents), and the asked-for component.
 		public static Object Load(string path, Type type)
 		{
 			var file = FileFor(path);
@@ -183,6 +183,8 @@ namespace UnityEngine
 			Type[] scripts;
 			if (EngineLoop.PrefabScripts.TryGetValue(path, out scripts))
 				foreach (var script in scripts) prefab.AddComponent(script);
+			Action<GameObject> contents;
+			if (EngineLoop.PrefabContents.TryGetValue(path, out contents)) contents(prefab);
 			return typeof(Component).IsAssignableFrom(type) ? (Object)(prefab.GetComponent(type) ?? prefab.AddComponent(type)) : prefab;
 		}
 

@@ -39,6 +39,10 @@ namespace UnityEngine
 		// the project's prefab assets).
 		public static readonly Dictionary<string, Type[]> PrefabScripts = new Dictionary<string, Type[]>();
 
+		// What such a prefab holds besides its root scripts (children, tags, the values its inspector sets), by path: the
+		// host fills the new placeholder prefab.
+		public static readonly Dictionary<string, Action<GameObject>> PrefabContents = new Dictionary<string, Action<GameObject>>();
+
 		// Called by Application.LoadLevel with the level's name, after the scene's objects are destroyed.
 		public static Action<string> LevelLoader;
 
