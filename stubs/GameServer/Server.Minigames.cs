@@ -154,7 +154,8 @@ public partial class GameServer
 
 	/// <summary>
 	/// Argument: the bet (100, 200 or 300). Takes the bet, feeds the jackpot, draws 5 reels of 3 symbols and pays every pay
-	/// line whose first 3, 4 or 5 symbols match (the settings' pays per 100 coins bet); 5 almeria on a line win the jackpot.
+	/// line whose first 3, 4 or 5 symbols match (the settings' pays per 100 coins bet); 5 almeria on a line win the jackpot,
+	/// and the winner joins the jackpot winners.
 	/// </summary>
 	object SlotMachineSpin(Account account, JsonElement[] args)
 	{
@@ -204,7 +205,10 @@ public partial class GameServer
 		int paid = linesWon * (bet / 100) + (isJackpot ? slot.JackpotAmount : 0);
 		int coinsWon = isJackpot ? paid : linesWon;
 		if (isJackpot)
+		{
+			slot.Winners.Add(new JackpotWin { coins_won = slot.JackpotAmount, awarded_utc = DateTime.UtcNow, avatar_id = account.AvatarId, display_name = account.DisplayName });
 			slot.JackpotAmount = slot.JackpotBase;
+		}
 		account.Coins += paid;
 		return new
 		{
