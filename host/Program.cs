@@ -30,6 +30,7 @@ namespace Host
 		// Sets the folders and the server setting, then loads the main scene, as a launch of the app does.
 		public static GameObject Start(string folder, int port)
 		{
+			MiniGamePrefabs.Register();
 			var data = Path.Combine(folder, "Data");
 			Copy(Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(data, "Resources"));
 			File.WriteAllText(Path.Combine(data, "Resources", "TextFiles", "ServerAddress.txt"), "http://127.0.0.1:" + port + "/discovery");
