@@ -5,6 +5,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Assets.Code;
 using Assets.Code.Modals;
 using Assets.Code.Scroller;
 using UnityEngine;
@@ -51,6 +53,7 @@ namespace Host
 			// over it while a spin's result is awaited, hidden until then; the strip of ways to earn spins, as wide as the
 			// screen with room for all six; the bonus spin's animation, played when it opens with the bonus due
 			var spinCenter = Prefab("Prefabs/Modals/SpinCenter", typeof(SpinCenter));
+			var center = spinCenter.GetComponent<SpinCenter>();
 			var wheel = Part<SpinWheel>(spinCenter, "SpinWheel");
 			wheel.gameObject.tag = "SpinWheel";
 			for (var i = 0; i < wheel.slices.Length; i++)
@@ -64,9 +67,101 @@ namespace Host
 			wheel.Blocker.SetActive(false);
 			var option = Item(typeof(SpinOptionsScrollerItem));
 			((RectTransform)option.transform).sizeDelta = new Vector2(Screen.width / 6f, 300);
-			((RectTransform)List(spinCenter, "Options", option, false).transform).sizeDelta = new Vector2(Screen.width, 300);
+			center.optionsScroller = List(spinCenter, "Options", option, false);
+			center.Options = center.optionsScroller.gameObject;
+			((RectTransform)center.Options.transform).sizeDelta = new Vector2(Screen.width, 300);
 			Part<BonusAnimationControllerScript>(spinCenter, "BonusAnimation");
 			List(Prefab("Prefabs/Modals/SharePrize"), "Scroller", Item(typeof(ShareImageScrollerItem)), false);
+			MiniGames();
+		}
+
+		// The slide puzzle, the Brick Tapper and the slot machine page (opened from the menu, MainMenu.changeScene).
+		private static void MiniGames()
+		{
+			// SlidePuzzle on the root, the board (SlideGameManager, parent of the pieces) under it; the count-down waits inactive
+			var puzzle = Prefab("Prefabs/MiniGames/SlidingPuzzle", typeof(SlidePuzzle));
+			puzzle.tag = "Minigame";
+			var board = puzzle.GetComponent<SlidePuzzle>().game = Part<SlideGameManager>(puzzle, "Board");
+			board.puzzle = puzzle.GetComponent<SlidePuzzle>();
+			board.CountDownText = Part<CountDown>(puzzle, "CountDown");
+			board.CountDownText.gameObject.SetActive(false);
+			board.scroller = Leaderboard(puzzle);
+			var piece = Prefab("Prefabs/BoardPiece", typeof(BoardPiece));
+			piece.GetComponent<BoardPiece>().Rect = (RectTransform)piece.transform;
+
+			// the Brick Tapper: the game canvas with the death zone below the paddle, the token icons (double ball, fast
+			// ball, auto fire) each with its timer fill as child 1; the paddle (ball as child 0) and the bricks are prefabs
+			var breakout = Prefab("Prefabs/MiniGames/BrickBreakerGame", typeof(BreakoutGame), typeof(GameManager2D));
+			breakout.tag = "Minigame";
+			var game = breakout.GetComponent<GameManager2D>();
+			game.BrickBreakerGame = breakout;
+			game.GameCanvas = breakout.transform.Find("GameCanvas").gameObject;
+			Part<DeathZone2D>(game.GameCanvas, "DeathZone").gameObject.AddComponent<BoxCollider2D>();
+			game.BoostIcons = Enumerable.Range(0, 3).Select(i => breakout.transform.Find("BoostIcon" + i).gameObject).ToArray();
+			foreach (var icon in game.BoostIcons)
+			{
+				icon.transform.Find("Icon");
+				icon.transform.Find("Fill");
+			}
+			game.Scroller = Leaderboard(breakout);
+			var paddle = game.Paddle = EngineLoop.CreatePrefab("Paddle", typeof(Paddle2D));
+			paddle.tag = "Paddle";
+			var ball = Part<Ball2D>(paddle, "Ball").gameObject;
+			ball.AddComponent<Rigidbody2D>();
+			ball.AddComponent<Collider2D>();
+			ball.tag = "Ball";
+			paddle.GetComponent<Paddle2D>().Bullet = EngineLoop.CreatePrefab("Bullet", typeof(Bullet));
+			paddle.GetComponent<Paddle2D>().Bullet.tag = "Bullet";
+			// three rows of ten: yellow (12 health, drops a token), blue (8), green (4); MaxBricks is the count
+			var bricks = game.BricksPrefab = EngineLoop.CreatePrefab("Bricks");
+			var sprites = new[] { "BrickYellow", "BrickBlue", "BrickGreen" }.Select(Blank).ToArray();
+			for (var i = 0; i < 30; i++)
+			{
+				var brick = Part<Bricks2D>(bricks, "Brick" + i);
+				brick.gameObject.AddComponent<BoxCollider2D>();
+				brick.Health = 12 - i / 10 * 4;
+				typeof(Bricks2D).GetField("BrickSprites", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(brick, sprites);
+			}
+			game.MaxBricks = 30;
+
+			// the slot machine: the coin counter; the pay lines, the pay table and the win banner hidden until shown;
+			// five reels under their controller
+			var slots = Prefab("Prefabs/SlotMachine", typeof(SlotMachine));
+			var machine = slots.GetComponent<SlotMachine>();
+			Part<Counter>(slots, "Coins");
+			machine.PayLineGroup = Hidden(slots, "PayLines");
+			for (var i = 0; i < machine.PayLines.Length; i++)
+			{
+				machine.PayLines[i] = Part<Image>(machine.PayLineGroup.gameObject, "PayLine" + (i + 1)).gameObject;
+				machine.PayLines[i].SetActive(false);
+			}
+			machine.PayTable = Hidden(slots, "PayTable");
+			var reels = machine.ReelsController = Part<SlotMachineReels>(slots, "Reels");
+			reels.RewardInformationGroup = Hidden(slots, "Reward");
+			reels.SlotImagePrefab = EngineLoop.CreatePrefab("SlotImage");
+			for (var i = 0; i < 5; i++) Part<SlotMachineReel>(reels.gameObject, "Reel" + i);
+		}
+
+		private static CanvasGroup Hidden(GameObject parent, string name)
+		{
+			var group = Part<CanvasGroup>(parent, name);
+			group.alpha = 0f;
+			return group;
+		}
+
+		// A mini-game's daily leaderboard: a list of leaderboard rows.
+		private static AvatarScroller Leaderboard(GameObject prefab)
+		{
+			var list = List(prefab, "Leaderboard", Item(typeof(LeaderboardScrollerItem)), false);
+			list.IsVertical = true;
+			return list;
+		}
+
+		private static Sprite Blank(string name)
+		{
+			var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+			sprite.name = name;
+			return sprite;
 		}
 
 		private static T Part<T>(GameObject parent, string name) where T : Component
