@@ -65,7 +65,8 @@ namespace Host
 			Child(root, "Modals").tag = "Modals";
 			Child(root, "Lightning");
 			Child(root, "LightningTapBurst");
-			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(BonusAnimationControllerScript), typeof(RaffleFillbarController));
+			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(BonusAnimationControllerScript), typeof(RaffleFillbarController))
+				.GetComponent<AvatarController>().Menu = MenuPrefab();
 			Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
 				typeof(BoostButtonController), typeof(TapBarAnimationControllerScript), typeof(SponsorAnimationControllerScript),
 				typeof(TapOffAvatarController));
@@ -73,6 +74,14 @@ namespace Host
 			root.AddComponent<Main>();
 			root.SetActive(true);
 			return root;
+		}
+
+		// The main menu prefab the avatar button opens: its MainMenu closes the whole menu (Menu is the prefab's root).
+		private static GameObject MenuPrefab()
+		{
+			var menu = (MainMenu)Resources.Load("Prefabs/MainMenu", typeof(MainMenu));
+			menu.Menu = menu.gameObject;
+			return menu.gameObject;
 		}
 
 		private static GameObject Child(GameObject parent, string name, params Type[] scripts)
