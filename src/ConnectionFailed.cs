@@ -37,11 +37,11 @@ public class ConnectionFailed : MonoBehaviour
 
     public void Cancel()
     {
-        foreach (APIManager.Request request in myRequest)
-            request.callbackFunction(string.Empty);
-
         Modal modal = this.GetComponent<Modal>();
         ModalManager.Instance.modals.Remove(modal);
         Destroy(modal.gameObject);
+
+        foreach (APIManager.Request request in myRequest)
+            request.callbackFunction(string.Empty);
     }
 }

@@ -9,26 +9,26 @@ public static class UtilityFunctions
 {
     public static int GetDataInt(this JSONNode node, string key, int defaultValue = 0)
     {
-        var value = node[key];
+        var value = node == null ? null : node[key];
         return value == null ? defaultValue : value.AsInt;
     }
 
     public static float GetDataFloat(this JSONNode node, string key, float defaultValue = 0)
     {
-        var value = node[key];
+        var value = node == null ? null : node[key];
         return value == null ? defaultValue : value.AsFloat;
     }
 
     public static bool GetDataBool(this JSONNode node, string key, bool defaultValue = false)
     {
-        var value = node[key];
+        var value = node == null ? null : node[key];
         return value == null ? defaultValue : value.AsBool;
     }
 
     //unused: every caller passes false.
     public static string GetDataString(this JSONNode node, string key, bool unused = false, string defaultValue = null)
     {
-        var value = node[key];
+        var value = node == null ? null : node[key];
         return value == null ? defaultValue : (string)value;
     }
 
