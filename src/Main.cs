@@ -120,7 +120,17 @@ public class Main : MonoBehaviour {
 		PrizeMetricTime = DateTime.UtcNow;
 		InvokeRepeating ("CheckPrizeMetricTime", 0, 1);
 		DataManager.Instance.UpdateFinished += AdManager.Instance.CreateAds;
+		PushNotificationManager.Instance.notificationReceived += NotificationReceived;
 		_hasSavedPrize = false;
+	}
+
+	//A push notification naming a screen (AppState: an AppStates name, Value: its argument) is opened on the next resume or start.
+	public void NotificationReceived(IDictionary notification)
+	{
+		if (notification.Contains("AppState"))
+		{
+			DataStorage.Instance.SaveAppState((int)Enum.Parse(typeof(AppStates), (string)notification["AppState"]) + ":" + notification["Value"]);
+		}
 	}
 
 	public void Update()
@@ -510,6 +520,7 @@ public class Main : MonoBehaviour {
 
 	public void OnDestroy()
 	{
+		PushNotificationManager.Instance.notificationReceived -= NotificationReceived;
 		if (BackgroundUpdateTask != null)
 		{
 			BackgroundUpdateTask.EndTask ();

@@ -29,6 +29,8 @@ public sealed class PushNotificationManager
 			InitAndroid();
 		
 		RegisterForNotifications();
+		Player.Instance.NotificationsChanged -= RegisterForNotifications;
+		Player.Instance.NotificationsChanged += RegisterForNotifications;
     }
 	
 	public void TurnOffNotifications()
@@ -83,6 +85,8 @@ public sealed class PushNotificationManager
 		{
 			LoggingManager.Instance.debugLog("DeleteMessages!!! " + total);
 		});	
+
+		GCM.SetMessageCallback(NotificationReceived);
 	}
 	
 	public void RegisterForNotifications()

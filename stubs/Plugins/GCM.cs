@@ -1,9 +1,11 @@
-// Stand-in for the unity-gcm push plug-in (global GCM, Google Cloud Messaging): registration is kept in memory and
-// answered at once through the registered callback with a new registration id; "registered on the game's server"
-// lasts the lifespan set. DeliverMessage exists only for tests: it hands a push message to the message callback as
-// the device would.
+// Stand-in for the unity-gcm push plug-in (global GCM, Google Cloud Messaging): registration is answered at once
+// through the registered callback with a new registration id; "registered on the game's server" lasts the lifespan
+// set. Both are kept across launches in GCM.txt under persistentDataPath, as the plug-in keeps them in the app's
+// preferences. DeliverMessage exists only for tests: it hands a push message to the message callback as the device would.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
 
 public static class GCM
 {
@@ -13,6 +15,22 @@ public static class GCM
 	private static Action<string> _registered, _unregistered, _error;
 	private static Action<int> _deleteMessages;
 	private static Action<Dictionary<string, object>> _message;
+
+	private static string Saved { get { return Path.Combine(Application.persistentDataPath, "GCM.txt"); } }
+
+	static GCM()
+	{
+		if (!File.Exists(Saved)) return;
+		var lines = File.ReadAllLines(Saved);
+		_registrationId = lines[0];
+		_registeredOnServer = lines[1].Length > 0 ? new DateTime(long.Parse(lines[1]), DateTimeKind.Utc) : (DateTime?)null;
+		_lifespanMs = long.Parse(lines[2]);
+	}
+
+	private static void Save()
+	{
+		File.WriteAllLines(Saved, new[] { _registrationId, _registeredOnServer.HasValue ? _registeredOnServer.Value.Ticks.ToString() : "", _lifespanMs.ToString() });
+	}
 
 	public static void Initialize() { }
 
@@ -24,6 +42,7 @@ public static class GCM
 			return;
 		}
 		if (_registrationId.Length == 0) _registrationId = Guid.NewGuid().ToString("N");
+		Save();
 		Call(_registered, _registrationId);
 	}
 
@@ -31,6 +50,7 @@ public static class GCM
 	{
 		var old = _registrationId;
 		_registrationId = string.Empty;
+		Save();
 		if (old.Length > 0) Call(_unregistered, old);
 	}
 
@@ -40,9 +60,17 @@ public static class GCM
 
 	public static bool IsRegisteredOnServer() { return _registeredOnServer.HasValue && DateTime.UtcNow < _registeredOnServer.Value.AddMilliseconds(_lifespanMs); }
 
-	public static void SetRegisteredOnServer(bool registered) { _registeredOnServer = registered ? DateTime.UtcNow : (DateTime?)null; }
+	public static void SetRegisteredOnServer(bool registered)
+	{
+		_registeredOnServer = registered ? DateTime.UtcNow : (DateTime?)null;
+		Save();
+	}
 
-	public static void SetRegisterOnServerLifespan(long lifespanMs) { _lifespanMs = lifespanMs; }
+	public static void SetRegisterOnServerLifespan(long lifespanMs)
+	{
+		_lifespanMs = lifespanMs;
+		Save();
+	}
 
 	public static void SetRegisteredCallback(Action<string> callback) { _registered = callback; }
 

@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace AlmeRia.Tests
+{
+	// Jobs 31-32: push registration and preference, and the screen a received notification asks for.
+	public class NotificationTests
+	{
+		[Fact]
+		public void TheRegistrationTokenReachesTheServerAndTurningOffTellsIt()
+		{
+			MenuTests.Serve(Register, SendToken);
+		}
+
+		private static void Register(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Assert.True(GCM.IsRegistered());
+			Assert.Equal(GCM.GetRegistrationId(), PushNotificationManager.Instance.notificationToken);
+		}
+
+		private static void SendToken(GameServer server, string folder)
+		{
+			Game.Start(folder, server.Port);
+			var account = Game.Account(server);
+			Game.Until(() => { lock (server.Sync) return account.NotificationsOn && account.NotificationToken == GCM.GetRegistrationId(); }, "the server has the token");
+			PushNotificationManager.Instance.TurnOffNotifications();
+			Game.Until(() => { lock (server.Sync) return !account.NotificationsOn && account.NotificationToken == ""; }, "the server knows notifications are off");
+			Assert.False(GCM.IsRegistered());
+		}
+
+		private static bool AppStateSaved(string folder) { return File.Exists(Path.Combine(folder, "Persistent", "AppState.txt")); }
+
+		private static void Resume()
+		{
+			UnityEngine.EngineLoop.Pause(false);
+			Game.Frames(1);
+		}
+
+		[Fact]
+		public void ANotificationNamingAScreenOpensItOnTheNextResumeOrStart()
+		{
+			MenuTests.Serve(OpenOnResume, OpenOnStart);
+		}
+
+		private static void OpenOnResume(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			UnityEngine.EngineLoop.Pause(true);
+			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateRaffleCenter" } });
+			Assert.True(AppStateSaved(folder));
+			Resume();
+			Assert.True(ModalManager.Instance.ModalExistsOnScreen(ModalTypes.RaffleCenter));
+			Assert.False(AppStateSaved(folder));
+			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateLeaderBoard" } });
+		}
+
+		private static void OpenOnStart(GameServer server, string folder)
+		{
+			Game.Start(folder, server.Port);
+			Assert.True(TopTapperPage.Instance != null);
+			Assert.False(AppStateSaved(folder));
+		}
+
+		[Fact]
+		public void AnAppStateThatIsAResetDeletesTheSavedOne()
+		{
+			MenuTests.Serve(Reset);
+		}
+
+		private static void Reset(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateRaffleCenter" } });
+			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateNormal" } });
+			Assert.False(AppStateSaved(folder));
+			UnityEngine.EngineLoop.Pause(true);
+			Resume();
+			Assert.False(ModalManager.Instance.ModalExistsOnScreen(ModalTypes.RaffleCenter));
+		}
+	}
+}
