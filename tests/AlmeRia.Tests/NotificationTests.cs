@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 namespace AlmeRia.Tests
@@ -34,7 +35,7 @@ namespace AlmeRia.Tests
 
 		private static void Resume()
 		{
-			UnityEngine.EngineLoop.Pause(false);
+			EngineLoop.Pause(false);
 			Game.Frames(1);
 		}
 
@@ -47,7 +48,7 @@ namespace AlmeRia.Tests
 		private static void OpenOnResume(GameServer server, string folder)
 		{
 			Game.StartAsGuest(folder, server.Port);
-			UnityEngine.EngineLoop.Pause(true);
+			EngineLoop.Pause(true);
 			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateRaffleCenter" } });
 			Assert.True(AppStateSaved(folder));
 			Resume();
@@ -73,9 +74,10 @@ namespace AlmeRia.Tests
 		{
 			Game.StartAsGuest(folder, server.Port);
 			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateRaffleCenter" } });
+			Assert.True(AppStateSaved(folder));
 			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateNormal" } });
 			Assert.False(AppStateSaved(folder));
-			UnityEngine.EngineLoop.Pause(true);
+			EngineLoop.Pause(true);
 			Resume();
 			Assert.False(ModalManager.Instance.ModalExistsOnScreen(ModalTypes.RaffleCenter));
 		}

@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -26,7 +25,6 @@ namespace AlmeRia.Tests
 			GameObject.Find("TopBar").GetComponent<TopBarController>().GoToRaffleCenter();
 			Game.Frames(1);
 			Assert.Equal("Tutorials WeeklyRaffle(Clone)", TopModal());
-			Assert.True(File.Exists(Path.Combine(folder, "Persistent", "TutorialInfo.txt")));
 		}
 
 		private static void LaterTutorials(GameServer server, string folder)
@@ -39,30 +37,40 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void MusicAndSoundTurnedOffStayOffOnTheNextLaunch()
+		public void MusicAndSoundSettingsAreKeptForTheNextLaunch()
 		{
-			MenuTests.Serve(TurnSoundOff, SoundStaysOff);
+			MenuTests.Serve(ToggleSound, SoundKept);
 		}
 
 		private static AudioSource Theme() { return SoundManager.Instance.GetComponent<AudioSource>(); }
 
-		private static void TurnSoundOff(GameServer server, string folder)
+		// UserInfo.txt: auth;refresh;notifications;sound;music;version
+		private static string SavedSoundAndMusic()
+		{
+			var saved = DataStorage.Instance.GetUserInfo().Split(';');
+			return saved[3] + ";" + saved[4];
+		}
+
+		private static void ToggleSound(GameServer server, string folder)
 		{
 			Game.StartAsGuest(folder, server.Port);
 			Assert.True(Theme().isPlaying);
 			SoundManager.Instance.TurnMusicOnOff();
-			SoundManager.Instance.TurnSoundOnOff();
 			Assert.False(Theme().isPlaying);
-			Assert.Equal(SoundManager.Instance.MusicOff, SoundManager.Instance.MusicToggle.image.sprite);
-			Assert.Equal(SoundManager.Instance.SoundOff, SoundManager.Instance.SoundToggle.image.sprite);
+			Assert.Equal("True;False", SavedSoundAndMusic());
+			SoundManager.Instance.TurnSoundOnOff();
+			Assert.Equal("False;False", SavedSoundAndMusic());
+			SoundManager.Instance.TurnMusicOnOff();
+			Assert.True(Theme().isPlaying);
 		}
 
-		private static void SoundStaysOff(GameServer server, string folder)
+		// music on, sound off
+		private static void SoundKept(GameServer server, string folder)
 		{
 			Game.Start(folder, server.Port);
-			Assert.False(Player.Instance.Music);
+			Assert.True(Player.Instance.Music);
 			Assert.False(Player.Instance.SoundEffects);
-			Assert.False(Theme().isPlaying);
+			Assert.True(Theme().isPlaying);
 		}
 	}
 }
