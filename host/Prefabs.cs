@@ -18,6 +18,9 @@ namespace Host
 	{
 		public static void Register()
 		{
+			// the menu: MainMenu.Menu is the menu's own root, which closing it destroys
+			var menu = Prefab("Prefabs/MainMenu", typeof(MainMenu));
+			menu.GetComponent<MainMenu>().Menu = menu;
 			Prefab("Prefabs/MyAccount", typeof(MyAccount));
 			// the recent winners: the list (its rows of virtual prizes, then of tap-offs, milestones and jackpots) and its
 			// menu; the menu lists sit three levels below their page, where their items look for it

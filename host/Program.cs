@@ -66,7 +66,9 @@ namespace Host
 			Child(root, "Modals").tag = "Modals";
 			Child(root, "Lightning");
 			Child(root, "LightningTapBurst");
-			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(RaffleFillbarController));
+			// the avatar button opens the menu prefab
+			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(RaffleFillbarController))
+				.GetComponent<AvatarController>().Menu = (GameObject)Resources.Load("Prefabs/MainMenu");
 			var prizePage = Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
 				typeof(BoostButtonController), typeof(TapBarAnimationControllerScript), typeof(SponsorAnimationControllerScript),
 				typeof(TapOffAvatarController));
@@ -83,6 +85,7 @@ namespace Host
 			return root;
 		}
 
+		// The main menu prefab the avatar button opens: its MainMenu closes the whole menu (Menu is the prefab's root).
 		private static GameObject Child(GameObject parent, string name, params Type[] scripts)
 		{
 			var child = EngineLoop.CreatePlaceholder(name);
