@@ -184,8 +184,6 @@ namespace UnityEngine
 			return typeof(Component).IsAssignableFrom(type) ? (Object)(prefab.GetComponent(type) ?? prefab.AddComponent(type)) : prefab;
 		}
 
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
 			var full = Path.Combine(Root, path);
@@ -198,7 +196,7 @@ namespace UnityEngine
 	}
 
 	// Real HTTP: a GET, or a POST when data is given; done when the whole reply is in.
-	public class WWW : IDisposable
+	public class WWW
 	{
 		private static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		private volatile bool _isDone;
@@ -209,7 +207,6 @@ namespace UnityEngine
 		public byte[] bytes { get; private set; }
 		public string text { get { return bytes == null ? string.Empty : System.Text.Encoding.UTF8.GetString(bytes); } }
 		public AssetBundle assetBundle { get { return null; } }
-		public Dictionary<string, string> responseHeaders { get; private set; }
 
 		public WWW(string url) : this(url, null, null) { }
 
@@ -218,7 +215,6 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			responseHeaders = new Dictionary<string, string>();
 			var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
 			if (postData != null)
 			{
@@ -236,8 +232,6 @@ namespace UnityEngine
 					using (var response = await _client.SendAsync(request))
 					{
 						bytes = await response.Content.ReadAsByteArrayAsync();
-						foreach (var h in response.Headers.Concat(response.Content.Headers))
-							responseHeaders[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
 						if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
 					}
 				}
@@ -250,7 +244,5 @@ namespace UnityEngine
 		}
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-
-		public void Dispose() { }
 	}
 }

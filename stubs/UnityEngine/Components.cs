@@ -41,7 +41,6 @@ namespace UnityEngine
 
 		public bool GetBool(string name) { object v; return _parameters.TryGetValue(name, out v) && (bool)v; }
 		public void SetBool(string name, bool value) { _parameters[name] = value; }
-		public int GetInteger(string name) { object v; return _parameters.TryGetValue(name, out v) ? (int)v : 0; }
 		public void SetInteger(string name, int value) { _parameters[name] = value; }
 		public void Update(float deltaTime) { }
 	}

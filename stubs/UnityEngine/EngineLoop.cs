@@ -256,7 +256,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { _owner = owner, _root = routine, _methodName = methodName };
+			var co = new Coroutine { _owner = owner, _methodName = methodName };
 			co._stack.Push(routine);
 			lock (_sync) _coroutines.Add(co);
 			Step(co);

@@ -41,8 +41,6 @@ namespace UnityEngine
 
 		public static void DestroyImmediate(Object obj) { EngineLoop.DestroyNow(obj); }
 
-		public static void DontDestroyOnLoad(Object obj) { }
-
 		public static Object Instantiate(Object original) { return EngineLoop.Instantiate(original, null, null); }
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return EngineLoop.Instantiate(original, position, rotation); }
@@ -92,8 +90,6 @@ namespace UnityEngine
 			if (_activeSelf == value) return;
 			EngineLoop.ChangeActivation(this, () => _activeSelf = value);
 		}
-
-		public bool CompareTag(string t) { return tag == t; }
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
@@ -184,8 +180,6 @@ namespace UnityEngine
 
 		public static GameObject FindWithTag(string tag) { return EngineLoop.SceneObjects().FirstOrDefault(g => g.tag == tag); }
 
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return EngineLoop.SceneObjects().Where(g => g.tag == tag).ToArray(); }
 	}
 
@@ -197,7 +191,6 @@ namespace UnityEngine
 		public Transform transform { get { return _gameObject == null ? null : _gameObject._transform; } }
 		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 		public override string name { get { return _gameObject == null ? base.name : _gameObject.name; } set { _gameObject.name = value; } }
-		public bool CompareTag(string t) { return _gameObject.tag == t; }
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 		public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
@@ -227,7 +220,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isActiveAndEnabled { get { return _enabled && _gameObject != null && _gameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -244,8 +236,6 @@ namespace UnityEngine
 
 		public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }
 
-		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c._root == routine); }
-
 		public void StopCoroutine(string methodName) { EngineLoop.StopCoroutines(this, c => c._methodName == methodName); }
 
 		public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
@@ -254,13 +244,10 @@ namespace UnityEngine
 
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.AddInvoke(this, methodName, time, repeatRate); }
 
-		public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
-
 		public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
 
 		public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
 
-		public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
 	}
 
 	public class YieldInstruction { }
@@ -268,7 +255,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour _owner;
-		internal IEnumerator _root;
 		internal string _methodName;
 		internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
 		internal object _wait;
@@ -284,8 +270,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 

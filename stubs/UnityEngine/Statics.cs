@@ -12,7 +12,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return EngineLoop.CurrentDeltaTime; } }
 		public static float realtimeSinceStartup { get { return EngineLoop.RealTime; } }
 		public static float maximumDeltaTime = 1f / 3f;
-		public static int frameCount { get { return EngineLoop.FrameCount; } }
 	}
 
 	public static class Application
@@ -66,11 +65,10 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 	}
 
-	// Plain settable input: a driver sets the pointer and touches, or a key or mouse button down for one frame.
+	// Plain settable input: a driver sets the pointer and touches, or a key down for one frame.
 	public static class Input
 	{
 		private static KeyCode _keyDown;
-		private static bool[] _buttons = new bool[3], _down = new bool[3], _up = new bool[3];
 
 		public static Vector3 mousePosition;
 		public static Touch[] touches = new Touch[0];
@@ -79,25 +77,13 @@ namespace UnityEngine
 		public static int touchCount { get { return touches.Length; } }
 		public static Touch GetTouch(int index) { return touches[index]; }
 		public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && _keyDown == key; }
-		public static bool GetMouseButton(int button) { return _buttons[button]; }
-		public static bool GetMouseButtonDown(int button) { return _down[button]; }
-		public static bool GetMouseButtonUp(int button) { return _up[button]; }
+		public static bool GetMouseButton(int button) { return false; }
+		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return false; }
 
 		public static void PressKey(KeyCode key) { _keyDown = key; }
 
-		public static void SetMouseButton(int button, bool pressed)
-		{
-			if (_buttons[button] == pressed) return;
-			_buttons[button] = pressed;
-			(pressed ? _down : _up)[button] = true;
-		}
-
-		internal static void EndFrame()
-		{
-			_keyDown = KeyCode.None;
-			_down = new bool[3];
-			_up = new bool[3];
-		}
+		internal static void EndFrame() { _keyDown = KeyCode.None; }
 	}
 
 	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }

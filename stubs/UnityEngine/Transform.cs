@@ -39,7 +39,6 @@ namespace UnityEngine
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 
@@ -78,18 +77,14 @@ namespace UnityEngine
 
 		public Transform GetChild(int index) { return _children[index]; }
 
-		public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
-
 		public void SetSiblingIndex(int index)
 		{
 			if (_parent == null) return;
 			_parent._children.Remove(this);
-			_parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
+			_parent._children.Insert(System.Math.Min(index, _parent._children.Count), this);
 		}
 
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
 		// Finds a child by name or by a path of names; a placeholder answers with a placeholder child.
 		public Transform Find(string name)
@@ -104,15 +99,6 @@ namespace UnityEngine
 				t = next;
 			}
 			return t;
-		}
-
-		public Transform FindChild(string name) { return Find(name); }
-
-		public bool IsChildOf(Transform p)
-		{
-			for (var t = this; t != null; t = t._parent)
-				if (t == p) return true;
-			return false;
 		}
 
 		public IEnumerator GetEnumerator() { return _children.ToList().GetEnumerator(); }
