@@ -22,6 +22,14 @@ namespace AlmeRia.Tests
 		{
 			Game.StartAsGuest(folder, server.Port);
 			Assert.Empty(ModalManager.Instance.modals); // the sign-in modal held the welcome tutorial back
+			// the first tap's tutorial holds up the tap meter, and gives it back when it closes
+			var meter = Main.Instance.PrizeScroller.TapsMeter.transform;
+			var home = meter.parent;
+			TapButtonController.Instance.PlayerTapped();
+			Game.Until(() => TopModal() == "Tutorials FirstTap(Clone)", "the first tap's tutorial");
+			Assert.Equal(ModalManager.Instance.modals[0].transform, meter.parent);
+			ModalManager.Instance.modals[0].CloseButtonPressed();
+			Assert.Equal(home, meter.parent);
 			GameObject.Find("TopBar").GetComponent<TopBarController>().GoToRaffleCenter();
 			Game.Frames(1);
 			Assert.Equal("Tutorials WeeklyRaffle(Clone)", TopModal());
