@@ -5,13 +5,11 @@ using Assets.Code.Scroller;
 using SimpleJSON;
 
 //The player's invites (the friends who joined with the player's code) and their pending rewards, paged from the server.
-public class MyInvitesPage : ScrollerUpdatePage
+public class MyInvitesPage : ServerListPage
 {
 	public static MyInvitesPage Instance;
 	public List<int> MyInviteIds = new List<int>();
 	public Dictionary<int, Invites> MyInvites = new Dictionary<int, Invites>();
-
-	private bool _isLeft;
 
 	public override void Awake()
 	{
@@ -23,33 +21,16 @@ public class MyInvitesPage : ScrollerUpdatePage
 	public override void Start()
 	{
 		base.Start();
-		StartCoroutine(APIManager.Instance.MakeAPICall(APIManager.URLs.GetInvites, InvitesReturn, new List<object> { 0 }));
+		LoadList();
 	}
 
-	public void InvitesReturn(string data)
-	{
-		AddInvites(data, false);
-		StartCoroutine(SetupScroller(false, MyInviteIds.Count));
-	}
+	protected override APIManager.URLs ListUrl { get { return APIManager.URLs.GetInvites; } }
 
-	public override void GetMore(ScrollerItem.ReturnFunctionWithVal callbackFunction, bool isLeft)
-	{
-		base.GetMore(callbackFunction, isLeft);
-		_isLeft = isLeft;
-		StartCoroutine(APIManager.Instance.MakeAPICall(APIManager.URLs.GetInvites, GetMoreReturn, new List<object> { isLeft ? 0 : MyInviteIds.Count }));
-	}
-
-	public override void GetMoreReturn(string data)
-	{
-		base.GetMoreReturn(data);
-		StartCoroutine(SetupScroller(true, AddInvites(data, _isLeft)));
-	}
+	protected override int Listed { get { return MyInviteIds.Count; } }
 
 	//the invites not listed yet, at the top or the end; returns how many were added
-	private int AddInvites(string data, bool atTop)
+	protected override int AddItems(JSONNode json, bool atTop)
 	{
-		var json = JSON.Parse(data);
-		if (json == null) return 0;
 		var added = 0;
 		foreach (JSONNode node in json["Invites"].AsArray)
 		{

@@ -5,7 +5,7 @@ using Assets.Code.Scroller;
 using SimpleJSON;
 
 //The recent winners page (Prefabs/RecentPrizes): its menu picks a list (prizes, drawings, milestones, tap-offs, jackpots), newest first, paged from the server.
-public class RecentPrizePage : ScrollerUpdatePage
+public class RecentPrizePage : ServerListPage
 {
 	public static RecentPrizePage Instance;
 	public static int SelectedPrize;
@@ -19,7 +19,6 @@ public class RecentPrizePage : ScrollerUpdatePage
 	public int Count;
 
 	private string _list;
-	private bool _isLeft;
 	private HashSet<string> _listed = new HashSet<string>();
 
 	public override void Awake()
@@ -40,33 +39,21 @@ public class RecentPrizePage : ScrollerUpdatePage
 		MileStones.Clear();
 		_listed.Clear();
 		Count = 0;
-		StartCoroutine(APIManager.Instance.MakeAPICall(APIManager.URLs.GetRecentPrizes, ListReturn, new List<object> { name, 0 }));
+		LoadList();
 	}
 
-	public void ListReturn(string data)
-	{
-		AddItems(data, false);
-		StartCoroutine(SetupScroller(false, Count));
-	}
+	protected override APIManager.URLs ListUrl { get { return APIManager.URLs.GetRecentPrizes; } }
 
-	public override void GetMore(ScrollerItem.ReturnFunctionWithVal callbackFunction, bool isLeft)
-	{
-		base.GetMore(callbackFunction, isLeft);
-		_isLeft = isLeft;
-		StartCoroutine(APIManager.Instance.MakeAPICall(APIManager.URLs.GetRecentPrizes, GetMoreReturn, new List<object> { _list, isLeft ? 0 : Count }));
-	}
+	protected override int Listed { get { return Count; } }
 
-	public override void GetMoreReturn(string data)
+	protected override List<object> Arguments(int listed)
 	{
-		base.GetMoreReturn(data);
-		StartCoroutine(SetupScroller(true, AddItems(data, _isLeft)));
+		return new List<object> { _list, listed };
 	}
 
 	//the items not listed yet, at the top or the end; returns how many were added
-	private int AddItems(string data, bool atTop)
+	protected override int AddItems(JSONNode json, bool atTop)
 	{
-		var json = JSON.Parse(data);
-		if (json == null) return 0;
 		var added = 0;
 		foreach (JSONNode node in json["Items"].AsArray)
 		{
