@@ -40,6 +40,23 @@ namespace AlmeRia.Tests
 			}
 		}
 
+		// Starts the server stand-in (its data first set up, if given) and runs the launches one after the other on one
+		// data folder.
+		public static void Serve(params Action<GameServer, string>[] launches)
+		{
+			Serve(null, launches);
+		}
+
+		public static void Serve(Action<GameServer.GameData> setUp, params Action<GameServer, string>[] launches)
+		{
+			var server = new GameServer();
+			if (setUp != null) setUp(server.Data);
+			server.Start(GameServer.FreePort());
+			var folder = NewFolder();
+			try { foreach (var launch in launches) Run(launch, server, folder); }
+			finally { server.Stop(); }
+		}
+
 		public static string NewFolder()
 		{
 			var folder = Path.Combine(Path.GetTempPath(), "almeria-test-" + Guid.NewGuid().ToString("N"));

@@ -10,18 +10,10 @@ namespace AlmeRia.Tests
 	// Jobs 1-3: launch, staying in sync, keeping the player's state across launches.
 	public class LaunchTests
 	{
-		private static void WithServer(Action<GameServer> test)
-		{
-			var server = new GameServer();
-			server.Start(GameServer.FreePort());
-			try { test(server); }
-			finally { server.Stop(); }
-		}
-
 		[Fact]
 		public void FirstLaunchRegistersAGuestAndLoadsTheServersPrizes()
 		{
-			WithServer(server => Launch.Run(FirstLaunch, server, Launch.NewFolder()));
+			Launch.Serve(FirstLaunch);
 		}
 
 		private static void FirstLaunch(GameServer server, string folder)
@@ -37,7 +29,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void BackgroundSyncAddsAndRemovesPrizes()
 		{
-			WithServer(server => Launch.Run(Sync, server, Launch.NewFolder()));
+			Launch.Serve(Sync);
 		}
 
 		private static void Sync(GameServer server, string folder)
@@ -62,14 +54,17 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void NextLaunchSignsInWithTheSavedTokenAndRestoresTheSelectedPrize()
 		{
-			WithServer(server =>
+			var server = new GameServer();
+			server.Start(GameServer.FreePort());
+			try
 			{
 				var folder = Launch.NewFolder();
 				var selected = (int)Launch.Run(FirstLaunchSwipingToAnotherPrize, server, folder);
 				var accounts = server.Data.Accounts.Count;
 				Launch.Run(NextLaunch, server, folder, selected);
 				Assert.Equal(accounts, server.Data.Accounts.Count);
-			});
+			}
+			finally { server.Stop(); }
 		}
 
 		private static int FirstLaunchSwipingToAnotherPrize(GameServer server, string folder)

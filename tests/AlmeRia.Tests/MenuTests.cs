@@ -7,16 +7,6 @@ namespace AlmeRia.Tests
 	// Job 27: the main menu, its pages, log out, the back button and quitting; the back button's rule.
 	public class MenuTests
 	{
-		// Runs the launches one after the other on one data folder, with one server.
-		internal static void Serve(params System.Action<GameServer, string>[] launches)
-		{
-			var server = new GameServer();
-			server.Start(GameServer.FreePort());
-			var folder = Launch.NewFolder();
-			try { foreach (var launch in launches) Launch.Run(launch, server, folder); }
-			finally { server.Stop(); }
-		}
-
 		// The avatar button in the top bar.
 		private static MainMenu OpenMenu()
 		{
@@ -34,7 +24,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void MenuOpensAPageBackClosesItLogoutForgetsTheSignInAndYesQuits()
 		{
-			Serve(MenuLogoutQuit, WelcomeAgain);
+			Launch.Serve(MenuLogoutQuit, WelcomeAgain);
 		}
 
 		private static void MenuLogoutQuit(GameServer server, string folder)
@@ -67,7 +57,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void BackWithAModalOpenClosesOnlyThatModal()
 		{
-			Serve(BackClosesTheTopModal);
+			Launch.Serve(BackClosesTheTopModal);
 		}
 
 		private static void BackClosesTheTopModal(GameServer server, string folder)

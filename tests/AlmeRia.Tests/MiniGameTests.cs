@@ -10,14 +10,6 @@ namespace AlmeRia.Tests
 	// Jobs 13, 14, 16: the slide puzzle and Brick Tapper from the Spin Center, the slot machine from the main menu.
 	public class MiniGameTests
 	{
-		private static void Serve(Action<GameServer, string> body)
-		{
-			var server = new GameServer();
-			server.Start(GameServer.FreePort());
-			try { Launch.Run(body, server, Launch.NewFolder()); }
-			finally { server.Stop(); }
-		}
-
 		// Opens the Spin Center from the top bar and taps the option with that title.
 		private static void TapSpinOption(string title)
 		{
@@ -84,7 +76,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void PuzzleSolvedByItsMovesPaysItsSpinAndListsThePlayer()
 		{
-			Serve(SolvePuzzle);
+			Launch.Serve(SolvePuzzle);
 		}
 
 		private static void SolvePuzzle(GameServer server, string folder)
@@ -110,7 +102,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void PuzzleIsWonOnlyByTheLastMoveAndSlowerThanItsThresholdPaysCoins()
 		{
-			Serve(SolvePuzzleSlowly);
+			Launch.Serve(SolvePuzzleSlowly);
 		}
 
 		private static void SolvePuzzleSlowly(GameServer server, string folder)
@@ -172,7 +164,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void BrickTapperClearedPaysItsSpinAndLosingTheLastBallPaysCoins()
 		{
-			Serve(PlayBrickTapper);
+			Launch.Serve(PlayBrickTapper);
 		}
 
 		private static void PlayBrickTapper(GameServer server, string folder)
@@ -210,7 +202,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void BrickLooksByItsHealthBandAndBreaksOnlyWhenEmpty()
 		{
-			Serve(HitBricks);
+			Launch.Serve(HitBricks);
 		}
 
 		private static void HitBricks(GameServer server, string folder)
@@ -268,7 +260,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void SlotMachineSpinsOnlyWhenTheBetIsCoveredAndPaysTheServersLines()
 		{
-			Serve(PlaySlots);
+			Launch.Serve(PlaySlots);
 		}
 
 		private static void PlaySlots(GameServer server, string folder)

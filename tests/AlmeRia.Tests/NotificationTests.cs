@@ -11,7 +11,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void TheRegistrationTokenReachesTheServerAndTurningOffTellsIt()
 		{
-			MenuTests.Serve(Register, SendToken);
+			Launch.Serve(Register, SendToken);
 		}
 
 		private static void Register(GameServer server, string folder)
@@ -42,7 +42,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void ANotificationNamingAScreenOpensItOnTheNextResumeOrStart()
 		{
-			MenuTests.Serve(OpenOnResume, OpenOnStart);
+			Launch.Serve(OpenOnResume, OpenOnStart);
 		}
 
 		private static void OpenOnResume(GameServer server, string folder)
@@ -67,7 +67,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void AnAppStateThatIsAResetDeletesTheSavedOne()
 		{
-			MenuTests.Serve(Reset);
+			Launch.Serve(Reset);
 		}
 
 		private static void Reset(GameServer server, string folder)

@@ -13,15 +13,6 @@ namespace AlmeRia.Tests
 	// coin center. The pages open from the main menu (the avatar's tap), their rows are the items of their lists.
 	public class PagesTests
 	{
-		private static void Run(params Action<GameServer, string>[] launches)
-		{
-			var server = new GameServer();
-			server.Start(GameServer.FreePort());
-			var folder = Launch.NewFolder();
-			try { foreach (var body in launches) Launch.Run(body, server, folder); }
-			finally { server.Stop(); }
-		}
-
 		private static MainMenu Menu()
 		{
 			Main.Instance.GetComponentInChildren<AvatarController>().avatarTapped();
@@ -54,7 +45,7 @@ namespace AlmeRia.Tests
 		private static void Change(GameServer server, Action<GameServer.Account> change) { lock (server.Sync) change(Game.Account(server)); }
 
 		[Fact]
-		public void RaffleCenterShowsTicketsAndWinnerAndBuyNowSendsBuyNow() { Run(Raffle); }
+		public void RaffleCenterShowsTicketsAndWinnerAndBuyNowSendsBuyNow() { Launch.Serve(Raffle); }
 
 		private static void Raffle(GameServer server, string folder)
 		{
@@ -75,7 +66,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void TapCenterShowsTheTapTotals() { Run(TapTotals); }
+		public void TapCenterShowsTheTapTotals() { Launch.Serve(TapTotals); }
 
 		private static void TapTotals(GameServer server, string folder)
 		{
@@ -95,7 +86,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void BuyingAnAvatarAddsItAndChoosingItSetsAndSavesIt() { Run(Avatars); }
+		public void BuyingAnAvatarAddsItAndChoosingItSetsAndSavesIt() { Launch.Serve(Avatars); }
 
 		private static void Avatars(GameServer server, string folder)
 		{
@@ -120,7 +111,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void ClaimingInviteRewardsAddsThem() { Run(Invites); }
+		public void ClaimingInviteRewardsAddsThem() { Launch.Serve(Invites); }
 
 		private static void Invites(GameServer server, string folder)
 		{
@@ -135,7 +126,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void LeaderboardMenuOpensTheBoardWithRankedRows() { Run(Leaderboard); }
+		public void LeaderboardMenuOpensTheBoardWithRankedRows() { Launch.Serve(Leaderboard); }
 
 		private static void Leaderboard(GameServer server, string folder)
 		{
@@ -149,7 +140,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void MessagesPageListsMessagesAndACoinMessageOpensItsModal() { Run(Messages); }
+		public void MessagesPageListsMessagesAndACoinMessageOpensItsModal() { Launch.Serve(Messages); }
 
 		private static void Messages(GameServer server, string folder)
 		{
@@ -164,7 +155,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void JoiningAPrivateGameByCodeAndLeavingIt() { Run(PrivateGames); }
+		public void JoiningAPrivateGameByCodeAndLeavingIt() { Launch.Serve(PrivateGames); }
 
 		private static void PrivateGames(GameServer server, string folder)
 		{
@@ -188,7 +179,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void RecentWinnersListAnEndedPrizeAndOpenItsDetails() { Run(RecentWinners); }
+		public void RecentWinnersListAnEndedPrizeAndOpenItsDetails() { Launch.Serve(RecentWinners); }
 
 		private static void RecentWinners(GameServer server, string folder)
 		{
@@ -203,7 +194,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void MerchandiseIsRefusedWithTooFewCoinsAndBoughtWithEnough() { Run(TooFewCoins, EnoughCoins); }
+		public void MerchandiseIsRefusedWithTooFewCoinsAndBoughtWithEnough() { Launch.Serve(TooFewCoins, EnoughCoins); }
 
 		// the coin center's merchandise: the confirm modal of the stickers
 		private static void ConfirmStickers()
@@ -238,7 +229,7 @@ namespace AlmeRia.Tests
 		// ---- the rules these jobs rest on ----
 
 		[Fact]
-		public void RaffleDrawingPicksTheWinnerByTicketsAndBuyNowPaysItsBonusOnce() { Run(RaffleRules); }
+		public void RaffleDrawingPicksTheWinnerByTicketsAndBuyNowPaysItsBonusOnce() { Launch.Serve(RaffleRules); }
 
 		private static void RaffleRules(GameServer server, string folder)
 		{
@@ -267,7 +258,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void AnInviteClaimedTwicePaysOnceAndOneWithNothingPendingShowsItsStatus() { Run(InviteRules); }
+		public void AnInviteClaimedTwicePaysOnceAndOneWithNothingPendingShowsItsStatus() { Launch.Serve(InviteRules); }
 
 		private static void InviteRules(GameServer server, string folder)
 		{
@@ -287,7 +278,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void AnUnknownCodeIsRefusedAndAnIdentifierThatDoesNotFitWaitsAsARequest() { Run(PrivateGameRules); }
+		public void AnUnknownCodeIsRefusedAndAnIdentifierThatDoesNotFitWaitsAsARequest() { Launch.Serve(PrivateGameRules); }
 
 		private static void PrivateGameRules(GameServer server, string folder)
 		{
@@ -316,7 +307,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void RecentDrawingsOpenTheRaffleWithItsWinnerAndJackpotsListNewestFirst() { Run(RecentRules); }
+		public void RecentDrawingsOpenTheRaffleWithItsWinnerAndJackpotsListNewestFirst() { Launch.Serve(RecentRules); }
 
 		private static void RecentRules(GameServer server, string folder)
 		{
@@ -337,7 +328,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void APurchaseTheServerRefusesShowsWhyAndChangesNothing() { Run(RefusedPurchase); }
+		public void APurchaseTheServerRefusesShowsWhyAndChangesNothing() { Launch.Serve(RefusedPurchase); }
 
 		private static void RefusedPurchase(GameServer server, string folder)
 		{
@@ -353,7 +344,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void MessagesComeAPageAtATimeNewestFirst() { Run(MessagePages); }
+		public void MessagesComeAPageAtATimeNewestFirst() { Launch.Serve(MessagePages); }
 
 		private static void MessagePages(GameServer server, string folder)
 		{
@@ -368,7 +359,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void DailyMiniGameBoardsRankTheFastestTimes() { Run(DailyBoard); }
+		public void DailyMiniGameBoardsRankTheFastestTimes() { Launch.Serve(DailyBoard); }
 
 		private static void DailyBoard(GameServer server, string folder)
 		{

@@ -14,14 +14,6 @@ namespace AlmeRia.Tests
 	// Jobs 4-8: browse prizes, tap to win, Tap-Off, prize details and sponsor, boosts; then the tap rules they rest on.
 	public class PrizeTests
 	{
-		private static void WithServer(Action<GameServer, string> body)
-		{
-			var server = new GameServer();
-			server.Start(GameServer.FreePort());
-			try { Launch.Run(body, server, Launch.NewFolder()); }
-			finally { server.Stop(); }
-		}
-
 		// A finger dragged across the prize page, left to right when rightwards.
 		private static void Swipe(bool rightwards)
 		{
@@ -77,7 +69,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void SwipingShowsTheNextPrizeCard() { WithServer(Browse); }
+		public void SwipingShowsTheNextPrizeCard() { Launch.Serve(Browse); }
 
 		private static void Browse(GameServer server, string folder)
 		{
@@ -95,7 +87,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void TappingSpendsTapsAndTheWinningTapWins() { WithServer(TapToWin); }
+		public void TappingSpendsTapsAndTheWinningTapWins() { Launch.Serve(TapToWin); }
 
 		private static void TapToWin(GameServer server, string folder)
 		{
@@ -116,7 +108,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void JoiningATapOffFollowsItUntilItStarts() { WithServer(TapOff); }
+		public void JoiningATapOffFollowsItUntilItStarts() { Launch.Serve(TapOff); }
 
 		// Another player's app: a new guest who joins the tap-off.
 		private static void OtherPlayerJoins(GameServer server)
@@ -152,7 +144,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void PrizeDetailsShowTappersBuyNowAndSponsor() { WithServer(Details); }
+		public void PrizeDetailsShowTappersBuyNowAndSponsor() { Launch.Serve(Details); }
 
 		private static void Details(GameServer server, string folder)
 		{
@@ -176,7 +168,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void ConfirmedAutoTapBoostTapsUntilItEnds() { WithServer(AutoTap); }
+		public void ConfirmedAutoTapBoostTapsUntilItEnds() { Launch.Serve(AutoTap); }
 
 		private static void AutoTap(GameServer server, string folder)
 		{
@@ -205,7 +197,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void TapsAreRefusedDuringTheCooldownAndWhenNoneAreLeft() { WithServer(TapRules); }
+		public void TapsAreRefusedDuringTheCooldownAndWhenNoneAreLeft() { Launch.Serve(TapRules); }
 
 		private static void TapRules(GameServer server, string folder)
 		{
@@ -229,7 +221,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void PrizeRemovedWhileSelectedIsDroppedOnceLeft() { WithServer(RemovedPrize); }
+		public void PrizeRemovedWhileSelectedIsDroppedOnceLeft() { Launch.Serve(RemovedPrize); }
 
 		private static void RemovedPrize(GameServer server, string folder)
 		{

@@ -10,7 +10,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void AFailedCallIsCancelledEmptyOrRetriedOnceTheServerAnswers()
 		{
-			MenuTests.Serve(FailedCall);
+			Launch.Serve(FailedCall);
 		}
 
 		// The top bar's taps button opens the Tap Center, which asks the failing server for the player's statistics.

@@ -15,7 +15,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void TutorialsShowOnceInTheirOrderAndTheProgressIsKeptForTheNextLaunch()
 		{
-			MenuTests.Serve(FirstTutorials, LaterTutorials);
+			Launch.Serve(FirstTutorials, LaterTutorials);
 		}
 
 		private static void FirstTutorials(GameServer server, string folder)
@@ -47,7 +47,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void MusicAndSoundSettingsAreKeptForTheNextLaunch()
 		{
-			MenuTests.Serve(ToggleSound, SoundKept);
+			Launch.Serve(ToggleSound, SoundKept);
 		}
 
 		private static AudioSource Theme() { return SoundManager.Instance.GetComponent<AudioSource>(); }

@@ -14,15 +14,6 @@ namespace AlmeRia.Tests
 	// extra mini-game plays and sharing a prize.
 	public class SpinCenterTests
 	{
-		private static void Run(Action<GameServer, string> body, Action<GameServer.GameData> setUp = null)
-		{
-			var server = new GameServer();
-			if (setUp != null) setUp(server.Data);
-			server.Start(GameServer.FreePort());
-			try { Launch.Run(body, server, Launch.NewFolder()); }
-			finally { server.Stop(); }
-		}
-
 		private static void Setting(GameServer.GameData data, string name, int value)
 		{
 			data.Settings.First(s => s.name == name).value = value;
@@ -83,7 +74,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void AFastDragSpinsTheWheelOntoTheAnnouncedSliceAndASlowOneSpendsNothing()
 		{
-			Run(Wheel);
+			Launch.Serve(Wheel);
 		}
 
 		private static void Wheel(GameServer server, string folder)
@@ -110,7 +101,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void AutoSpinSpinsUntilTheSpinsAreGoneAndThenTheWheelWillNotSpin()
 		{
-			Run(AutoSpin);
+			Launch.Serve(AutoSpin);
 		}
 
 		private static void AutoSpin(GameServer server, string folder)
@@ -130,7 +121,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void ASpinTheServerDidNotPrepareIsRefusedAndTheSpinGivenBack()
 		{
-			Run(UnpreparedSpin);
+			Launch.Serve(UnpreparedSpin);
 		}
 
 		private static void UnpreparedSpin(GameServer server, string folder)
@@ -190,7 +181,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void BuyingSpinsIsRefusedByTheStoreAndAPaidPurchaseTheServerCannotVerifyAddsNone()
 		{
-			Run(BuySpins);
+			Launch.Serve(BuySpins);
 		}
 
 		private static void BuySpins(GameServer server, string folder)
@@ -214,7 +205,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void WatchingAVideoToTheEndRewardsASpin()
 		{
-			Run(Video);
+			Launch.Serve(Video);
 		}
 
 		private static void Video(GameServer server, string folder)
@@ -235,11 +226,11 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void AnExtraPuzzlePlayCostsTheServersPriceInCoinsAndOpensThePuzzle()
 		{
-			Run(ExtraPlay, data =>
+			Launch.Serve(data =>
 			{
 				data.Minigames.First(g => g.Id == 0).DailyPlays = 0;
 				Setting(data, "minigame_coin_cost", 300);
-			});
+			}, ExtraPlay);
 		}
 
 		private static void ExtraPlay(GameServer server, string folder)
@@ -260,7 +251,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void SharingAPrizePostsItAndTheServerRewardsSpins()
 		{
-			Run(Share);
+			Launch.Serve(Share);
 		}
 
 		// Opens the prizes to share from the Spin Center's SHARE option.
@@ -291,7 +282,7 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void AShareOfAPrizeThatEndedMeanwhileIsRefusedWithTheServersMessage()
 		{
-			Run(ShareEnded);
+			Launch.Serve(ShareEnded);
 		}
 
 		private static void ShareEnded(GameServer server, string folder)
@@ -312,13 +303,13 @@ namespace AlmeRia.Tests
 		[Fact]
 		public void DailyLimitsAndTooFewCoinsStopTheOptionsBeforeTheyReachTheServer()
 		{
-			Run(Limits, data =>
+			Launch.Serve(data =>
 			{
 				Setting(data, "daily_videos", 0);
 				Setting(data, "daily_prize_shares", 0);
 				Setting(data, "starting_coins", 100);
 				data.Minigames.First(g => g.Id == 0).DailyPlays = 0;
-			});
+			}, Limits);
 		}
 
 		private static void Limits(GameServer server, string folder)
