@@ -14,7 +14,6 @@ public class MessagesPage : ServerListPage
 	{
 		base.Awake();
 		Instance = this;
-		tag = "menu";
 	}
 
 	public override void Start()
@@ -44,7 +43,6 @@ public class MessagesPage : ServerListPage
 	public override void OnDestroy()
 	{
 		base.OnDestroy();
-		tag = "Untagged";
 		Instance = null;
 	}
 }

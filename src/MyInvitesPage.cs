@@ -15,7 +15,6 @@ public class MyInvitesPage : ServerListPage
 	{
 		base.Awake();
 		Instance = this;
-		tag = "menu";
 	}
 
 	public override void Start()
@@ -46,7 +45,6 @@ public class MyInvitesPage : ServerListPage
 	public override void OnDestroy()
 	{
 		base.OnDestroy();
-		tag = "Untagged";
 		Instance = null;
 	}
 }

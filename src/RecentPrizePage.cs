@@ -25,7 +25,6 @@ public class RecentPrizePage : ServerListPage
 	{
 		base.Awake();
 		Instance = this;
-		tag = "menu";
 	}
 
 	//a menu item: shows that list
@@ -89,7 +88,6 @@ public class RecentPrizePage : ServerListPage
 	public override void OnDestroy()
 	{
 		base.OnDestroy();
-		tag = "Untagged";
 		Instance = null;
 	}
 }

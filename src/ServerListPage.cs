@@ -9,6 +9,19 @@ public abstract class ServerListPage : ScrollerUpdatePage
 {
 	private bool _isLeft;
 
+	//a menu page: the back button closes it (ReturnToPlayPage)
+	public override void Awake()
+	{
+		base.Awake();
+		tag = "menu";
+	}
+
+	public override void OnDestroy()
+	{
+		base.OnDestroy();
+		tag = "Untagged";
+	}
+
 	protected abstract APIManager.URLs ListUrl { get; }
 
 	//how many items the page lists
