@@ -20,7 +20,6 @@ namespace UnityEngine
 		private static readonly List<KeyValuePair<Object, float>> _toDestroy = new List<KeyValuePair<Object, float>>();
 		private static readonly Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
 		private static readonly Stopwatch _clock = Stopwatch.StartNew();
-		private static Thread _mainThread;
 		private static int _wiringDepth;
 
 		internal static int FrameCount;
@@ -40,8 +39,6 @@ namespace UnityEngine
 
 		// Called by Application.LoadLevel with the level's name, after the scene's objects are destroyed.
 		public static Action<string> LevelLoader;
-
-		public static bool IsMainThread { get { return _mainThread == null || Thread.CurrentThread == _mainThread; } }
 
 		public static bool Quit { get { return QuitRequested; } }
 
@@ -81,7 +78,6 @@ namespace UnityEngine
 
 		public static void Frame()
 		{
-			_mainThread = Thread.CurrentThread;
 			var started = _clock.Elapsed.TotalSeconds;
 			FrameCount++;
 			CurrentDeltaTime = Math.Min(FrameSeconds, Time.maximumDeltaTime);
