@@ -34,6 +34,9 @@ namespace UnityEngine
 		// Urls given to Application.OpenURL, newest last (nothing is opened).
 		public static readonly List<string> OpenedUrls = new List<string>();
 
+		// Android activities started (AndroidJavaObject "startActivity"), newest last (nothing is started).
+		public static readonly List<AndroidJavaObject> StartedActivities = new List<AndroidJavaObject>();
+
 		// The prefabs the host builds (CreatePrefab) for paths with no file, by path: Resources.Load gives that asset.
 		public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
 
@@ -146,10 +149,25 @@ namespace UnityEngine
 			if (!b._awoken)
 			{
 				b._awoken = true;
-				if (IsPlaceholder(b._gameObject)) Wire(b);
+				WireFirst(b);
 				CallMessage(b, "Awake");
 			}
 			if (b._enabled && !b._destroyed) CallMessage(b, "OnEnable");
+		}
+
+		// A scene or prefab wakes with every field set: the fields of all the objects that wake together are wired
+		// before the first of their Awake runs.
+		private static void WireFirst(Behaviour b)
+		{
+			if (b._wired || !IsPlaceholder(b._gameObject)) return;
+			b._wired = true;
+			Wire(b);
+		}
+
+		private static void WireFirst(IEnumerable<GameObject> waking)
+		{
+			foreach (var b in waking.SelectMany(g => g._components.OfType<Behaviour>()).ToList())
+				if (!b._awoken && !b._destroyed) WireFirst(b);
 		}
 
 		// Runs a change of parent or active flag and then the Awake/OnEnable/OnDisable it causes below the object.
@@ -159,6 +177,7 @@ namespace UnityEngine
 			Subtree(go, subtree);
 			var before = subtree.Select(g => g.activeInHierarchy).ToList();
 			change();
+			WireFirst(subtree.Where((g, i) => !before[i] && g.activeInHierarchy));
 			for (var i = 0; i < subtree.Count; i++)
 			{
 				var now = subtree[i].activeInHierarchy;
@@ -475,9 +494,10 @@ namespace UnityEngine
 			if (rotation.HasValue) clone._transform.rotation = rotation.Value;
 			var all = new List<GameObject>();
 			Subtree(clone, all);
+			foreach (var g in all) Register(g);
+			WireFirst(all.Where(g => g.activeInHierarchy));
 			foreach (var g in all)
 			{
-				Register(g);
 				if (g.activeInHierarchy)
 					foreach (var b in g._components.OfType<Behaviour>().ToList()) Activate(b);
 			}
@@ -507,6 +527,7 @@ namespace UnityEngine
 				if (c is Transform || c._destroyed) continue;
 				var cc = (Component)Activator.CreateInstance(c.GetType(), true);
 				cc._gameObject = copy;
+				cc._forField = c._forField;
 				var b = c as Behaviour;
 				if (b != null) ((Behaviour)cc)._enabled = b._enabled;
 				copy._components.Add(cc);
@@ -623,9 +644,9 @@ namespace UnityEngine
 			}
 		}
 
-		// A game script's field finds that script in the same root hierarchy (the scene's singletons); an engine
-		// component (a Text, an Image...) is one of its own, on a new child named after the field, as are the scripts
-		// not found; a GameObject or Transform is a new child, a Sprite or Texture a blank one.
+		// A game script's field finds that script in the same root hierarchy (the scene's singletons), but not the part
+		// made for another field; an engine component (a Text, an Image...) is one of its own, on a new child named after
+		// the field, as are the scripts not found; a GameObject or Transform is a new child, a Sprite or Texture a blank one.
 		private static object Placeholder(Behaviour b, Type t, string name, bool shared)
 		{
 			if (t == typeof(GameObject)) return PlaceholderChild(b.gameObject, name);
@@ -634,8 +655,11 @@ namespace UnityEngine
 			if (t == typeof(Texture2D) || t == typeof(Texture)) return new Texture2D(1, 1);
 			if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
 			{
-				var found = shared && t.Assembly != typeof(EngineLoop).Assembly ? b.transform.root.gameObject.GetComponentsInChildren(t, true).FirstOrDefault() : null;
-				return found != null || _wiringDepth >= 4 ? found : PlaceholderChild(b.gameObject, name).AddComponent(t);
+				var found = shared && t.Assembly != typeof(EngineLoop).Assembly ? b.transform.root.gameObject.GetComponentsInChildren(t, true).FirstOrDefault(c => !c._forField) : null;
+				if (found != null || _wiringDepth >= 4) return found;
+				var part = PlaceholderChild(b.gameObject, name).AddComponent(t);
+				part._forField = true;
+				return part;
 			}
 			if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(t);
 			return null;

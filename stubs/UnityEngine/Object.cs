@@ -186,6 +186,8 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		internal GameObject _gameObject;
+		// made by the wiring for one field: that field's own part, which no other field finds
+		internal bool _forField;
 
 		public GameObject gameObject { get { return _gameObject; } }
 		public Transform transform { get { return _gameObject == null ? null : _gameObject._transform; } }
@@ -205,6 +207,7 @@ namespace UnityEngine
 	public class Behaviour : Component
 	{
 		internal bool _enabled = true;
+		internal bool _wired;
 		internal bool _awoken;
 		internal bool _started;
 

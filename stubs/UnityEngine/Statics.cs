@@ -1,6 +1,7 @@
 // Stand-in for Unity's static services: Time, Application, Debug, Input, Screen, SystemInfo, Handheld, Physics2D,
-// and the Android bridge (plain: nothing happens, defaults are returned).
+// and the Android bridge (no Java runs: below).
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -122,13 +123,36 @@ namespace UnityEngine
 		public static void IgnoreCollision(Collider2D a, Collider2D b) { }
 	}
 
+	// A Java object keeps the calls made on it; a call returning a Java object gives the object itself (as an Intent's
+	// setters do), a class's static gives a new object of that class, a static string is the field's name; an activity
+	// started is kept in EngineLoop.StartedActivities.
 	public class AndroidJavaObject
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
-		public T Call<T>(string method, params object[] args) { return default(T); }
-		public void Call(string method, params object[] args) { }
-		public T CallStatic<T>(string method, params object[] args) { return default(T); }
-		public T GetStatic<T>(string field) { return default(T); }
+		private readonly string _className;
+
+		public readonly List<KeyValuePair<string, object[]>> Calls = new List<KeyValuePair<string, object[]>>();
+
+		public AndroidJavaObject(string className, params object[] args) { _className = className; }
+
+		public T Call<T>(string method, params object[] args)
+		{
+			Call(method, args);
+			return this is T ? (T)(object)this : default(T);
+		}
+
+		public void Call(string method, params object[] args)
+		{
+			Calls.Add(new KeyValuePair<string, object[]>(method, args));
+			if (method == "startActivity") lock (EngineLoop.StartedActivities) EngineLoop.StartedActivities.Add((AndroidJavaObject)args[0]);
+		}
+
+		public T CallStatic<T>(string method, params object[] args) { return GetStatic<T>(method); }
+
+		public T GetStatic<T>(string field)
+		{
+			if (typeof(T) == typeof(string)) return (T)(object)field;
+			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(_className) : default(T);
+		}
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject
