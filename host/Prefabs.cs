@@ -52,6 +52,10 @@ namespace Host
 			foreach (var panel in raffle.GetComponent<RaffleDetailsinfoScrollerItem>().PrefabsToUse)
 				panel.GetComponent<PrizeDetailsPrefab>().BuyNowButton = Unset<Button>();
 			List(Prefab("Prefabs/Modals/RaffleDetails"), "Details", raffle, false);
+			// the Raffle Center's ticket bar, which counts the player's tickets there
+			Part<RaffleFillbarController>(Prefab("Prefabs/Modals/RaffleCenter", typeof(RaffleCenter)), "TicketBar").IsRaffleCenter = true;
+			// the invite code's page (opened from the menu, MainMenu.changeScene)
+			Prefab("Prefabs/ShareInviteCodeModal", typeof(ShareInviteCodeModal));
 			// the Spin Center: the wheel (found by its tag), its 16 slices each showing an icon and a number, and the cover
 			// over it while a spin's result is awaited, hidden until then; the strip of ways to earn spins, as wide as the
 			// screen with room for all six; the bonus spin's animation, played when it opens with the bonus due
@@ -92,14 +96,19 @@ namespace Host
 			var piece = Prefab("Prefabs/BoardPiece", typeof(BoardPiece));
 			piece.GetComponent<BoardPiece>().Rect = (RectTransform)piece.transform;
 
-			// the Brick Tapper: the game canvas with the death zone below the paddle, the token icons (double ball, fast
-			// ball, auto fire) each with its timer fill as child 1; the paddle (ball as child 0) and the bricks are prefabs
+			// the Brick Tapper: the game canvas as large as the screen, with the death zone below the paddle and the drag
+			// zone that moves the paddle, shown once the ball is launched; the token icons (double ball, fast ball, auto fire)
+			// each with its timer fill as child 1; the paddle (ball as child 0, the text it pops up, the ball a double ball
+			// adds), the bricks and the double-ball token a yellow brick drops are prefabs
 			var breakout = Prefab("Prefabs/MiniGames/BrickBreakerGame", typeof(BreakoutGame), typeof(GameManager2D));
 			breakout.tag = "Minigame";
 			var game = breakout.GetComponent<GameManager2D>();
 			game.BrickBreakerGame = breakout;
 			game.GameCanvas = breakout.transform.Find("GameCanvas").gameObject;
+			((RectTransform)game.GameCanvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
 			Part<DeathZone2D>(game.GameCanvas, "DeathZone").gameObject.AddComponent<BoxCollider2D>();
+			game.PaddleDragZone = Part<PaddleDragZone>(game.GameCanvas, "PaddleDragZone").gameObject;
+			game.PaddleDragZone.SetActive(false);
 			game.BoostIcons = Enumerable.Range(0, 3).Select(i => breakout.transform.Find("BoostIcon" + i).gameObject).ToArray();
 			foreach (var icon in game.BoostIcons)
 			{
@@ -109,12 +118,16 @@ namespace Host
 			game.Scroller = Leaderboard(breakout);
 			var paddle = game.Paddle = EngineLoop.CreatePrefab("Paddle", typeof(Paddle2D));
 			paddle.tag = "Paddle";
-			var ball = Part<Ball2D>(paddle, "Ball").gameObject;
-			ball.AddComponent<Rigidbody2D>();
-			ball.AddComponent<Collider2D>();
-			ball.tag = "Ball";
-			paddle.GetComponent<Paddle2D>().Bullet = EngineLoop.CreatePrefab("Bullet", typeof(Bullet));
-			paddle.GetComponent<Paddle2D>().Bullet.tag = "Bullet";
+			((RectTransform)paddle.transform).sizeDelta = new Vector2(200, 40);
+			Ball(Part<Ball2D>(paddle, "Ball").gameObject);
+			var paddleScript = paddle.GetComponent<Paddle2D>();
+			paddleScript.Ball = Ball(EngineLoop.CreatePrefab("Ball", typeof(Ball2D)));
+			paddleScript.ActionText = EngineLoop.CreatePrefab("ActionText");
+			Part<Text>(paddleScript.ActionText, "Text");
+			paddleScript.Bullet = EngineLoop.CreatePrefab("Bullet", typeof(Bullet));
+			paddleScript.Bullet.tag = "Bullet";
+			game.BoostBall = EngineLoop.CreatePrefab("BoostBall", typeof(Collider2D));
+			game.BoostBall.tag = "Double";
 			// three rows of ten: yellow (12 health, drops a token), blue (8), green (4); MaxBricks is the count
 			var bricks = game.BricksPrefab = EngineLoop.CreatePrefab("Bricks");
 			var sprites = new[] { "BrickYellow", "BrickBlue", "BrickGreen" }.Select(Blank).ToArray();
@@ -143,6 +156,14 @@ namespace Host
 			reels.RewardInformationGroup = Hidden(slots, "Reward");
 			reels.SlotImagePrefab = EngineLoop.CreatePrefab("SlotImage");
 			for (var i = 0; i < 5; i++) Part<SlotMachineReel>(reels.gameObject, "Reel" + i);
+		}
+
+		private static GameObject Ball(GameObject ball)
+		{
+			ball.AddComponent<Rigidbody2D>();
+			ball.AddComponent<Collider2D>();
+			ball.tag = "Ball";
+			return ball;
 		}
 
 		private static CanvasGroup Hidden(GameObject parent, string name)

@@ -66,9 +66,10 @@ namespace Host
 			Child(root, "Modals").tag = "Modals";
 			Child(root, "Lightning");
 			Child(root, "LightningTapBurst");
-			// the avatar button opens the menu prefab
-			Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(RaffleFillbarController))
-				.GetComponent<AvatarController>().Menu = (GameObject)Resources.Load("Prefabs/MainMenu");
+			// the avatar button opens the menu prefab; the raffle ticket bar waits for the first update's settings
+			var topBar = Child(root, "TopBar", typeof(TopBarController), typeof(AvatarController), typeof(RaffleFillbarController));
+			topBar.GetComponent<AvatarController>().Menu = (GameObject)Resources.Load("Prefabs/MainMenu");
+			topBar.GetComponent<RaffleFillbarController>().WaitToStart = true;
 			var prizePage = Child(root, "PrizePage", typeof(Scroller), typeof(PrizeControl), typeof(TapButtonController), typeof(FillBarController),
 				typeof(BoostButtonController), typeof(TapBarAnimationControllerScript), typeof(SponsorAnimationControllerScript),
 				typeof(TapOffAvatarController));
@@ -78,14 +79,17 @@ namespace Host
 			var tapMeter = prizePage.GetComponent<FillBarController>();
 			tapMeter.MilestoneMarker = new TapMeterMilestonMarker[9];
 			tapMeter.TapPositionGroup = Child(prizePage, "TapPositionGroup", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
-			tapMeter.TapPosition = Child(tapMeter.TapPositionGroup.gameObject, "TapPosition", typeof(Text)).GetComponent<Text>();
-			Child(root, "TapOffNotification", typeof(TapOffNotification));
+			tapMeter.TapPosition = Child(tapMeter.TapPositionGroup.gameObject, "TapPosition", typeof(Text), typeof(Counter)).GetComponent<Text>();
+			tapMeter.TapPosition.GetComponent<Counter>().Text = tapMeter.TapPosition;
+			// the tap-off count-down on the prize page, which the tap-off notification shows and hides too
+			var countDown = prizePage.GetComponent<TapButtonController>().TapOffCountDown = Child(prizePage, "TapOffCountDown", typeof(CountDown)).GetComponent<CountDown>();
+			Child(root, "TapOffNotification", typeof(TapOffNotification)).GetComponent<TapOffNotification>().CountDown = countDown.gameObject;
 			root.AddComponent<Main>();
 			root.SetActive(true);
 			return root;
 		}
 
-		// The main menu prefab the avatar button opens: its MainMenu closes the whole menu (Menu is the prefab's root).
+		// A scene object under the parent, holding the scripts.
 		private static GameObject Child(GameObject parent, string name, params Type[] scripts)
 		{
 			var child = EngineLoop.CreatePlaceholder(name);

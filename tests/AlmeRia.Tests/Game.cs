@@ -32,6 +32,15 @@ namespace AlmeRia.Tests
 			Until(() => synced && Player.Instance.IsLoggedIn(), "the guest is signed in and synced");
 		}
 
+		// A finger put down and lifted in one place on a button that also scrolls its list (DragClickHelper).
+		public static void Touch(Assets.Code.Utilities.DragClickHelper button)
+		{
+			var finger = new UnityEngine.EventSystems.PointerEventData { position = new Vector2(500, 500) };
+			Input.mousePosition = finger.position;
+			button.OnBeginDrag(finger);
+			button.OnEndDrag(finger);
+		}
+
 		public static void Until(Func<bool> done, string what, float seconds = 60f)
 		{
 			Assert.True(EngineLoop.RunUntil(done, seconds), "timed out waiting until " + what);

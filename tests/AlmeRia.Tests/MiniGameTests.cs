@@ -172,6 +172,19 @@ namespace AlmeRia.Tests
 			Game.StartAsGuest(folder, server.Port);
 			int spins = Player.Instance.Spins, coins = Player.Instance.Coins;
 			var game = StartBrickTapper(true);
+			// a finger on the drag zone takes the paddle its way, as far as the canvas's edge (the stand-in's camera puts
+			// the canvas's middle at screen x 0)
+			Input.mousePosition = Vector3.zero;
+			Game.Frames(30);
+			var paddle = game.ClonePaddle.transform;
+			var zone = game.PaddleDragZone.GetComponent<PaddleDragZone>();
+			zone.OnBeginDrag(null);
+			Input.mousePosition = new Vector3(100, 0);
+			zone.OnDrag(null);
+			Assert.InRange(paddle.localPosition.x, 50f, 100f);
+			Input.mousePosition = new Vector3(5000, 0);
+			zone.OnDrag(null);
+			Assert.InRange(paddle.localPosition.x, 100f, Screen.width / 2f);
 			var ball = game.BallsInPlay[0];
 			Assert.True(ball.GetComponent<Rigidbody2D>().velocity.y > 0);
 			Assert.Equal(game.GameCanvas.transform, ball.transform.parent);
@@ -225,7 +238,13 @@ namespace AlmeRia.Tests
 			Hit(green, Ball(game));
 			Game.Frames(1);
 			Assert.True(yellow == null && green == null && blue != null);
-			Assert.Single(game.GameCanvas.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("BoostBall"));
+			// the yellow brick's token, caught by the paddle, adds two balls
+			var token = game.GameCanvas.GetComponentsInChildren<Transform>().Single(t => t.name.StartsWith("BoostBall")).gameObject;
+			game.ClonePaddle.SendMessage("OnTriggerEnter2D", token.GetComponent<Collider2D>());
+			Assert.Equal(3, game.BallsInPlay.Count);
+			Assert.Equal(1f, game.BoostIcons[0].GetComponent<CanvasGroup>().alpha);
+			Game.Frames(1);
+			Assert.True(token == null);
 			Assert.Null(game.LeaderBoardResults);
 		}
 
@@ -272,6 +291,8 @@ namespace AlmeRia.Tests
 			GameObject.FindWithTag("menu").GetComponent<MainMenu>().changeScene("SlotMachine");
 			var machine = GameObject.FindWithTag("Modals").GetComponentInChildren<SlotMachine>();
 			Game.Frames(2);
+			Assert.Equal("250", machine.GetComponentInChildren<Assets.Code.Counter>().Text.text);
+			lock (server.Sync) Assert.Equal(server.Data.Settings.First(s => s.name == "coins_linepays").value.ToString().Split(','), machine.coinPayouts.Select(t => t.text));
 			int jackpot;
 			lock (server.Sync) jackpot = server.Data.SlotMachine.JackpotAmount;
 

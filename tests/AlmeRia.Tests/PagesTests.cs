@@ -45,20 +45,28 @@ namespace AlmeRia.Tests
 		private static void Change(GameServer server, Action<GameServer.Account> change) { lock (server.Sync) change(Game.Account(server)); }
 
 		[Fact]
-		public void RaffleCenterShowsTicketsAndWinnerAndBuyNowSendsBuyNow() { Launch.Serve(Raffle); }
+		public void RaffleCenterShowsTicketsAndWinnerAndBuyNowSendsBuyNow()
+		{
+			Launch.Serve(data => data.Settings.First(s => s.name == "taps_for_raffle_ticket").value = System.Text.Json.Nodes.JsonValue.Create(1), Raffle);
+		}
 
 		private static void Raffle(GameServer server, string folder)
 		{
 			Game.StartAsGuest(folder, server.Port);
+			Assert.Equal(0.91f, GameObject.Find("TopBar").GetComponent<RaffleFillbarController>().PercentAmount);
 			Change(server, a => a.RaffleTickets = 3);
 			TopBarController.Instance.GoToRaffleCenter();
 			var raffle = server.Data.Raffle;
 			Game.Until(() => RaffleCenter.Instance != null && RaffleCenter.Instance.ID == raffle.Id, "the raffle is shown");
 			Assert.StartsWith("YOU HAVE 3 TICKETS", RaffleCenter.Instance.CurrentlyInText.text);
 			Assert.EndsWith(raffle.LastWinnerName, RaffleCenter.Instance.PrevWinnerText.text);
+			// a tap (an auto-tap boost taps under the Raffle Center) earns a ticket, which its ticket bar counts
+			ModalManager.Instance.RemoveModal(ModalTypes.Tutorials);
+			TapButtonController.Instance.PlayerTapped();
+			Game.Until(() => RaffleCenter.Instance.CurrentlyInText.text.StartsWith("YOU HAVE 4 TICKETS"), "the ticket bar counts the new ticket");
 
 			RaffleCenter.Instance.SpawnRaffleDetails();
-			Row<RaffleDetailsinfoScrollerItem>(i => i.HeaderText.text == raffle.Name.ToUpper()).BuyNowButtonClicked();
+			Game.Touch(Row<RaffleDetailsinfoScrollerItem>(i => i.HeaderText.text == raffle.Name.ToUpper()).GetComponentInChildren<PrizeDetailsPrefab>().BuyNowDrag);
 			Game.Until(() => raffle.BuyNowClicks == 1 && EngineLoop.OpenedUrls.Contains(raffle.BuynowUrl), "Buy Now is sent and its page opened");
 			ModalManager.Instance.RemoveAllModals();
 			Game.Frames(2);
@@ -123,6 +131,22 @@ namespace AlmeRia.Tests
 			var account = Account(server);
 			Assert.Equal(new[] { spins + 5, 1, 0 }, new[] { account.Spins, account.RaffleTickets, Player.Instance.InviteRewardsCount });
 			Assert.Equal(0, account.Invites.Single(i => i.DisplayName == "BuddyBob").PendingSpins);
+		}
+
+		[Fact]
+		public void TheInviteCodePageShowsTheCodeAndSharesIt() { Launch.Serve(ShareCode); }
+
+		private static void ShareCode(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Menu().changeScene("ShareInviteCodeModal");
+			var page = Rows<ShareInviteCodeModal>().Single();
+			Game.Until(() => EngineLoop.StartedActivities.Count > 0, "the code is shared");
+			var code = Player.Instance.MyInviteCode;
+			Assert.False(string.IsNullOrEmpty(code));
+			Assert.Equal(code, page.InviteCode.text);
+			var text = EngineLoop.StartedActivities.Single().Calls.Single(c => c.Key == "putExtra" && (string)c.Value[0] == "EXTRA_TEXT").Value[1];
+			Assert.Contains("invite code " + code, (string)text);
 		}
 
 		[Fact]

@@ -99,6 +99,8 @@ namespace AlmeRia.Tests
 			Assert.Equal(Game.Account(server).Taps, Player.Instance.Taps);
 			Assert.Equal(prize.TapsRequired - 1, prize.LastTapPosition);
 			Game.Until(() => meter.BarFillImage.fillAmount > 0.9f, "the tap meter fills up to the tap");
+			var said = "You were TAP " + UtilityFunctions.AddCommas(prize.TapsRequired - 1) + " out of " + UtilityFunctions.AddCommas(prize.TapsRequired);
+			Game.Until(() => meter.TapPosition.text == said, "the tap meter says which tap it was");
 			Game.Until(() => prize.GetTapTime() == 0, "the tap button cools down");
 			Tap();
 			Assert.Equal(PrizeStatus.Ended, prize.Status);
@@ -140,7 +142,12 @@ namespace AlmeRia.Tests
 			for (var i = 0; i < 3; i++) OtherPlayerJoins(server);
 			Game.Until(() => offer.Status == PrizeStatus.Running, "the ping finds the tap-off running", 30);
 			Assert.Equal(game.TapoffPlayers.Select(p => p.DisplayName), names.Select(n => n.text));
-			Assert.True(Main.Instance.transform.Find("TapOffNotification").GetComponent<TapOffNotification>().CountDown.activeSelf);
+			var countDown = TapButtonController.Instance.TapOffCountDown.gameObject;
+			Assert.True(countDown.activeSelf);
+			Swipe(true);
+			Assert.False(countDown.activeSelf);
+			Swipe(false);
+			Assert.True(countDown.activeSelf);
 		}
 
 		[Fact]
@@ -151,15 +158,19 @@ namespace AlmeRia.Tests
 			Game.StartAsGuest(folder, server.Port);
 			var prize = PrizeManager.Instance.GetCurrentPrize();
 			Tap();
-			Main.Instance.PrizeScroller.GetComponent<PrizeControl>().PrizeAreaTapped();
+			var control = Main.Instance.PrizeScroller.GetComponent<PrizeControl>();
+			Game.Touch(control.MilestoneDragHelper);
+			Assert.Equal(ModalTypes.MilestoneCenter, ModalManager.Instance.GetTopModalType());
+			ModalManager.Instance.RemoveAllModals();
+			Game.Touch(control.PrizeDragHelper);
 			var details = ModalManager.Instance.GetReferenceToModal(ModalTypes.PrizeDescription);
 			Assert.Equal(prize.Title, details.GetComponent<PrizeDescrptionModal>().prizeTitle.text);
 			Game.Until(() => details.GetComponentsInChildren<RecentTapperScrollerItem>().Any(t => t.DisplayName.text == Player.Instance.DisplayName), "the player is listed as a recent tapper");
 
 			var panels = details.GetComponentsInChildren<PrizeDetailsInfoScrollerItem>();
 			var coins = Player.Instance.Coins;
-			panels.First(p => p.Pos == 0).GetComponentInChildren<PrizeDetailsPrefab>().ButtonClickOne();
-			panels.First(p => p.Pos == 1).GetComponentInChildren<PrizeDetailsPrefab>().MakePhone();
+			Game.Touch(panels.First(p => p.Pos == 0).GetComponentInChildren<PrizeDetailsPrefab>().BuyNowDrag);
+			Game.Touch(panels.First(p => p.Pos == 1).GetComponentInChildren<PrizeDetailsPrefab>().PhoneDrag);
 			Game.Until(() => EngineLoop.OpenedUrls.Contains(prize.BuyNowUrl), "Buy Now opens the prize's page");
 			Assert.Contains("tel://" + prize.TelephoneNumber, EngineLoop.OpenedUrls);
 			Assert.True(coins < Player.Instance.Coins);
