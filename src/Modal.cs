@@ -15,8 +15,8 @@ public class Modal : MonoBehaviour
     public GameObject ObjToSendBack { get; set; }
     public Transform OldParentForObj { get; set; }
 
-    //Puts the text into the Text of the child named textField; with no name, into "Subtitle", else the first Text.
-    public void SetText(string text, string textField = null)
+    //Puts the text into the Text of the child named textField, "Title" when not given; with null, into "Subtitle", else the first Text.
+    public void SetText(string text, string textField = "Title")
     {
         var child = transform.Find(textField ?? "Subtitle");
         var field = child != null ? child.GetComponent<Text>() : textField == null ? GetComponentInChildren<Text>() : null;

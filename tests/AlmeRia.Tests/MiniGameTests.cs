@@ -191,6 +191,10 @@ namespace AlmeRia.Tests
 			Game.Frames(2);
 
 			game = StartBrickTapper(false);
+			game.ClosePressed();
+			var quit = ModalManager.Instance.GetReferenceToModal(ModalTypes.YesNoModal);
+			Assert.Equal(new[] { "ARE YOU SURE?", "Do you want to quit the game?" }, new[] { "Title", "Subtitle" }.Select(f => quit.transform.Find(f).GetComponent<UnityEngine.UI.Text>().text));
+			quit.NegativeButtonPressed();
 			game.GameCanvas.GetComponentInChildren<DeathZone2D>().SendMessage("OnTriggerEnter2D", game.BallsInPlay[0].GetComponent<Collider2D>());
 			Game.Until(() => game.LeaderBoardResults != null, "the leaderboard arrives");
 			Assert.Equal("+20", game.AwardAmount.text);
