@@ -259,25 +259,26 @@ public sealed class DataStorage
 
     public void SaveAppState(string data)
     {        
+        var isReset = data.Split(':')[0] == "0"; // the state 0 (AppStates.StateNormal) is the reset
         string tempUserData;
         if ((tempUserData = Instance.LoadData("AppState.txt")) != null)
         {
             var tempUserDataArray = tempUserData.Split(':');
 
-            if(data.Contains(tempUserDataArray[0]) && !data.Contains('0')) // Data already exists and not reset method
+            if(data.Contains(tempUserDataArray[0]) && !isReset) // Data already exists and not reset method
             {
                 return;
             }
-            else if(!data.Contains(tempUserDataArray[0]) && !data.Contains('0'))
+            else if(!data.Contains(tempUserDataArray[0]) && !isReset)
             {
                 SaveData(data, "/AppState.txt", FilePath.Basic, false);
             }
-            else if(data.Contains('0')) // Reset
+            else if(isReset) // Reset
             {
                 DeleteDataFile("AppState.txt");
             }
         }
-        else if(!data.Contains('0')) // Data not found and not reset
+        else if(!isReset) // Data not found and not reset
         {
             SaveData(data, "/AppState.txt", FilePath.Basic, false);
         }

@@ -73,6 +73,8 @@ namespace AlmeRia.Tests
 		private static void Reset(GameServer server, string folder)
 		{
 			Game.StartAsGuest(folder, server.Port);
+			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateRedirectPrize" }, { "Value", "105" } });
+			Assert.True(AppStateSaved(folder)); // a 0 in the value is no reset
 			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateRaffleCenter" } });
 			Assert.True(AppStateSaved(folder));
 			GCM.DeliverMessage(new Dictionary<string, object> { { "AppState", "StateNormal" } });
