@@ -394,14 +394,13 @@ public class Main : MonoBehaviour {
 
 	public void StartAdPriorityCall ()
 	{
-		var adPriorityTask = new BackgroundUpdateTask
+		var adPriorityTask = new BackgroundUpdateTask(true)
 		{
 			EndTime = DateTime.UtcNow.AddDays (1),
 			NeedsToRunOnMainThread = true,
 			IsRepeating = true,
 			ID = "UpdateAdPriorityTask",
 			MinutesToUpdate = 60,
-			IsAdNetworkUpdate = true,
 			StartTime = DateTime.UtcNow.AddMinutes(60)
 		};
 

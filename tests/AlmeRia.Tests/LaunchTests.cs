@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Assets;
+using Assets.Code;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -43,12 +46,15 @@ namespace AlmeRia.Tests
 				server.Data.Prizes.Add(added);
 				server.Data.Prizes.RemoveAll(p => p.Id == gone);
 			}
+			var adTask = ((List<Task>)typeof(MainBackgroundThread).GetField("Tasks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainBackgroundThread.Instance)).Single(t => t.ID == "UpdateAdPriorityTask");
+			var adRefresh = adTask.StartTime;
 			var synced = false;
 			DataManager.Instance.UpdateFinished += () => synced = true;
 			Main.Instance.BackgroundUpdateTask.StartTime = DateTime.UtcNow; // the minute to the next sync has passed
 			Game.Until(() => synced, "the next sync");
 			Assert.True(PrizeManager.Instance.Prizes.ContainsKey(900));
 			Assert.False(PrizeManager.Instance.Prizes.ContainsKey(gone));
+			Assert.Equal(adRefresh, adTask.StartTime); // the hourly ad refresh is not put off by the sync
 		}
 
 		[Fact]

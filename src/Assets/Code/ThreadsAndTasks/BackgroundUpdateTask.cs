@@ -8,8 +8,9 @@ namespace Assets.Code.ThreadsAndTasks
         public bool IsAdNetworkUpdate;
         public int MinutesToUpdate = 1;
 
-        public BackgroundUpdateTask()
+        public BackgroundUpdateTask(bool isAdNetworkUpdate = false)
         {
+            IsAdNetworkUpdate = isAdNetworkUpdate;
             if (!IsAdNetworkUpdate)
             {
                 DataManager.Instance.UpdateFinished += UpdateFinished;          
