@@ -167,6 +167,9 @@ public sealed class DataManager {
         }
 
         Player.Instance.ParseTokens(data, false);
+        if(didSucceed) {
+            ContinueUpdate();
+        }
     }
 
     //returns the json that contains the prize info

@@ -48,10 +48,13 @@ namespace AlmeRia.Tests
 			}
 			var adTask = ((List<Task>)typeof(MainBackgroundThread).GetField("Tasks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainBackgroundThread.Instance)).Single(t => t.ID == "UpdateAdPriorityTask");
 			var adRefresh = adTask.StartTime;
+			var token = Player.Instance.AuthToken;
 			var synced = false;
 			DataManager.Instance.UpdateFinished += () => synced = true;
+			typeof(DataManager).GetField("_lastRefresh", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(DataManager.Instance, DateTime.UtcNow.AddHours(-20)); // the day's token refresh is due
 			Main.Instance.BackgroundUpdateTask.StartTime = DateTime.UtcNow; // the minute to the next sync has passed
 			Game.Until(() => synced, "the next sync");
+			Assert.NotEqual(token, Player.Instance.AuthToken);
 			Assert.True(PrizeManager.Instance.Prizes.ContainsKey(900));
 			Assert.False(PrizeManager.Instance.Prizes.ContainsKey(gone));
 			Assert.Equal(adRefresh, adTask.StartTime); // the hourly ad refresh is not put off by the sync
