@@ -191,10 +191,19 @@ public sealed class ModalManager
             avatar.GetComponent<Image>().sprite = sprite;
     }
 
-    //The milestone reached is the one of this tap; the prize names it.
+    //The milestone reached is the one of this tap; the prize names it. Shows what the milestone gave, as the message modals do.
     public void SpawnMilestoneWonModal(JSONNode milestoneWinner, int prizeId)
     {
-        InstanceModal(ModalTypes.MilestoneWon, "You reached a MILESTONE on " + PrizeManager.Instance.GetPrize(prizeId).Title + "!", "Subtitle");
+        var modal = InstanceModal(ModalTypes.MilestoneWon, "You reached a MILESTONE on " + PrizeManager.Instance.GetPrize(prizeId).Title + "!", "Subtitle");
+        modal.SetText("+" + milestoneWinner["CoinsAwarded"].AsInt, "Coins");
+        modal.SetText("+" + milestoneWinner["SpinsAwarded"].AsInt, "Spins");
+        modal.SetText("+" + milestoneWinner["TapsAwarded"].AsInt, "Taps");
+        modal.SetText("+" + milestoneWinner["TicketsAwarded"].AsInt, "Tickets");
+        if (milestoneWinner["AvatarAwarded"] != null)
+            ImageManager.Instance.GetAvatar(milestoneWinner["AvatarAwarded"].AsInt, (sprite, id, texture) => SetAvatar(modal, sprite));
+        var boost = BoostManager.Instance.getBoost(milestoneWinner["BoostAwarded"].AsInt);
+        if (boost != null)
+            modal.SetText(boost.DisplayName, "Boost");
     }
 
     public void SpawnNotEnoughCoinsModal(string title, string text, int cost)

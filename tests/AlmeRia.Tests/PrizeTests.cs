@@ -63,9 +63,9 @@ namespace AlmeRia.Tests
 			lock (server.Sync) return ServerPrize(server, prizeId).TapLog.Count(t => t.UserId == user);
 		}
 
-		private static string Subtitle(ModalTypes type)
+		private static string Text(ModalTypes type, string field = "Subtitle")
 		{
-			return ModalManager.Instance.GetReferenceToModal(type).transform.Find("Subtitle").GetComponent<Text>().text;
+			return ModalManager.Instance.GetReferenceToModal(type).transform.Find(field).GetComponent<Text>().text;
 		}
 
 		[Fact]
@@ -93,9 +93,14 @@ namespace AlmeRia.Tests
 		{
 			Game.StartAsGuest(folder, server.Port);
 			var prize = PrizeManager.Instance.GetCurrentPrize();
-			lock (server.Sync) ServerPrize(server, prize.Id).TapCount = prize.TapsRequired - 2;
+			lock (server.Sync)
+			{
+				ServerPrize(server, prize.Id).TapCount = prize.TapsRequired - 2;
+				ServerPrize(server, prize.Id).Milestones.Add(new GameServer.Milestone { MilestoneTapNumber = prize.TapsRequired - 1, CoinsAwarded = 40, SpinsAwarded = 1, BoostAwarded = 1 });
+			}
 			var meter = TapButtonController.Instance.fillbarController;
 			Tap();
+			Assert.Equal(new[] { "+40", "+1", "+0", "+0", "FAST TAP" }, new[] { "Coins", "Spins", "Taps", "Tickets", "Boost" }.Select(f => Text(ModalTypes.MilestoneWon, f)));
 			Assert.Equal(Game.Account(server).Taps, Player.Instance.Taps);
 			Assert.Equal(prize.TapsRequired - 1, prize.LastTapPosition);
 			Game.Until(() => meter.BarFillImage.fillAmount > 0.9f, "the tap meter fills up to the tap");
@@ -233,7 +238,7 @@ namespace AlmeRia.Tests
 			Assert.Same(prize, PrizeManager.Instance.GetCurrentPrize());
 			Tap(false);
 			Game.Until(() => ModalManager.Instance.ModalExistsOnScreen(ModalTypes.ErrorOneLine), "the refusal is shown");
-			Assert.Equal("This prize has been removed!", Subtitle(ModalTypes.ErrorOneLine));
+			Assert.Equal("This prize has been removed!", Text(ModalTypes.ErrorOneLine));
 			ModalManager.Instance.GetReferenceToModal(ModalTypes.ErrorOneLine).CloseButtonPressed();
 
 			Swipe(true);
