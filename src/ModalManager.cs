@@ -157,8 +157,12 @@ public sealed class ModalManager
             modal.PositiveCallback = data => Application.OpenURL(DownloadUrl);
     }
 
+    //Opening a prize's details is a detail view of it (Prize.TimesPrizeDetailsViewed).
     public void SpawnPrizeDetails(int prizeId, Sprite logo, Area area)
     {
+        var prize = PrizeManager.Instance.GetPrize(prizeId);
+        if (prize != null)
+            prize.TimesPrizeDetailsViewed++;
         InstanceModal(ModalTypes.PrizeDescription).GetComponent<PrizeDescrptionModal>().SetPrizeId(prizeId, area, logo);
     }
 

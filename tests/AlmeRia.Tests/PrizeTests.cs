@@ -159,6 +159,7 @@ namespace AlmeRia.Tests
 			Main.Instance.PrizeScroller.GetComponent<PrizeControl>().PrizeAreaTapped();
 			var details = ModalManager.Instance.GetReferenceToModal(ModalTypes.PrizeDescription);
 			Assert.Equal(prize.Title, details.GetComponent<PrizeDescrptionModal>().prizeTitle.text);
+			Assert.Equal(1, prize.TimesPrizeDetailsViewed);
 			Game.Until(() => details.GetComponentsInChildren<RecentTapperScrollerItem>().Any(t => t.DisplayName.text == Player.Instance.DisplayName), "the player is listed as a recent tapper");
 
 			var panels = details.GetComponentsInChildren<PrizeDetailsInfoScrollerItem>();
