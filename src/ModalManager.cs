@@ -47,7 +47,8 @@ public sealed class ModalManager
     }
 
     //Tutorials pass the path of their page prefab as text; other modals pass their message. zPos places the modal in depth.
-    public Modal instanceModal(ModalTypes type, string text, object unusedA, object unusedB, float zPos)
+    //Callers pass no callbacks (null) and set the modal's own when they need one.
+    public Modal instanceModal(ModalTypes type, string text, object positiveCallback, object negativeCallback, float zPos)
     {
         var modal = type == ModalTypes.Tutorials ? OpenModal(type, text) : InstanceModal(type, text, "Subtitle");
         var position = modal.transform.position;

@@ -133,8 +133,9 @@ public class Prize
 		return Id + "_" + Version + ".txt";
 	}
 
-	//details of the prize (Startup / PlayGameData, or its saved file)
-	public void SetBasicPrizeData(JSONNode data, bool isSavedToFile, bool unused1, bool unused2)
+	//details of the prize (Startup / PlayGameData, or its saved file). Callers pass notify false (the status is set without
+	//SetStatus's notice) and isRunning true for a prize in play, false for a recent one; neither changes what is read.
+	public void SetBasicPrizeData(JSONNode data, bool isSavedToFile, bool notify, bool isRunning)
 	{
 		int version = UtilityFunctions.GetDataInt(data, "Version", Version);
 		if (!isSavedToFile && version != Version)

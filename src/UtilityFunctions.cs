@@ -25,8 +25,8 @@ public static class UtilityFunctions
         return value == null ? defaultValue : value.AsBool;
     }
 
-    //unused: every caller passes false.
-    public static string GetDataString(this JSONNode node, string key, bool unused = false, string defaultValue = null)
+    //logIfMissing: every caller passes false; a missing key gives the default.
+    public static string GetDataString(this JSONNode node, string key, bool logIfMissing = false, string defaultValue = null)
     {
         var value = node == null ? null : node[key];
         return value == null ? defaultValue : (string)value;
