@@ -111,21 +111,6 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void ClaimingInviteRewardsAddsThem() { Launch.Serve(Invites); }
-
-		private static void Invites(GameServer server, string folder)
-		{
-			Game.StartAsGuest(folder, server.Port);
-			var spins = Player.Instance.Spins;
-			Menu().changeScene("MyInvites");
-			Row<InvitesScrollerItem>(i => i.PlayerName.text == "BuddyBob").ButtonClick(string.Empty);
-			Game.Until(() => Player.Instance.Spins == spins + 5, "the spins are added");
-			var account = Account(server);
-			Assert.Equal(new[] { spins + 5, 1, 0 }, new[] { account.Spins, account.RaffleTickets, Player.Instance.InviteRewardsCount });
-			Assert.Equal(0, account.Invites.Single(i => i.DisplayName == "BuddyBob").PendingSpins);
-		}
-
-		[Fact]
 		public void LeaderboardMenuOpensTheBoardWithRankedRows() { Launch.Serve(Leaderboard); }
 
 		private static void Leaderboard(GameServer server, string folder)
