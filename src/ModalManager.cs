@@ -47,7 +47,8 @@ public sealed class ModalManager
     }
 
     //Tutorials pass the path of their page prefab as text; other modals pass their message. zPos places the modal in depth.
-    public Modal instanceModal(ModalTypes type, string text, object unusedA, object unusedB, float zPos)
+    //Callers pass no callbacks (null) and set the modal's own when they need one.
+    public Modal instanceModal(ModalTypes type, string text, object positiveCallback, object negativeCallback, float zPos)
     {
         var modal = type == ModalTypes.Tutorials ? OpenModal(type, text) : InstanceModal(type, text, "Subtitle");
         var position = modal.transform.position;
@@ -157,8 +158,12 @@ public sealed class ModalManager
             modal.PositiveCallback = data => Application.OpenURL(DownloadUrl);
     }
 
+    //Opening a prize's details is a detail view of it (Prize.TimesPrizeDetailsViewed).
     public void SpawnPrizeDetails(int prizeId, Sprite logo, Area area)
     {
+        var prize = PrizeManager.Instance.GetPrize(prizeId);
+        if (prize != null)
+            prize.TimesPrizeDetailsViewed++;
         InstanceModal(ModalTypes.PrizeDescription).GetComponent<PrizeDescrptionModal>().SetPrizeId(prizeId, area, logo);
     }
 
@@ -191,10 +196,19 @@ public sealed class ModalManager
             avatar.GetComponent<Image>().sprite = sprite;
     }
 
-    //The milestone reached is the one of this tap; the prize names it.
+    //The milestone reached is the one of this tap; the prize names it. Shows what the milestone gave, as the message modals do.
     public void SpawnMilestoneWonModal(JSONNode milestoneWinner, int prizeId)
     {
-        InstanceModal(ModalTypes.MilestoneWon, "You reached a MILESTONE on " + PrizeManager.Instance.GetPrize(prizeId).Title + "!", "Subtitle");
+        var modal = InstanceModal(ModalTypes.MilestoneWon, "You reached a MILESTONE on " + PrizeManager.Instance.GetPrize(prizeId).Title + "!", "Subtitle");
+        modal.SetText("+" + milestoneWinner["CoinsAwarded"].AsInt, "Coins");
+        modal.SetText("+" + milestoneWinner["SpinsAwarded"].AsInt, "Spins");
+        modal.SetText("+" + milestoneWinner["TapsAwarded"].AsInt, "Taps");
+        modal.SetText("+" + milestoneWinner["TicketsAwarded"].AsInt, "Tickets");
+        if (milestoneWinner["AvatarAwarded"] != null)
+            ImageManager.Instance.GetAvatar(milestoneWinner["AvatarAwarded"].AsInt, (sprite, id, texture) => SetAvatar(modal, sprite));
+        var boost = BoostManager.Instance.getBoost(milestoneWinner["BoostAwarded"].AsInt);
+        if (boost != null)
+            modal.SetText(boost.DisplayName, "Boost");
     }
 
     public void SpawnNotEnoughCoinsModal(string title, string text, int cost)
