@@ -29,6 +29,7 @@ public partial class GameServer
 		public List<MessageData> Messages = new List<MessageData>();
 		public List<InviteData> Invites = new List<InviteData>();
 		public List<PrivateGameData> PrivateGames = new List<PrivateGameData>();
+		public StopMessageData StopMessage; // sent with GetGameData while set: the app must be updated
 
 		// what play adds
 		public Dictionary<string, Account> Accounts = new Dictionary<string, Account>(); // by access token
@@ -273,6 +274,13 @@ public partial class GameServer
 		public int SpinAmount;
 		public int TicketAmount;
 		[ServerOnly] public bool Read;
+	}
+
+	public class StopMessageData
+	{
+		public string Title;
+		public string Body;
+		public bool DirectToAppStore;
 	}
 
 	public class InviteData

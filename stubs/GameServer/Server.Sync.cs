@@ -78,11 +78,12 @@ public partial class GameServer
 		return Tokens(account, true);
 	}
 
-	/// <summary>Every prize the player sees, as {Id, V}.</summary>
+	/// <summary>Every prize the player sees, as {Id, V}; the stop message while there is one.</summary>
 	object GetGameData(Account account, JsonElement[] args)
 	{
 		return new
 		{
+			Data.StopMessage,
 			Prizes = Data.Prizes.Where(p => Visible(p, account)).Select(p => new { p.Id, V = p.Version }),
 			NextRaffleInMs = RaffleMs(),
 			Data.SlotMachine.JackpotAmount,

@@ -52,6 +52,24 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void TheServersStopMessageIsShownAndLeadsToTheDownload()
+		{
+			Launch.Serve(Stop);
+		}
+
+		private static void Stop(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			lock (server.Sync) server.Data.StopMessage = new GameServer.StopMessageData { Title = "NEW VERSION", Body = "Please update AlmeRia.", DirectToAppStore = true };
+			Main.Instance.BackgroundUpdateTask.StartTime = DateTime.UtcNow;
+			Game.Until(() => ModalManager.Instance.GetTopModalType() == ModalTypes.VersionInvalid, "the stop message is shown");
+			var stop = ModalManager.Instance.GetReferenceToModal(ModalTypes.VersionInvalid);
+			Assert.Equal(new[] { "NEW VERSION", "Please update AlmeRia." }, new[] { "Title", "Subtitle" }.Select(f => stop.transform.Find(f).GetComponent<UnityEngine.UI.Text>().text));
+			stop.PositiveButtonPressed();
+			Assert.EndsWith("/download.html", EngineLoop.OpenedUrls.Last());
+		}
+
+		[Fact]
 		public void NextLaunchSignsInWithTheSavedTokenAndRestoresTheSelectedPrize()
 		{
 			var server = new GameServer();
