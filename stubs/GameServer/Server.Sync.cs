@@ -50,7 +50,7 @@ public partial class GameServer
 		return Tokens(account, false);
 	}
 
-	/// <summary>A new guest account with the starting balances.</summary>
+	/// <summary>A new guest account with the starting balances and the messages, credited with what they give.</summary>
 	[Open]
 	object AutoRegister(Account ignored, JsonElement[] args)
 	{
@@ -62,8 +62,9 @@ public partial class GameServer
 			TokenIssued = DateTime.UtcNow,
 			Created = DateTime.UtcNow,
 			Taps = Setting("starting_taps"),
-			Coins = Setting("starting_coins"),
-			Spins = Setting("starting_spins"),
+			Coins = Setting("starting_coins") + Data.Messages.Sum(m => m.CoinAmount),
+			Spins = Setting("starting_spins") + Data.Messages.Sum(m => m.SpinAmount),
+			RaffleTickets = Data.Messages.Sum(m => m.TicketAmount),
 			TapsToNextRaffleTicket = Setting("taps_for_raffle_ticket"),
 			NextBonusUtc = DateTime.UtcNow.AddMinutes(Setting("minutes_for_bonus")),
 			AvatarInventory = Data.StartingAvatars.ToList(),

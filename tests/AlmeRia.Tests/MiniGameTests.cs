@@ -265,7 +265,7 @@ namespace AlmeRia.Tests
 
 		private static void PlaySlots(GameServer server, string folder)
 		{
-			lock (server.Sync) server.Data.Settings.First(s => s.name == "starting_coins").value = JsonValue.Create(250);
+			lock (server.Sync) server.Data.Settings.First(s => s.name == "starting_coins").value = JsonValue.Create(150); // 250 with the welcome message
 			Game.StartAsGuest(folder, server.Port);
 			GameObject.Find("TopBar").GetComponent<AvatarController>().avatarTapped();
 			Game.Frames(1);

@@ -96,8 +96,8 @@ namespace AlmeRia.Tests
 			Row<AvatarScrollerItem>(i => i.ID == 11).ButtonClick(string.Empty);
 			Top<Modal>(ModalTypes.YesNoModal).PositiveButtonPressed();
 			Game.Until(() => Player.Instance.AvatarInventory.Contains(11), "the avatar is bought");
-			Assert.Equal(700, Player.Instance.Coins);
-			Assert.Equal(700, Account(server).Coins);
+			Assert.Equal(800, Player.Instance.Coins);
+			Assert.Equal(800, Account(server).Coins);
 			Assert.Contains(11, Account(server).AvatarInventory);
 			Assert.EndsWith(":11:", DataStorage.Instance.LoadData("AvatarInventory.txt"));
 			Assert.False(ModalManager.Instance.ModalExistsOnScreen(ModalTypes.AvatarBoostModal));
@@ -136,11 +136,14 @@ namespace AlmeRia.Tests
 			Row<LeaderboardMenuScrollerItem>(i => i.Title.text == "TOP COIN HOARDERS").ButtonClick(string.Empty);
 			Game.Until(() => TopTapperPage.Instance.Title.text == "TOP COIN HOARDERS" && Rows<LeaderboardPanel>().Any(r => r.displayNameText.text == "Rich"), "the board is shown");
 			var rows = Rows<LeaderboardPanel>().Take(3).Select(r => r.placeText.text + " " + r.displayNameText.text + " " + r.tapcountText.text);
-			Assert.Equal(new[] { "1. Rich 9,999", "2. " + Player.Instance.DisplayName + " 1,000", "3. Empty -" }, rows);
+			Assert.Equal(new[] { "1. Rich 9,999", "2. " + Player.Instance.DisplayName + " 1,100", "3. Empty -" }, rows);
 		}
 
 		[Fact]
-		public void MessagesPageListsMessagesAndACoinMessageOpensItsModal() { Launch.Serve(Messages); }
+		public void MessagesPageListsMessagesAndACoinMessageOpensItsModalAndTheyPay()
+		{
+			Launch.Serve(data => { data.Messages[2].MessageType = 12; data.Messages[2].TicketAmount = 2; }, Messages);
+		}
 
 		private static void Messages(GameServer server, string folder)
 		{
@@ -151,7 +154,10 @@ namespace AlmeRia.Tests
 			Rows<MessageScrollerItem>().Single(i => i.ID == 1).ButtonClick(string.Empty);
 			Assert.Equal("WELCOME TO ALMERIA", Text(ModalTypes.PrizeCoinMessage, "Title"));
 			Assert.Equal("+100", Text(ModalTypes.PrizeCoinMessage, "Coins"));
-			Assert.True(Account(server).Messages.All(m => m.Read));
+			var account = Account(server);
+			Assert.True(account.Messages.All(m => m.Read));
+			// the starting 1,000 coins and 5 spins, and what the messages give
+			Assert.Equal(new[] { 1100, 7, 2 }, new[] { Player.Instance.Coins, Player.Instance.Spins, account.RaffleTickets });
 		}
 
 		[Fact]
@@ -211,7 +217,7 @@ namespace AlmeRia.Tests
 			ConfirmStickers();
 			Assert.Equal("1,500 COINS", Text(ModalTypes.NotEnoughCoins, "Cost"));
 			Game.Frames(20);
-			Assert.Equal(1000, Account(server).Coins);
+			Assert.Equal(1100, Account(server).Coins);
 			Assert.Empty(Account(server).Gifts);
 			Change(server, a => a.Coins = 2000);
 		}
@@ -253,8 +259,8 @@ namespace AlmeRia.Tests
 				ModalManager.Instance.RemoveAllModals();
 				Game.Frames(2);
 			}
-			Assert.Equal(1025, Player.Instance.Coins);
-			Assert.Equal(1025, Account(server).Coins);
+			Assert.Equal(1125, Player.Instance.Coins);
+			Assert.Equal(1125, Account(server).Coins);
 		}
 
 		[Fact]
@@ -338,7 +344,7 @@ namespace AlmeRia.Tests
 			Row<AvatarScrollerItem>(i => i.ID == 10).ButtonClick(string.Empty);
 			Top<Modal>(ModalTypes.YesNoModal).PositiveButtonPressed();
 			Assert.Equal("You don't have enough COINS to buy Avatar 10.", Text(ModalTypes.ErrorOneLine, "Subtitle"));
-			Assert.Equal(1000, Player.Instance.Coins);
+			Assert.Equal(1100, Player.Instance.Coins);
 			Assert.DoesNotContain(10, Player.Instance.AvatarInventory);
 			Assert.DoesNotContain(10, Account(server).AvatarInventory);
 		}

@@ -307,7 +307,7 @@ namespace AlmeRia.Tests
 			{
 				Setting(data, "daily_videos", 0);
 				Setting(data, "daily_prize_shares", 0);
-				Setting(data, "starting_coins", 100);
+				Setting(data, "starting_coins", 0); // the welcome message gives 100
 				data.Minigames.First(g => g.Id == 0).DailyPlays = 0;
 			}, Limits);
 		}
