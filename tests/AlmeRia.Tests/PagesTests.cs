@@ -93,6 +93,8 @@ namespace AlmeRia.Tests
 			Game.StartAsGuest(folder, server.Port);
 			var menu = Menu();
 			menu.LaunchAvatarSelection();
+			Row<AvatarScrollerItem>(i => i.ID == 4); // the starting avatars are listed as owned
+			Assert.Equal(new[] { 1, 2, 3, 4 }, Rows<AvatarScrollerItem>().Where(i => i.Cost.text == string.Empty).Select(i => i.ID).OrderBy(i => i));
 			Row<AvatarScrollerItem>(i => i.ID == 11).ButtonClick(string.Empty);
 			Top<Modal>(ModalTypes.YesNoModal).PositiveButtonPressed();
 			Game.Until(() => Player.Instance.AvatarInventory.Contains(11), "the avatar is bought");
