@@ -222,12 +222,18 @@ public partial class GameServer
 		return Math.Max(0, (int)(utc - DateTime.UtcNow).TotalMilliseconds);
 	}
 
-	/// <summary>Daily allowances come back at midnight (UTC).</summary>
+	/// <summary>The start (UTC) of the game's day: the game resets daily plays and leaderboards at midnight UTC-7 (UtilityFunctions.TimeTillMidnightAZ).</summary>
+	public static DateTime Today()
+	{
+		return DateTime.UtcNow.AddHours(-7).Date.AddHours(7);
+	}
+
+	/// <summary>Daily allowances come back when the game's day begins.</summary>
 	private void NewDay(Account account)
 	{
-		if (account.Day == DateTime.UtcNow.Date)
+		if (account.Day == Today())
 			return;
-		account.Day = DateTime.UtcNow.Date;
+		account.Day = Today();
 		account.Videos = Setting("daily_videos");
 		account.PrizeShares = Setting("daily_prize_shares");
 		foreach (var game in Data.Minigames)

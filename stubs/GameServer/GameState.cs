@@ -34,7 +34,7 @@ public partial class GameServer
 		// what play adds
 		public Dictionary<string, Account> Accounts = new Dictionary<string, Account>(); // by access token
 		public Dictionary<int, UserGame> UserGames = new Dictionary<int, UserGame>();
-		public Dictionary<string, List<Leader>> Leaderboards = new Dictionary<string, List<Leader>>(); // by "<LevelId>/<yyyy-MM-dd>"
+		public Dictionary<string, List<Leader>> Leaderboards = new Dictionary<string, List<Leader>>(); // by "<LevelId>/<the start of its day (Today), yyyy-MM-ddTHH:mm:ss>"
 		public int NextUserId = 1;
 		public int NextSpinId = 1;
 		public int NextUserGameId = 1;
@@ -335,14 +335,14 @@ public partial class GameServer
 		public List<int> AvatarInventory = new List<int>();
 		public Dictionary<int, int> BoostCounts = new Dictionary<int, int>();
 		public Dictionary<int, int> Plays = new Dictionary<int, int>(); // plays left today by mini-game id
-		public DateTime Day;
+		public DateTime Day; // the game's day (Today) of the daily allowances
 		public DateTime NextBonusUtc;
 		public int TapsToNextRaffleTicket;
 		public int RaffleTickets;
 		public int RaffleBonusClaimed; // raffle id whose Buy Now bonus was paid
 		public HashSet<int> BuyNowClaimed = new HashSet<int>();
 		public Dictionary<int, PrizeState> Prizes = new Dictionary<int, PrizeState>();
-		public Dictionary<DateTime, int> TapsByDay = new Dictionary<DateTime, int>();
+		public Dictionary<DateTime, int> TapsByDay = new Dictionary<DateTime, int>(); // by the game's day (Today)
 		public int SpinId;
 		public int SliceId;
 		public HashSet<string> VideoIds = new HashSet<string>();

@@ -105,7 +105,7 @@ public partial class GameServer
 
 		float seconds = Float(args, 1);
 		var level = Data.Minigames.First(g => g.Id == userGame.MinigameId).Levels.First(l => l.LevelId == userGame.LevelId);
-		string key = level.LevelId + "/" + DateTime.UtcNow.ToString("yyyy-MM-dd");
+		string key = level.LevelId + "/" + Today().ToString("s");
 		List<Leader> leaders;
 		if (!Data.Leaderboards.TryGetValue(key, out leaders))
 			Data.Leaderboards[key] = leaders = new List<Leader>();

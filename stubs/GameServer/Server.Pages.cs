@@ -82,7 +82,7 @@ public partial class GameServer
 		if (daily >= 0)
 		{
 			var level = Data.Minigames.First(g => g.Id == daily / 2).Levels.First(l => l.Level == daily % 2 + 1);
-			var leaders = Data.Leaderboards.GetValueOrDefault(level.LevelId + "/" + DateTime.UtcNow.ToString("yyyy-MM-dd"), new List<Leader>());
+			var leaders = Data.Leaderboards.GetValueOrDefault(level.LevelId + "/" + Today().ToString("s"), new List<Leader>());
 			return new { Success = true, Leaders = leaders.OrderBy(l => l.UserScore).Take(count).ToList() };
 		}
 		Func<Account, int> value;

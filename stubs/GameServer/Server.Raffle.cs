@@ -6,10 +6,10 @@ using System.Text.Json;
 
 public partial class GameServer
 {
-	/// <summary>Taps the player used today, in the last 7 days and ever; taps and prizes of the whole game.</summary>
+	/// <summary>Taps the player used today, in the last 7 days and ever (by the game's day); taps and prizes of the whole game.</summary>
 	object GetPlayerOverview(Account account, JsonElement[] args)
 	{
-		var today = DateTime.UtcNow.Date;
+		var today = Today();
 		return new
 		{
 			Success = true,

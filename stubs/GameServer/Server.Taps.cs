@@ -67,7 +67,7 @@ public partial class GameServer
 		state.TapsUsed += tapsUsed;
 		int cooldown = (int)(prize.TapCooldownMs * (boost != null ? boost.CooldownFactor : 1));
 		state.NextTapUtc = DateTime.UtcNow.AddMilliseconds(cooldown);
-		account.TapsByDay[DateTime.UtcNow.Date] = account.TapsByDay.GetValueOrDefault(DateTime.UtcNow.Date) + tapsUsed;
+		account.TapsByDay[Today()] = account.TapsByDay.GetValueOrDefault(Today()) + tapsUsed;
 		prize.TapLog.Add(new TapRecord { UserId = account.UserId, TapPosition = prize.TapCount, BoostId = boost != null ? boost.Id : 0 });
 
 		var reply = Json(new { Success = true, PrizeId = prizeId, TapPosition = prize.TapCount, MillisecondsToNextTap = cooldown }).AsObject();

@@ -71,7 +71,7 @@ namespace AlmeRia.Tests
 		private static void TapTotals(GameServer server, string folder)
 		{
 			Game.StartAsGuest(folder, server.Port);
-			var today = DateTime.UtcNow.Date;
+			var today = GameServer.Today();
 			Change(server, a =>
 			{
 				a.TapsByDay[today] = 7;
@@ -375,7 +375,8 @@ namespace AlmeRia.Tests
 			lock (server.Sync)
 			{
 				var level = server.Data.Minigames.First(g => g.Id == 0).Levels.First(l => l.Level == 1);
-				server.Data.Leaderboards[level.LevelId + "/" + DateTime.UtcNow.ToString("yyyy-MM-dd")] = new System.Collections.Generic.List<GameServer.Leader>
+				var midnight = DateTime.UtcNow.AddHours(-7).Date.AddHours(7); // the game's day begins at midnight UTC-7
+				server.Data.Leaderboards[level.LevelId + "/" + midnight.ToString("s")] = new System.Collections.Generic.List<GameServer.Leader>
 				{
 					new GameServer.Leader { UserId = 7, UserDisplayName = "Slow", UserScore = 75.5f },
 					new GameServer.Leader { UserId = 8, UserDisplayName = "Fast", UserScore = 12.25f }
