@@ -77,6 +77,8 @@ public class TopTapperPage : MonoBehaviour
 				type = type.ToString().ToUpperInvariant()
 			});
 		}
+		for (int i = 0; i < _rows.Count; i++)
+			_rows[i].gameObject.SetActive(i < leaders.Count);
 	}
 
 	//the player's avatar

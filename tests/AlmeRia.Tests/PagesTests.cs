@@ -376,6 +376,25 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void ABoardShorterThanTheOneBeforeShowsOnlyItsOwnRows() { Launch.Serve(ShorterBoard); }
+
+		private static void ShorterBoard(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			lock (server.Sync)
+			{
+				server.Data.Settings.First(s => s.name == "leaderboard_items").value = 30; // raised after the app read it
+				for (var i = 0; i < 30; i++) server.Data.Accounts["rich" + i] = new GameServer.Account { UserId = 200 + i, DisplayName = "Rich " + i, Coins = 5000 + i };
+			}
+			Menu().changeScene("TopTappers");
+			Row<LeaderboardMenuScrollerItem>(i => i.Title.text == "TOP COIN HOARDERS").ButtonClick(string.Empty);
+			Game.Until(() => Rows<LeaderboardPanel>().Length == 30, "the 30 hoarders are shown");
+			Row<LeaderboardMenuScrollerItem>(i => i.Title.text == "DAILY 3x3 PUZZLE").ButtonClick(string.Empty);
+			Game.Until(() => Rows<LeaderboardPanel>()[0].displayNameText.text == "Empty", "the daily board is shown");
+			Assert.Equal(Enumerable.Repeat("Empty", 25), Rows<LeaderboardPanel>().Select(r => r.displayNameText.text));
+		}
+
+		[Fact]
 		public void DailyMiniGameBoardsRankTheFastestTimes() { Launch.Serve(DailyBoard); }
 
 		private static void DailyBoard(GameServer server, string folder)
