@@ -112,7 +112,7 @@ public class PrizeDescrptionModal : MonoBehaviour
                 this._buyNowUrl = prize.BuyNowUrl;
                 BuyNowText.text = prize.BuyNowText;
             }
-        } else if(myArea==Area.Description){
+        } else if(myArea==Area.Description && prize != null){
 			if (prize.BuyNowUrl == string.Empty) {
                 textBox.anchorMin = ShareButtonArea.anchorMin;
                 ShareButtonArea.anchorMin = BuyButton.anchorMin;

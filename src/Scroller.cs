@@ -434,7 +434,7 @@ public class Scroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
         SetDraggingValues(false, startX, isRight);
 
         Prize tapOffPrize = PrizeManager.Instance.GetCurrentPrize();
-        if (tapOffPrize.IsTapOff)
+        if (tapOffPrize != null && tapOffPrize.IsTapOff)
         {
             seedTapOffTiming();
         }

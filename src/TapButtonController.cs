@@ -237,12 +237,12 @@ public class TapButtonController : MonoBehaviour
 
     public void PlayerTapped()
     {
-        if (prize.IsTapOff && prize.Id == -100)
+        if (prize != null && prize.IsTapOff && prize.Id == -100)
         {
             SpawnPlayTapOffModal();
             return;
         }
-        if (prize.IsTapOff && prize.Status == PrizeStatus.Queued)
+        if (prize != null && prize.IsTapOff && prize.Status == PrizeStatus.Queued)
         {
             return;
         }

@@ -238,6 +238,20 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void WithNoPrizeShownATapSaysSoAndItsDetailsStillOpen() { Launch.Serve(data => data.Prizes.Clear(), NoPrize); }
+
+		private static void NoPrize(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Assert.Null(PrizeManager.Instance.GetCurrentPrize());
+			Tap(false);
+			Assert.Equal("This prize has been removed!", Text(ModalTypes.ErrorOneLine));
+			ModalManager.Instance.RemoveAllModals();
+			Game.Touch(Main.Instance.PrizeScroller.GetComponent<PrizeControl>().PrizeDragHelper);
+			Assert.Equal(ModalTypes.PrizeDescription, ModalManager.Instance.GetTopModalType());
+		}
+
+		[Fact]
 		public void PrizeRemovedWhileSelectedIsDroppedOnceLeft() { Launch.Serve(RemovedPrize); }
 
 		private static void RemovedPrize(GameServer server, string folder)
