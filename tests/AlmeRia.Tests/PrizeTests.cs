@@ -238,6 +238,20 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void APrizeWithoutBuyNowShowsNoBuyNowButtonInItsDetails() { Launch.Serve(data => data.Prizes.ForEach(p => p.BuynowUrl = string.Empty), NoBuyNow); }
+
+		private static void NoBuyNow(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Game.Touch(Main.Instance.PrizeScroller.GetComponent<PrizeControl>().PrizeDragHelper);
+			var details = ModalManager.Instance.GetReferenceToModal(ModalTypes.PrizeDescription);
+			Game.Until(() => details.GetComponentsInChildren<PrizeDetailsInfoScrollerItem>().Any(p => p.Pos == 0), "the description is shown");
+			Game.Frames(1);
+			var description = details.GetComponentsInChildren<PrizeDetailsInfoScrollerItem>().First(p => p.Pos == 0).GetComponentInChildren<PrizeDetailsPrefab>();
+			Assert.DoesNotContain("BuyNowButton", description.transform.Cast<Transform>().Select(t => t.name));
+		}
+
+		[Fact]
 		public void WithNoPrizeShownATapSaysSoAndItsDetailsStillOpen() { Launch.Serve(data => data.Prizes.Clear(), NoPrize); }
 
 		private static void NoPrize(GameServer server, string folder)

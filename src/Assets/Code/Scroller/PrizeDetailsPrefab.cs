@@ -152,9 +152,9 @@ namespace Assets.Code.Scroller
                     prize = RecentPrizePage.Instance.Prizes[RecentPrizePage.SelectedPrize];
                 }
 
-                if (prize.BuyNowUrl == string.Empty)
+                if (prize != null && prize.BuyNowUrl == string.Empty)
                 {
-                    Destroy(BuyNowButton);
+                    Destroy(BuyNowButton.gameObject);
                 } 
             }
             Invoke("StartFacebook", 0.20f);
