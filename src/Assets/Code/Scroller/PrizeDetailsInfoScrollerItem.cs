@@ -323,11 +323,11 @@ namespace Assets.Code.Scroller
             if (container == null)
                 return;
 
-            if (topTappers.Count != 0 && isRecentTappers)
+            if (currentTappers.Count != 0 && isRecentTappers)
             {
                 container.ScrollArea.SetActive(true);
             }
-            else if (currentTappers.Count != 0 && isRecentTappers == false)
+            else if (topTappers.Count != 0 && isRecentTappers == false)
             {
                 container.ScrollArea.SetActive(true);
             }
