@@ -118,7 +118,7 @@ public class SponsorModal : MonoBehaviour
 		{
 			SetupPrizeSponsor(currentPrize, logo);
 		}
-		else	
+		else if (PG != null)
 		{
 			SplitPrize(PG, logo);
 		}
