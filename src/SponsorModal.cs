@@ -150,6 +150,7 @@ public class SponsorModal : MonoBehaviour
         else
         {
             Logo.sprite = ImageManager.Instance.DefaultSprite;
+            ID = currentPrize.Id;
             ImageManager.Instance.GetOnlineImageOrFile(currentPrize.LogoUrl, currentPrize.LogoUrl.Split('/').Last(), LogoImageReturn, currentPrize.Id);
 			ShouldShowLogoSpinner = true;
 			Main.Instance.StartCoroutineAsync(CheckLogoDelay(500));
@@ -256,6 +257,7 @@ public class SponsorModal : MonoBehaviour
         else
         {
             Logo.sprite = ImageManager.Instance.DefaultSprite;
+            ID = pg.ID;
             ImageManager.Instance.GetOnlineImageOrFile(pg.Logo, pg.Logo.Split('/').Last(), LogoImageReturn, pg.ID);
 			ShouldShowLogoSpinner = true;
 			Main.Instance.StartCoroutineAsync(CheckLogoDelay(500));
@@ -393,7 +395,6 @@ public class SponsorModal : MonoBehaviour
 
 	public void LogoImageReturn(Sprite sprite, int id, Texture2D texture)
 	{
-		ID = id;
 		ShouldShowLogoSpinner = false;
 		DestroySpinner(logoSpinner);
 
