@@ -208,7 +208,7 @@ namespace Assets.Code.Modals
             Thread.Sleep(msDelay);
             yield return Ninja.JumpToUnity;
 
-            if (ShouldShowLogoSpinner)
+            if (isForRequest ? ShouldShowRequestSpinner : ShouldShowLogoSpinner)
             {
                 //spawn the spinner
 
