@@ -21,13 +21,13 @@ namespace Assets.Code.Scroller
             Pos = pos;
             CheckPos();
             PosInItemsList = posInItemsList;
-            if (ID == pos && ID != 0 || (ID == 0 && topTapper != null) || PrizeDetailsInfoScrollerItem.topTappers.Count <= Pos)
+            if (ID == pos && (ID != 0 || topTapper != null) || PrizeDetailsInfoScrollerItem.topTappers.Count <= Pos)
             {
                 return;
             }
 
             topTapper = PrizeDetailsInfoScrollerItem.topTappers[Pos];
-            ID = topTapper.ID;
+            ID = Pos;
             ImageManager.Instance.GetAvatar(topTapper.AvatarID, SpriteReturn);
             Taps.text = UtilityFunctions.AddCommas(topTapper.TapCount);
             Name.text = topTapper.DisplayName;

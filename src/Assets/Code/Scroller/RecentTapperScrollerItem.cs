@@ -21,10 +21,10 @@ namespace Assets.Code.Scroller
             Pos = pos;
             CheckPos();
             PosInItemsList = posInItemsList;
-            if (ID == pos && ID != 0 || (ID == 0 && topTapper != null || PrizeDetailsInfoScrollerItem.currentTappers.Count < Pos))
+            if (ID == pos && (ID != 0 || topTapper != null) || PrizeDetailsInfoScrollerItem.currentTappers.Count < Pos)
                 return;
             topTapper = PrizeDetailsInfoScrollerItem.currentTappers[Pos];
-            ID = topTapper.ID;
+            ID = Pos;
             ImageManager.Instance.GetAvatar(topTapper.AvatarID, SpriteReturn);
             Position.text = UtilityFunctions.AddCommas(topTapper.TapCount);
             DisplayName.text = topTapper.DisplayName;
