@@ -191,13 +191,13 @@ public class RecentPrizeScrollerItem : ScrollerItem
     private void ProductImageReturn(Sprite sprite, int id, Texture2D texture)
     {
         DestroySpinner(imageSpinner);
+        ShouldShowPrizeSpinner = false;
         if (PrizeImage == null || texture == null || id != ID)
         {
             LoggingManager.Instance.debugLog("Recent Prize is null: PrizeID: " + id);
             return;
         }
         PrizeImage.texture = texture;
-        ShouldShowPrizeSpinner = false;
     }
 
     public override void GetMoreIfAvailable(ReturnFunctionWithVal callbackFunction, bool isLeft)
