@@ -236,7 +236,8 @@ public class Scroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
 		
 		Prize currentPrize = PrizeManager.Instance.GetCurrentPrize();
 		
-		if(!oldEventsTriggered){
+		if(!oldEventsTriggered && (bool)parameters[3]){
+			oldEventsTriggered = true;
 			oldPrizeFinishedAnimating();
 		}
 		
