@@ -63,8 +63,8 @@ public class Scroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
 	private float previousXPosition = 0;
 	private float targetXPosition = 0;
 
-	private float parallaxWidth = Screen.width * 0.03f;
-	private float parallaxHeight = Screen.height * 0.03f;
+	private float parallaxWidth;
+	private float parallaxHeight;
 	private static bool isCentering = false;
 
 	private float dpiConpensation = 1;
@@ -74,6 +74,8 @@ public class Scroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
 	private CanvasScaler _scaler;
 	private float halfWidth;
 	public void Awake(){
+		parallaxWidth = Screen.width * 0.03f;
+		parallaxHeight = Screen.height * 0.03f;
 		if (Screen.dpi != 0) {
 			_dpi = Screen.dpi;
 		}
