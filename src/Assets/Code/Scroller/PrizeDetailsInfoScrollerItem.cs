@@ -295,7 +295,11 @@ namespace Assets.Code.Scroller
             var json = SimpleJSON.JSONNode.Parse(data);
 
             if (json == null)
+            {
+                isGettingRecentTappers = false;
+                DestroySpinner();
                 return;
+            }
 
             var currentTaps = json["CurrentTappers"].AsArray;
             var topTaps = json["TopTappers"].AsArray;
@@ -373,9 +377,9 @@ namespace Assets.Code.Scroller
         public void OnDestroy()
         {
             countOfThese--;
+            TopTappersReturn -= TopTappersDataReturn;
             if (countOfThese == 0)
             {
-                TopTappersReturn -= TopTappersDataReturn;
                 isGettingRecentTappers = false;
                 currentTappers.Clear();
                 topTappers.Clear();
