@@ -158,7 +158,7 @@ public abstract class ScrollerItem : MonoBehaviour
             {
                 ButtonClick.DynamicInvoke(System.String.Empty);
             }
-            catch (System.Exception) { }
+            catch (System.Exception e) { LoggingManager.Instance.logError("Click failed: " + (e.InnerException ?? e)); }
         }
         this.GetComponentInParent<AvatarScroller>().OnEndDrag(data as PointerEventData);
     }
