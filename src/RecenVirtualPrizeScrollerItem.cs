@@ -206,7 +206,7 @@ public class RecenVirtualPrizeScrollerItem : ScrollerItem
         }
     }
 
-    public void OnDestory()
+    public void OnDestroy()
     {
         DestroySpinner(imageSpinner);
     }
