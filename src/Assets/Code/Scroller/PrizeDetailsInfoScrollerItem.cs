@@ -295,7 +295,11 @@ namespace Assets.Code.Scroller
             var json = SimpleJSON.JSONNode.Parse(data);
 
             if (json == null)
+            {
+                isGettingRecentTappers = false;
+                DestroySpinner();
                 return;
+            }
 
             var currentTaps = json["CurrentTappers"].AsArray;
             var topTaps = json["TopTappers"].AsArray;
@@ -323,11 +327,11 @@ namespace Assets.Code.Scroller
             if (container == null)
                 return;
 
-            if (topTappers.Count != 0 && isRecentTappers)
+            if (currentTappers.Count != 0 && isRecentTappers)
             {
                 container.ScrollArea.SetActive(true);
             }
-            else if (currentTappers.Count != 0 && isRecentTappers == false)
+            else if (topTappers.Count != 0 && isRecentTappers == false)
             {
                 container.ScrollArea.SetActive(true);
             }
@@ -373,9 +377,9 @@ namespace Assets.Code.Scroller
         public void OnDestroy()
         {
             countOfThese--;
+            TopTappersReturn -= TopTappersDataReturn;
             if (countOfThese == 0)
             {
-                TopTappersReturn -= TopTappersDataReturn;
                 isGettingRecentTappers = false;
                 currentTappers.Clear();
                 topTappers.Clear();
