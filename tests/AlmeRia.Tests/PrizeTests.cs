@@ -115,7 +115,7 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void JoiningATapOffFollowsItUntilItStarts() { Launch.Serve(TapOff); }
+		public void JoiningATapOffFollowsItUntilItStarts() { Launch.Serve(TapOff, TapOffAfterRetry); }
 
 		// Another player's app: a new guest who joins the tap-off.
 		private static void OtherPlayerJoins(GameServer server)
@@ -153,6 +153,21 @@ namespace AlmeRia.Tests
 			Assert.False(countDown.activeSelf);
 			Swipe(false);
 			Assert.True(countDown.activeSelf);
+			EngineLoop.Pause(true); // the player leaves the app on the tap-off
+		}
+
+		// The next launch fails to reach the server; its retry rebuilds the page, which shows the tap-off's players at once.
+		private static void TapOffAfterRetry(GameServer server, string folder)
+		{
+			server.Failing = true;
+			Host.Program.Start(folder, server.Port);
+			Game.Until(() => ModalManager.Instance.GetTopModalType() == ModalTypes.ConnectionFailed, "the connection error shows");
+			server.Failing = false;
+			ModalManager.Instance.GetReferenceToModal(ModalTypes.ConnectionFailed).GetComponent<ConnectionFailed>().RunRequest();
+			Game.Frames(2); // the page is rebuilt at the end of a frame and starts in the next
+			var game = ServerPrize(server, PrizeManager.Instance.CurrentlySelectedPrizeID);
+			var names = Main.Instance.PrizeScroller.GetComponent<TapOffAvatarController>().AvatarNames;
+			Assert.Equal(game.TapoffPlayers.Select(p => p.DisplayName), names.Select(n => n.text));
 		}
 
 		[Fact]

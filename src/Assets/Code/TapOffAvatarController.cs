@@ -55,11 +55,17 @@ namespace Assets.Code
             PrizeManager.Instance.TapOffUpdate += TapOffPing;
 
             PrizeManager.Instance.SelectedPrizeChanged += SetupAvatars;
+
+            SetupAvatars();
         }
 
+        //The first enable runs before Start has made the avatar controllers: Start sets them up then
         public void OnEnable()
         {
-            SetupAvatars();
+            if (Avatars.Count != 0)
+            {
+                SetupAvatars();
+            }
         }
 
         //When we get a ping for new data
