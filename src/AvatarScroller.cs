@@ -200,7 +200,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
             }
         }
 
-        foreach(var item in _items) {
+        foreach(var item in _items.ToList()) {
             var currItem = item;
             if(currItem.Pos < newCount) {
                 currItem.UpdateToNew(currItem.Pos, currItem.PosInItemsList);
