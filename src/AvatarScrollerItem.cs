@@ -79,6 +79,8 @@ public class AvatarScrollerItem : ScrollerItem
 
     public void SomethingChanged()
     {
+        // the shown avatar's data changed: set it up anew
+        this.ID = 0;
         this.UpdateToNew(this.Pos, this.PosInItemsList);
     }
 
@@ -116,6 +118,7 @@ public class AvatarScrollerItem : ScrollerItem
         {
             if (this.ID == this.avatar.AvatarId)
             {
+                this.avatar.Updated += this.SomethingChanged;
                 return;
             }
         }

@@ -103,6 +103,14 @@ namespace AlmeRia.Tests
 			menu.LaunchAvatarSelection();
 			Row<AvatarScrollerItem>(i => i.ID == 4); // the starting avatars are listed as owned
 			Assert.Equal(new[] { 1, 2, 3, 4 }, Rows<AvatarScrollerItem>().Where(i => i.Cost.text == string.Empty).Select(i => i.ID).OrderBy(i => i));
+			// a new price, sent with the next update of a changed prize, shows on the avatar's row
+			lock (server.Sync)
+			{
+				server.Data.StoreItems.First(s => s.Id == 301).CoinCost = 450;
+				server.Data.Prizes[0].Version++;
+			}
+			DataManager.Instance.CheckForUpdate();
+			Game.Until(() => Rows<AvatarScrollerItem>().Any(i => i.ID == 10 && i.Cost.text == "450\nCOINS"), "the new price is shown");
 			Row<AvatarScrollerItem>(i => i.ID == 11).ButtonClick(string.Empty);
 			Top<Modal>(ModalTypes.YesNoModal).PositiveButtonPressed();
 			Game.Until(() => Player.Instance.AvatarInventory.Contains(11), "the avatar is bought");
