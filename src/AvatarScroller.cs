@@ -26,6 +26,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
     public GameObject StartingPrefabToUse;
     public List<GameObject> PossiblePrefabsToUse;
     public GameObject NoItemsInListPrefab;
+    private GameObject _noItemsInList;
 
     private float _dpi = 100.0f; 
     private float _canvasSize;
@@ -94,6 +95,9 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
             }
             _items.Clear();
         }
+        if(_noItemsInList != null) {
+            DestroyObject(_noItemsInList);
+        }
         _currentVelocity = 0.0f;
         _isAnimating = false;
 
@@ -111,6 +115,8 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
         if(_totalItemsExistant == 0) {
             if (countInitialized >1 && NoItemsInListPrefab != null) {
                 CreateNewObject(NoItemsInListPrefab);
+                //kept to be destroyed by the next setup: the object made is the last child (CreateNewObject gives null for one without a ScrollerItem)
+                _noItemsInList = transform.GetChild(transform.childCount - 1).gameObject;
             }
 
             DestroyObject( _items[0].gameObject);

@@ -193,6 +193,10 @@ namespace AlmeRia.Tests
 			welcome.Identifier.text = "pat@acme.example";
 			welcome.SendRequestClick();
 			Row<PrivateGamesScrollerItem>(i => i.Name.text == "Acme Company Picnic").OnClick();
+			// the empty list's notice, shown before the game was joined, is gone
+			var list = PrivateGamePage.Instance.GetComponentInChildren<AvatarScroller>();
+			Func<int> notices = () => list.transform.Cast<Transform>().Count(c => c.name == list.NoItemsInListPrefab.name + "(Clone)");
+			Assert.Equal(0, notices());
 			Game.Until(() => PrizeManager.Instance.Prizes.ContainsKey(103), "the game's prize comes");
 
 			var status = Top<PGWelcomeModal>(ModalTypes.PGStatusModal);
@@ -201,6 +205,7 @@ namespace AlmeRia.Tests
 			Game.Until(() => PrivateGamePage.Instance.PrivateGameIds.Count == 0, "the game is left");
 			Assert.Empty(Account(server).PrivateGames);
 			Assert.Empty(Rows<PrivateGamesScrollerItem>());
+			Assert.Equal(1, notices());
 		}
 
 		[Fact]
