@@ -293,9 +293,9 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
 
             int? oldPrefabIndex = _items.Count == 0 ? -1 : _items.Last().GetIndexOfPrefabAt(pos.Value);
             if(_items.Count == 0 || PossiblePrefabsToUse == null || PossiblePrefabsToUse.Count == 0 || oldPrefabIndex == -1) {
-                _items.Add(CreateNewObject(OverrideStartPrefab == null || _items.Count != 0 ? StartingPrefabToUse : OverrideStartPrefab).GetComponent<ScrollerItem>());
+                _items.Insert(isRight ? _items.Count : 0, CreateNewObject(OverrideStartPrefab == null || _items.Count != 0 ? StartingPrefabToUse : OverrideStartPrefab).GetComponent<ScrollerItem>());
             } else {
-                _items.Add(CreateNewObject(PossiblePrefabsToUse[(int)oldPrefabIndex]).GetComponent<ScrollerItem>());
+                _items.Insert(isRight ? _items.Count : 0, CreateNewObject(PossiblePrefabsToUse[(int)oldPrefabIndex]).GetComponent<ScrollerItem>());
             }
             numCreated++;
             _countCanFit++;
@@ -307,12 +307,12 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
             } else if(pos.HasValue) {
                 pos--;
             }
-            _totalSize += _items.Last().Size;
+            _totalSize += (isRight ? _items.Last() : _items.First()).Size;
         }
 
         if( ((_items.Count < _totalItemsExistant && _items.Count < _countCanFit + 2 )|| (IsInfinit && _items.Count < _countCanFit + 2)) && ((pos.Value < _totalItemsExistant && pos.Value > -1) || IsInfinit)) {
             int? oldPrefabIndex = _items.Count == 0 ? -1 : _items.Last().GetIndexOfPrefabAt(pos.Value);
-            _items.Add(CreateNewObject(oldPrefabIndex == -1 ? StartingPrefabToUse : PossiblePrefabsToUse[(int)oldPrefabIndex]).GetComponent<ScrollerItem>());
+            _items.Insert(isRight ? _items.Count : 0, CreateNewObject(oldPrefabIndex == -1 ? StartingPrefabToUse : PossiblePrefabsToUse[(int)oldPrefabIndex]).GetComponent<ScrollerItem>());
 
 
             if(isRight) {
@@ -323,11 +323,11 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
                 pos--;
             }
             numCreated++;
-            _totalSize += _items.Last().Size;
+            _totalSize += (isRight ? _items.Last() : _items.First()).Size;
         }
         if( ((_items.Count < _totalItemsExistant && _items.Count < _countCanFit + 2 )|| (IsInfinit && _items.Count < _countCanFit + 2)) && ((pos.Value < _totalItemsExistant && pos.Value > -1) || IsInfinit)) {
             int? oldPrefabIndex = _items.Last().GetIndexOfPrefabAt(pos.Value);
-            _items.Add(CreateNewObject(oldPrefabIndex == -1 ? StartingPrefabToUse : PossiblePrefabsToUse[(int)oldPrefabIndex]).GetComponent<ScrollerItem>());
+            _items.Insert(isRight ? _items.Count : 0, CreateNewObject(oldPrefabIndex == -1 ? StartingPrefabToUse : PossiblePrefabsToUse[(int)oldPrefabIndex]).GetComponent<ScrollerItem>());
 
             if(isRight) {
                 if(pos.HasValue) {
@@ -337,10 +337,22 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
                 pos--;
             }
             numCreated++;
-            _totalSize += _items.Last().Size;
+            _totalSize += (isRight ? _items.Last() : _items.First()).Size;
         }
 
 
+
+        if(!isRight) {
+            //the new items are in front, each set up as the one before its right neighbour; the center item stays
+            _center += numCreated;
+            for(int count = numCreated - 1; count >= 0; count--) {
+                var pos2 = _items[count + 1].GetNext(false, IsInfinit);
+                if(pos2 != null) {
+                    _items[count].UpdateToNew((int)pos2, count);
+                }
+            }
+            return;
+        }
 
 		for(int i = ShouldSnapToCenter ? _centerInResourceList - _items.Count / 2 : 0,count = _items.Count - numCreated, limit = count + numCreated; count < limit; count ++,i++) {
             SetupItem(i, count, _items[count], isFirstTime);
