@@ -504,7 +504,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
         }
 
         recurseBubble(newScrollerItem, 0);
-        _totalSize += _items.Last().Size;
+        _totalSize += _items.First().Size;
 
         if(_totalSize < _canvasSize || _items.Count < _countCanFit + 2) {
             CreateItems(false, false);
