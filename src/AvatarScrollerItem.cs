@@ -250,7 +250,7 @@ public class AvatarScrollerItem : ScrollerItem
         this.Check.sprite = this.SelectedCheck;
         if (SelectedAvatar != null)
         {
-            SelectedAvatar.Check.color = this.Check.color;
+            SelectedAvatar.Check.color = new Color(1, 1, 1, .5f);
         }
 
         this.Check.color = new Color(1f, 1f, 1f, 1f);
