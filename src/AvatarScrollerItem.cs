@@ -79,6 +79,8 @@ public class AvatarScrollerItem : ScrollerItem
 
     public void SomethingChanged()
     {
+        // the shown avatar's data changed: set it up anew
+        this.ID = 0;
         this.UpdateToNew(this.Pos, this.PosInItemsList);
     }
 
@@ -116,6 +118,7 @@ public class AvatarScrollerItem : ScrollerItem
         {
             if (this.ID == this.avatar.AvatarId)
             {
+                this.avatar.Updated += this.SomethingChanged;
                 return;
             }
         }
@@ -247,7 +250,7 @@ public class AvatarScrollerItem : ScrollerItem
         this.Check.sprite = this.SelectedCheck;
         if (SelectedAvatar != null)
         {
-            SelectedAvatar.Check.color = this.Check.color;
+            SelectedAvatar.Check.color = new Color(1, 1, 1, .5f);
         }
 
         this.Check.color = new Color(1f, 1f, 1f, 1f);

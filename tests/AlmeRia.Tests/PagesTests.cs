@@ -103,6 +103,14 @@ namespace AlmeRia.Tests
 			menu.LaunchAvatarSelection();
 			Row<AvatarScrollerItem>(i => i.ID == 4); // the starting avatars are listed as owned
 			Assert.Equal(new[] { 1, 2, 3, 4 }, Rows<AvatarScrollerItem>().Where(i => i.Cost.text == string.Empty).Select(i => i.ID).OrderBy(i => i));
+			// a new price, sent with the next update of a changed prize, shows on the avatar's row
+			lock (server.Sync)
+			{
+				server.Data.StoreItems.First(s => s.Id == 301).CoinCost = 450;
+				server.Data.Prizes[0].Version++;
+			}
+			DataManager.Instance.CheckForUpdate();
+			Game.Until(() => Rows<AvatarScrollerItem>().Any(i => i.ID == 10 && i.Cost.text == "450\nCOINS"), "the new price is shown");
 			Row<AvatarScrollerItem>(i => i.ID == 11).ButtonClick(string.Empty);
 			Top<Modal>(ModalTypes.YesNoModal).PositiveButtonPressed();
 			Game.Until(() => Player.Instance.AvatarInventory.Contains(11), "the avatar is bought");
@@ -185,6 +193,10 @@ namespace AlmeRia.Tests
 			welcome.Identifier.text = "pat@acme.example";
 			welcome.SendRequestClick();
 			Row<PrivateGamesScrollerItem>(i => i.Name.text == "Acme Company Picnic").OnClick();
+			// the empty list's notice, shown before the game was joined, is gone
+			var list = PrivateGamePage.Instance.GetComponentInChildren<AvatarScroller>();
+			Func<int> notices = () => list.transform.Cast<Transform>().Count(c => c.name == list.NoItemsInListPrefab.name + "(Clone)");
+			Assert.Equal(0, notices());
 			Game.Until(() => PrizeManager.Instance.Prizes.ContainsKey(103), "the game's prize comes");
 
 			var status = Top<PGWelcomeModal>(ModalTypes.PGStatusModal);
@@ -193,6 +205,7 @@ namespace AlmeRia.Tests
 			Game.Until(() => PrivateGamePage.Instance.PrivateGameIds.Count == 0, "the game is left");
 			Assert.Empty(Account(server).PrivateGames);
 			Assert.Empty(Rows<PrivateGamesScrollerItem>());
+			Assert.Equal(1, notices());
 		}
 
 		[Fact]
