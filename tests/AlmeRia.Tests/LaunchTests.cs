@@ -61,6 +61,26 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void AfterTheWatchdogRestartsTheBackgroundLoopADueSyncRunsOnce()
+		{
+			Launch.Serve(Restart);
+		}
+
+		private static void Restart(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			MainBackgroundThread.Instance.LastRun = DateTime.UtcNow.AddMinutes(-2); // the loop has not come round for two minutes
+			Game.Frames(1); // the watchdog starts the loop again
+			var syncs = 0;
+			DataManager.Instance.UpdateFinished += () => syncs++;
+			Main.Instance.BackgroundUpdateTask.StartTime = DateTime.UtcNow;
+			System.Threading.Thread.Sleep(2500); // a long frame, while the sync falls due
+			Game.Until(() => syncs > 0, "the sync");
+			EngineLoop.Run(3);
+			Assert.Equal(1, syncs);
+		}
+
+		[Fact]
 		public void TheServersStopMessageIsShownAndLeadsToTheDownload()
 		{
 			Launch.Serve(Stop);

@@ -16,6 +16,8 @@ namespace Assets.Code
 
         private bool _isRunning;
 
+        private int _runCount;
+
         private List<string> TaskList; 
     
         private List<Task> Tasks;
@@ -75,7 +77,8 @@ namespace Assets.Code
             LoggingManager.Instance.debugLog("Starting thread");
 
             _isRunning = true;
-            while (_isRunning)
+            var run = ++_runCount;
+            while (_isRunning && run == _runCount)
             {
                 LastRun = DateTime.UtcNow;
                 if (DateTime.UtcNow < _earliestTaskTime)
@@ -86,7 +89,7 @@ namespace Assets.Code
                 {
                     var i = 0;
                     var count = Tasks.Count;
-                    for (; count > 0; count--)
+                    for (; count > 0 && run == _runCount; count--)
                     {
                         //Execute all the tasks that need to execute
                         var task = GetTask(i);
