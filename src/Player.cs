@@ -2,6 +2,7 @@ using Assets;
 using SimpleJSON;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -710,7 +711,7 @@ public sealed class Player
             if (split.Length > 9)
             {
                 string[] rotation = split[9].Split(',');
-                LastSpinLocation = new Quaternion(float.Parse(rotation[0]), float.Parse(rotation[1]), float.Parse(rotation[2]), float.Parse(rotation[3]));
+                LastSpinLocation = new Quaternion(float.Parse(rotation[0], CultureInfo.InvariantCulture), float.Parse(rotation[1], CultureInfo.InvariantCulture), float.Parse(rotation[2], CultureInfo.InvariantCulture), float.Parse(rotation[3], CultureInfo.InvariantCulture));
             }
             else
             {
@@ -1131,10 +1132,10 @@ public sealed class Player
         }
         data.Append(";");
 
-        data.Append(LastSpinLocation.x + ",");
-        data.Append(LastSpinLocation.y + ",");
-        data.Append(LastSpinLocation.z + ",");
-        data.Append(LastSpinLocation.w + ";");
+        data.Append(LastSpinLocation.x.ToString(CultureInfo.InvariantCulture) + ",");
+        data.Append(LastSpinLocation.y.ToString(CultureInfo.InvariantCulture) + ",");
+        data.Append(LastSpinLocation.z.ToString(CultureInfo.InvariantCulture) + ",");
+        data.Append(LastSpinLocation.w.ToString(CultureInfo.InvariantCulture) + ";");
 
         data.Append(DontShowOfferwallNotice + ";");
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Assets;
 using Assets.Code;
+using Assets.Code.Managers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -99,22 +100,29 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void NextLaunchSignsInWithTheSavedTokenAndRestoresTheSelectedPrize()
+		public void NextLaunchSignsInWithTheSavedTokenAndRestoresTheSelectedPrizeAndTheWheel()
 		{
 			var server = new GameServer();
 			server.Start(GameServer.FreePort());
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE"); // a device writing 0,5 for a half
 			try
 			{
 				var folder = Launch.NewFolder();
-				var selected = (int)Launch.Run(FirstLaunchSwipingToAnotherPrize, server, folder);
+				var first = (object[])Launch.Run(FirstLaunchSwipingToAnotherPrize, server, folder);
 				var accounts = server.Data.Accounts.Count;
-				Launch.Run(NextLaunch, server, folder, selected);
+				Launch.Run(NextLaunch, server, folder, first[0], first[1]);
 				Assert.Equal(accounts, server.Data.Accounts.Count);
 			}
-			finally { server.Stop(); }
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+				System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+				server.Stop();
+			}
 		}
 
-		private static int FirstLaunchSwipingToAnotherPrize(GameServer server, string folder)
+		private static object[] FirstLaunchSwipingToAnotherPrize(GameServer server, string folder)
 		{
 			Game.StartAsGuest(folder, server.Port);
 			var first = PrizeManager.Instance.CurrentlySelectedPrizeID;
@@ -124,17 +132,30 @@ namespace AlmeRia.Tests
 			scroller.OnDrag(new PointerEventData { position = new Vector2(300, 900) });
 			scroller.OnEndDrag(new PointerEventData { position = new Vector2(300, 900) });
 			Game.Until(() => PrizeManager.Instance.CurrentlySelectedPrizeID != first, "the swipe selects the next prize");
+			TopBarController.Instance.GoToSpinCenter();
+			Game.Until(() => SpinCenter.Instance != null && SpinWheelManager.Instance.NextSpinID != 0, "the Spin Center opens");
+			var wheel = SpinCenter.Instance.GetComponentInChildren<SpinWheel>();
+			Func<float, PointerEventData> at = a => new PointerEventData { position = new Vector2((float)Math.Cos(a * Math.PI / 180), (float)Math.Sin(a * Math.PI / 180)) * 300f };
+			wheel.OnBeginDrag(at(0));
+			for (var a = 1; a <= 10; a++) wheel.OnDrag(at(a)); // too slow to spin: the wheel only turns
+			wheel.OnEndDrag(at(10));
+			Main.Instance.BackButtonPressed();
+			Game.Until(() => wheel == null, "the Spin Center closes, keeping the wheel's place");
+			var place = Player.Instance.LastSpinLocation;
 			EngineLoop.Pause(true); // the player leaves the app
-			return PrizeManager.Instance.CurrentlySelectedPrizeID;
+			return new object[] { PrizeManager.Instance.CurrentlySelectedPrizeID, new[] { place.x, place.y, place.z, place.w } };
 		}
 
-		private static void NextLaunch(GameServer server, string folder, int selected)
+		private static void NextLaunch(GameServer server, string folder, int selected, float[] wheel)
 		{
 			Game.Start(folder, server.Port);
 			Assert.True(Player.Instance.IsLoggedIn());
 			Assert.Null(ModalManager.Instance.GetReferenceToModal(ModalTypes.Welcome));
 			Assert.Equal(selected, PrizeManager.Instance.CurrentlySelectedPrizeID);
 			Assert.Equal(Game.Account(server).UserId, Player.Instance.UserID);
+			var place = Player.Instance.LastSpinLocation;
+			Assert.NotEqual(1f, Math.Abs(wheel[3])); // the wheel was turned
+			Assert.Equal(wheel, new[] { place.x, place.y, place.z, place.w });
 		}
 	}
 }
