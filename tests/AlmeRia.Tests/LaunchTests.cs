@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Assets;
@@ -104,8 +105,8 @@ namespace AlmeRia.Tests
 		{
 			var server = new GameServer();
 			server.Start(GameServer.FreePort());
-			var culture = System.Globalization.CultureInfo.CurrentCulture;
-			System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE"); // a device writing 0,5 for a half
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE"); // a device writing 0,5 for a half
 			try
 			{
 				var folder = Launch.NewFolder();
@@ -116,8 +117,8 @@ namespace AlmeRia.Tests
 			}
 			finally
 			{
-				System.Globalization.CultureInfo.CurrentCulture = culture;
-				System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+				CultureInfo.CurrentCulture = culture;
+				CultureInfo.DefaultThreadCurrentCulture = null;
 				server.Stop();
 			}
 		}
@@ -154,7 +155,7 @@ namespace AlmeRia.Tests
 			Assert.Equal(selected, PrizeManager.Instance.CurrentlySelectedPrizeID);
 			Assert.Equal(Game.Account(server).UserId, Player.Instance.UserID);
 			var place = Player.Instance.LastSpinLocation;
-			Assert.NotEqual(1f, Math.Abs(wheel[3])); // the wheel was turned
+			Assert.NotEqual(0f, wheel[2]); // the wheel was turned
 			Assert.Equal(wheel, new[] { place.x, place.y, place.z, place.w });
 		}
 	}
