@@ -121,7 +121,7 @@ namespace Assets.Code
                             else
                             {
                                 EndAndRemoveTask(task);
-                                i--;
+                                continue;
                             }
 
                         }
