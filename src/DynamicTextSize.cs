@@ -11,14 +11,14 @@ public class DynamicTextSize : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        float w = Screen.width / 100;
+        float w = Screen.width / 100f;
         myText.fontSize = (int)(w * mValue);
     }
 
     // Update is called once per frame
     void Update()
     {
-        float w = Screen.width / 100;
+        float w = Screen.width / 100f;
         myText.fontSize = (int)(w * mValue);
     }
 }

@@ -11,14 +11,14 @@ public class DynamicTextSizeVertical : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        float h = Screen.height / 100;
+        float h = Screen.height / 100f;
         myText.fontSize = (int)(h * mValue);
     }
 
     // Update is called once per frame
     void Update()
     {
-        float h = Screen.height / 100;
+        float h = Screen.height / 100f;
         myText.fontSize = (int)(h * mValue);
     }
 }
