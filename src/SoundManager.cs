@@ -152,14 +152,14 @@ public class SoundManager : MonoBehaviour {
 
         if (!Player.Instance.SoundEffects && !shouldLoop) return;
 
-        if (_soundEffectsAudio.All(x => x.Audio.isPlaying))
+        if (_soundEffectsAudio.All(x => x.Audio.isPlaying || x.IsLoop))
         {
             _soundEffectsAudio.Add(new SoundObj(SoundEffects[(int)clip],
                 gameObject.AddComponent<AudioSource>(), clip, delay, volume, shouldLoop));
         }
         else
         {
-            var obj = _soundEffectsAudio.First(x => !x.Audio.isPlaying);
+            var obj = _soundEffectsAudio.First(x => !x.Audio.isPlaying && !x.IsLoop);
             obj.Setup(SoundEffects[(int)clip], obj.Audio, clip, delay, volume, shouldLoop);
         }
     }
