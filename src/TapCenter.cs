@@ -77,7 +77,11 @@ public class TapCenter : MonoBehaviour
             dailyTapsTapped			= UtilityFunctions.GetDataInt(result, "DailyTaps", 0);
             gameTotalTapsTapped		= UtilityFunctions.GetDataInt(result, "GameLifetimeTaps", 0);
             gameTotalPrizesWon		= UtilityFunctions.GetDataInt(result, "GameLifetimePrizes", 0);
-			playerStartDate			= System.Convert.ToDateTime((string)result["DatePlayerWasCreated"]);
+			DateTime created;
+			if (DateTime.TryParse((string)result["DatePlayerWasCreated"], out created))
+			{
+				playerStartDate		= created;
+			}
 
 			if (Player.Instance.PlayerStartDate != playerStartDate && playerStartDate != DateTime.MinValue)
 			{
