@@ -294,10 +294,12 @@ public sealed class DataStorage
         {
             if (File.Exists(_persistantFilePath + "/UserInfo.txt"))
             {
-                FileStream file = File.Open(_persistantFilePath + "/UserInfo.txt", FileMode.Open);
-                Data = (string)_binaryFormatter.Deserialize(file);
-                file.Close();
-                return Data;
+                using (FileStream file = File.Open(_persistantFilePath + "/UserInfo.txt", FileMode.Open))
+                {
+                    Data = (string)_binaryFormatter.Deserialize(file);
+                    file.Close();
+                    return Data;
+                }
             }
         }
         catch (Exception e)
@@ -311,10 +313,12 @@ public sealed class DataStorage
     {
         if (File.Exists(_persistantFilePath + "/TutorialInfo.txt"))
         {
-            FileStream file = File.Open(_persistantFilePath + "/TutorialInfo.txt", FileMode.Open);
-            Data = (string)_binaryFormatter.Deserialize(file);
-            file.Close();
-            return Data;
+            using (FileStream file = File.Open(_persistantFilePath + "/TutorialInfo.txt", FileMode.Open))
+            {
+                Data = (string)_binaryFormatter.Deserialize(file);
+                file.Close();
+                return Data;
+            }
         }
         return null;
     }
@@ -636,7 +640,10 @@ public sealed class DataStorage
         foreach (string fName in dataFiles) //Loop through prize files.
         {
             string[] pIDandVersion = fName.Split('_');                              //For each Prize we have saved.
-            pIDandVersion[1] = pIDandVersion[1].Split('.')[0];
+            if (pIDandVersion.Length > 1)
+            {
+                pIDandVersion[1] = pIDandVersion[1].Split('.')[0];
+            }
             int prizeId, pVersion;
             if (!int.TryParse(pIDandVersion[0], out prizeId))
             {
@@ -644,7 +651,7 @@ public sealed class DataStorage
                 LoggingManager.Instance.logError("Failed to convert string to int. updatePrizeFiles() in DataStorage.cs");
                 continue;
             }
-            if (!int.TryParse(pIDandVersion[1], out pVersion))
+            if (pIDandVersion.Length < 2 || !int.TryParse(pIDandVersion[1], out pVersion))
             {
                 DeleteDataFile(fName);        //Error try to delete it
                 LoggingManager.Instance.logError("Failed to convert string to int. updatePrizeFiles() in DataStorage.cs");
