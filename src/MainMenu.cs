@@ -74,6 +74,7 @@ public class MainMenu : MonoBehaviour {
 		Player.Instance.VerifiedEmailChanged -= SetNotVerified;
 		Player.Instance.InviteRewardsAddedRemoved -= getInviteNumbers;
 		DataManager.Instance.UpdateFinished -= ChangeDisplayName;
+		DataManager.Instance.UpdateFinished -= RefreshFinished;
 		this.tag = "Untagged";
 
 		GlobalOptimizations.Instance.RunOptimizationUpdate();
