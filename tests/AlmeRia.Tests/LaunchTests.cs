@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Assets;
 using Assets.Code;
+using Assets.Code.Managers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -61,6 +63,26 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void AfterTheWatchdogRestartsTheBackgroundLoopADueSyncRunsOnce()
+		{
+			Launch.Serve(Restart);
+		}
+
+		private static void Restart(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			MainBackgroundThread.Instance.LastRun = DateTime.UtcNow.AddMinutes(-2); // the loop has not come round for two minutes
+			Game.Frames(1); // the watchdog starts the loop again
+			var syncs = 0;
+			DataManager.Instance.UpdateFinished += () => syncs++;
+			Main.Instance.BackgroundUpdateTask.StartTime = DateTime.UtcNow;
+			System.Threading.Thread.Sleep(2500); // a long frame, while the sync falls due
+			Game.Until(() => syncs > 0, "the sync");
+			EngineLoop.Run(3);
+			Assert.Equal(1, syncs);
+		}
+
+		[Fact]
 		public void TheServersStopMessageIsShownAndLeadsToTheDownload()
 		{
 			Launch.Serve(Stop);
@@ -79,22 +101,29 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
-		public void NextLaunchSignsInWithTheSavedTokenAndRestoresTheSelectedPrize()
+		public void NextLaunchSignsInWithTheSavedTokenAndRestoresTheSelectedPrizeAndTheWheel()
 		{
 			var server = new GameServer();
 			server.Start(GameServer.FreePort());
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE"); // a device writing 0,5 for a half
 			try
 			{
 				var folder = Launch.NewFolder();
-				var selected = (int)Launch.Run(FirstLaunchSwipingToAnotherPrize, server, folder);
+				var first = (object[])Launch.Run(FirstLaunchSwipingToAnotherPrize, server, folder);
 				var accounts = server.Data.Accounts.Count;
-				Launch.Run(NextLaunch, server, folder, selected);
+				Launch.Run(NextLaunch, server, folder, first[0], first[1]);
 				Assert.Equal(accounts, server.Data.Accounts.Count);
 			}
-			finally { server.Stop(); }
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				CultureInfo.DefaultThreadCurrentCulture = null;
+				server.Stop();
+			}
 		}
 
-		private static int FirstLaunchSwipingToAnotherPrize(GameServer server, string folder)
+		private static object[] FirstLaunchSwipingToAnotherPrize(GameServer server, string folder)
 		{
 			Game.StartAsGuest(folder, server.Port);
 			var first = PrizeManager.Instance.CurrentlySelectedPrizeID;
@@ -104,17 +133,30 @@ namespace AlmeRia.Tests
 			scroller.OnDrag(new PointerEventData { position = new Vector2(300, 900) });
 			scroller.OnEndDrag(new PointerEventData { position = new Vector2(300, 900) });
 			Game.Until(() => PrizeManager.Instance.CurrentlySelectedPrizeID != first, "the swipe selects the next prize");
+			TopBarController.Instance.GoToSpinCenter();
+			Game.Until(() => SpinCenter.Instance != null && SpinWheelManager.Instance.NextSpinID != 0, "the Spin Center opens");
+			var wheel = SpinCenter.Instance.GetComponentInChildren<SpinWheel>();
+			Func<float, PointerEventData> at = a => new PointerEventData { position = new Vector2((float)Math.Cos(a * Math.PI / 180), (float)Math.Sin(a * Math.PI / 180)) * 300f };
+			wheel.OnBeginDrag(at(0));
+			for (var a = 1; a <= 10; a++) wheel.OnDrag(at(a)); // too slow to spin: the wheel only turns
+			wheel.OnEndDrag(at(10));
+			Main.Instance.BackButtonPressed();
+			Game.Until(() => wheel == null, "the Spin Center closes, keeping the wheel's place");
+			var place = Player.Instance.LastSpinLocation;
 			EngineLoop.Pause(true); // the player leaves the app
-			return PrizeManager.Instance.CurrentlySelectedPrizeID;
+			return new object[] { PrizeManager.Instance.CurrentlySelectedPrizeID, new[] { place.x, place.y, place.z, place.w } };
 		}
 
-		private static void NextLaunch(GameServer server, string folder, int selected)
+		private static void NextLaunch(GameServer server, string folder, int selected, float[] wheel)
 		{
 			Game.Start(folder, server.Port);
 			Assert.True(Player.Instance.IsLoggedIn());
 			Assert.Null(ModalManager.Instance.GetReferenceToModal(ModalTypes.Welcome));
 			Assert.Equal(selected, PrizeManager.Instance.CurrentlySelectedPrizeID);
 			Assert.Equal(Game.Account(server).UserId, Player.Instance.UserID);
+			var place = Player.Instance.LastSpinLocation;
+			Assert.NotEqual(0f, wheel[2]); // the wheel was turned
+			Assert.Equal(wheel, new[] { place.x, place.y, place.z, place.w });
 		}
 	}
 }
