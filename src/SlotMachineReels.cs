@@ -144,6 +144,13 @@ public class SlotMachineReels : MonoBehaviour
         }
         if (!json["Success"].AsBool)
         {
+            // no spin: the reels come to rest with no win and the bet goes back
+            CoinsWon = 0;
+            for (var i = 0; i < slots.Length; i++)
+            {
+                slots[i].reelState = SlotMachineReel.ReelState.bouncing;
+            }
+            slotMachine.UpdateCoins(slotMachine.betAmount);
             return;
         }
         ParseSpinInfo(json);

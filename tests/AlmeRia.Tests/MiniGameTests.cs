@@ -309,8 +309,17 @@ namespace AlmeRia.Tests
 			Assert.Equal(250, Player.Instance.Coins);
 			Assert.Equal(250, Game.Account(server).Coins);
 
-			// bells on the middle line from the left: 3 in a row pay 400 per 100 bet
+			// a bet the server refuses (the coins spent meanwhile on another device): the reels stop and the bet comes back
 			machine.BetClicked();
+			var account = Game.Account(server);
+			lock (server.Sync) account.Coins = 50;
+			machine.pullHandle();
+			Game.Until(() => machine.IsSpinningReels, "the reels spin");
+			Game.Until(() => !machine.IsSpinningReels, "the reels stop");
+			Assert.Equal(250, Player.Instance.Coins);
+			lock (server.Sync) account.Coins = 250;
+
+			// bells on the middle line from the left: 3 in a row pay 400 per 100 bet
 			Spin(server, machine, new[] { new[] { 0, 4, 2 }, new[] { 1, 4, 3 }, new[] { 2, 4, 0 }, new[] { 3, 0, 5 }, new[] { 5, 1, 1 } });
 			Assert.Equal("400 COINS!", machine.ReelsController.WinAmountText.text);
 			Assert.Equal(550, Player.Instance.Coins);
