@@ -101,7 +101,7 @@ public class SlotMachineReels : MonoBehaviour
         slots = gameObject.GetComponentsInChildren<SlotMachineReel>();
     }
 
-    public void start()
+    public void Start()
     {
 
         jackpotAmount = CurrencyManager.Instance.SL_JackpotAmount;
