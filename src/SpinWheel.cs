@@ -216,7 +216,7 @@ public class SpinWheel : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDra
 	
 	public void OnDrag(PointerEventData eventData)
 	{	
-		if(SpinWheelManager.Instance.IsSpinning)
+		if(SpinWheelManager.Instance.IsSpinning || SpinWheelManager.Instance.SpinPrepared == false)
 		{
 			return;
 		}
@@ -236,7 +236,7 @@ public class SpinWheel : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDra
     {
         SpinWheelManager.Instance.IsDraggingWheel = false;
        
-        if (SpinWheelManager.Instance.IsSpinning)
+        if (SpinWheelManager.Instance.IsSpinning || SpinWheelManager.Instance.SpinPrepared == false)
         {
             return;
         }

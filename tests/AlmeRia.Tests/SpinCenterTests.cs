@@ -139,6 +139,34 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void AWheelChangedOnTheServerSpinsOnlyOnceTheSpinCenterShowsIt()
+		{
+			Launch.Serve(ChangedWheel);
+		}
+
+		private static void ChangedWheel(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var account = Game.Account(server);
+			lock (server.Sync)
+			{
+				account.SpinId = server.Data.NextSpinId++;
+				account.SliceId = server.Data.SpinnerSlices[3].Id = 99; // a slice changed since the game's sync
+			}
+			var wheel = OpenSpinCenter().GetComponentInChildren<SpinWheel>();
+			var before = Balances();
+			Drag(wheel, 20, 110, 30);
+			Game.Frames(300);
+			Assert.Equal(before, Balances());
+			Assert.Equal(before, Balances(server));
+
+			ModalManager.Instance.GetReferenceToModal(ModalTypes.SpinCenter).CloseButtonPressed();
+			Game.Frames(2);
+			Drag(OpenSpinCenter().GetComponentInChildren<SpinWheel>(), 20, 110, 30);
+			Assert.Equal(before[0] - 1, Player.Instance.Spins);
+		}
+
+		[Fact]
 		public void OpeningTheSpinCenterCollectsTheBonusSpinOnceItIsDue()
 		{
 			var server = new GameServer();
