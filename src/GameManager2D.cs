@@ -496,7 +496,6 @@ public class GameManager2D : MonoBehaviour
 	public void GiveUp(string data)
 	{
 		_lives = 0;
-		DonePlaying();
 		CheckGameOver();
 	}
 

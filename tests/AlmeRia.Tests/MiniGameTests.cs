@@ -214,6 +214,17 @@ namespace AlmeRia.Tests
 			Assert.Equal(coins + 20, Player.Instance.Coins);
 			Assert.Equal(Game.Account(server).Coins, Player.Instance.Coins);
 			Assert.Equal(spins + 1, Player.Instance.Spins);
+			game.OkayButton();
+			Game.Frames(2);
+
+			// quitting ends the game once: its leaderboard is built once
+			game = StartBrickTapper(false);
+			int built = game.Scroller.countInitialized;
+			game.ClosePressed();
+			ModalManager.Instance.GetReferenceToModal(ModalTypes.YesNoModal).PositiveButtonPressed();
+			Game.Until(() => game.LeaderBoardResults != null, "the leaderboard arrives");
+			EngineLoop.Run(1f);
+			Assert.Equal(built + 1, game.Scroller.countInitialized);
 		}
 
 		[Fact]
