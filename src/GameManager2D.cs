@@ -698,7 +698,7 @@ public class GameManager2D : MonoBehaviour
 		foreach (var ball in BallsInPlay)
 		{
 			ball.gameObject.GetComponent<Rigidbody2D>().isKinematic = false;
-			ball.GetComponent<Rigidbody2D>().AddForce(_ballDirections[index]);
+			ball.GetComponent<Rigidbody2D>().velocity = _ballDirections[index];
 			index++;
 		}
 

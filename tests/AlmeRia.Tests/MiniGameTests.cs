@@ -204,10 +204,12 @@ namespace AlmeRia.Tests
 			Game.Frames(2);
 
 			game = StartBrickTapper(false);
+			var velocity = game.BallsInPlay[0].GetComponent<Rigidbody2D>().velocity;
 			game.ClosePressed();
 			var quit = ModalManager.Instance.GetReferenceToModal(ModalTypes.YesNoModal);
 			Assert.Equal(new[] { "ARE YOU SURE?", "Do you want to quit the game?" }, new[] { "Title", "Subtitle" }.Select(f => quit.transform.Find(f).GetComponent<UnityEngine.UI.Text>().text));
 			quit.NegativeButtonPressed();
+			Assert.Equal(velocity, game.BallsInPlay[0].GetComponent<Rigidbody2D>().velocity);
 			game.GameCanvas.GetComponentInChildren<DeathZone2D>().SendMessage("OnTriggerEnter2D", game.BallsInPlay[0].GetComponent<Collider2D>());
 			Game.Until(() => game.LeaderBoardResults != null, "the leaderboard arrives");
 			Assert.Equal("+20", game.AwardAmount.text);
