@@ -836,6 +836,9 @@ public class SlideGameManager : MonoBehaviour
             SetTimer();
             _isShowBoard = true;
             _isStarted = true;
+            _shuffledAmount = 0;
+            _lastMove = LastMove.none;
+            CountDownText.ResetCount();
             int size = _size - 1;
             ResetBoard();
             _hideX = size;

@@ -133,6 +133,32 @@ namespace AlmeRia.Tests
 			Assert.Equal(Game.Account(server).Coins, Player.Instance.Coins);
 		}
 
+		[Fact]
+		public void PuzzlePlayedAgainFromTheLeaderboardIsShuffledAgainByItsLevelsMoves()
+		{
+			Launch.Serve(data =>
+			{
+				data.Minigames[0].Levels[0].NumOfShuffles = 2;
+				data.Minigames[0].Levels[0].NumsPieceWrong = 0;
+			}, PlayPuzzleAgain);
+		}
+
+		private static void PlayPuzzleAgain(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var pieces = StartPuzzle();
+			foreach (var piece in Solution(pieces))
+				Slide(piece);
+			var game = SlideGameManager.Instance;
+			Game.Until(() => game._canGo, "the reward is shown");
+			game.ClosePressed();
+			Game.Until(() => game.LeaderBoardGroup.blocksRaycasts, "the leaderboard shows");
+			game.RespawnBoard();
+			Game.Until(() => game.BoardGroup.alpha == 1f, "the count-down ends and the board shows again");
+			Game.Frames(60);
+			Assert.Equal(2, Solution(pieces).Count);
+		}
+
 		// ---- job 14: Brick Tapper ----
 
 		// Opens the game, picks 3 lives or 1 and launches the ball; the first paddle frame starts the game on the server.
