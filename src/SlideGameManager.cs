@@ -1007,7 +1007,7 @@ public class SlideGameManager : MonoBehaviour
         
         if(_wonGame)
         { 
-            WonText.text += _minigame.SponsorName + "\nrewarded you with";
+            WonText.text = _minigame.SponsorName + "\nrewarded you with";
             if (spins != 0)
             {
                 AwardAmount.text = "+" + spins.ToString();
