@@ -107,7 +107,10 @@ namespace Assets.Code.Managers
                         ParseSpinnerSlices(jData["SpinnerSlices"].AsArray);
                         SpinPrepared = false;
                     }
-                    SpinPrepared = true;
+                    else
+                    {
+                        SpinPrepared = true;
+                    }
                 }
                 else
                 {
@@ -128,7 +131,9 @@ namespace Assets.Code.Managers
                         ParseSpinnerSlices(jData["SpinnerSlices"].AsArray);
                         SpinPrepared = false;
                     }
-                    SpinPrepared = true;
+                    else {
+                        SpinPrepared = true;
+                    }
                 }
                 return SpinPrepared;
             }
