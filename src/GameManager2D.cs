@@ -496,7 +496,6 @@ public class GameManager2D : MonoBehaviour
 	public void GiveUp(string data)
 	{
 		_lives = 0;
-		DonePlaying();
 		CheckGameOver();
 	}
 
@@ -699,7 +698,7 @@ public class GameManager2D : MonoBehaviour
 		foreach (var ball in BallsInPlay)
 		{
 			ball.gameObject.GetComponent<Rigidbody2D>().isKinematic = false;
-			ball.GetComponent<Rigidbody2D>().AddForce(_ballDirections[index]);
+			ball.GetComponent<Rigidbody2D>().velocity = _ballDirections[index];
 			index++;
 		}
 

@@ -836,6 +836,9 @@ public class SlideGameManager : MonoBehaviour
             SetTimer();
             _isShowBoard = true;
             _isStarted = true;
+            _shuffledAmount = 0;
+            _lastMove = LastMove.none;
+            CountDownText.ResetCount();
             int size = _size - 1;
             ResetBoard();
             _hideX = size;
@@ -1004,7 +1007,7 @@ public class SlideGameManager : MonoBehaviour
         
         if(_wonGame)
         { 
-            WonText.text += _minigame.SponsorName + "\nrewarded you with";
+            WonText.text = _minigame.SponsorName + "\nrewarded you with";
             if (spins != 0)
             {
                 AwardAmount.text = "+" + spins.ToString();

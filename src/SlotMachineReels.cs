@@ -101,7 +101,7 @@ public class SlotMachineReels : MonoBehaviour
         slots = gameObject.GetComponentsInChildren<SlotMachineReel>();
     }
 
-    public void start()
+    public void Start()
     {
 
         jackpotAmount = CurrencyManager.Instance.SL_JackpotAmount;
@@ -144,6 +144,13 @@ public class SlotMachineReels : MonoBehaviour
         }
         if (!json["Success"].AsBool)
         {
+            // no spin: the reels come to rest with no win and the bet goes back
+            CoinsWon = 0;
+            for (var i = 0; i < slots.Length; i++)
+            {
+                slots[i].reelState = SlotMachineReel.ReelState.bouncing;
+            }
+            slotMachine.UpdateCoins(slotMachine.betAmount);
             return;
         }
         ParseSpinInfo(json);

@@ -133,6 +133,32 @@ namespace AlmeRia.Tests
 			Assert.Equal(Game.Account(server).Coins, Player.Instance.Coins);
 		}
 
+		[Fact]
+		public void PuzzlePlayedAgainFromTheLeaderboardIsShuffledAgainByItsLevelsMoves()
+		{
+			Launch.Serve(data =>
+			{
+				data.Minigames[0].Levels[0].NumOfShuffles = 2;
+				data.Minigames[0].Levels[0].NumsPieceWrong = 0;
+			}, PlayPuzzleAgain);
+		}
+
+		private static void PlayPuzzleAgain(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			var pieces = StartPuzzle();
+			foreach (var piece in Solution(pieces))
+				Slide(piece);
+			var game = SlideGameManager.Instance;
+			Game.Until(() => game._canGo, "the reward is shown");
+			game.ClosePressed();
+			Game.Until(() => game.LeaderBoardGroup.blocksRaycasts, "the leaderboard shows");
+			game.RespawnBoard();
+			Game.Until(() => game.BoardGroup.alpha == 1f, "the count-down ends and the board shows again");
+			Game.Frames(60);
+			Assert.Equal(2, Solution(pieces).Count);
+		}
+
 		// ---- job 14: Brick Tapper ----
 
 		// Opens the game, picks 3 lives or 1 and launches the ball; the first paddle frame starts the game on the server.
@@ -204,16 +230,29 @@ namespace AlmeRia.Tests
 			Game.Frames(2);
 
 			game = StartBrickTapper(false);
+			var velocity = game.BallsInPlay[0].GetComponent<Rigidbody2D>().velocity;
 			game.ClosePressed();
 			var quit = ModalManager.Instance.GetReferenceToModal(ModalTypes.YesNoModal);
 			Assert.Equal(new[] { "ARE YOU SURE?", "Do you want to quit the game?" }, new[] { "Title", "Subtitle" }.Select(f => quit.transform.Find(f).GetComponent<UnityEngine.UI.Text>().text));
 			quit.NegativeButtonPressed();
+			Assert.Equal(velocity, game.BallsInPlay[0].GetComponent<Rigidbody2D>().velocity);
 			game.GameCanvas.GetComponentInChildren<DeathZone2D>().SendMessage("OnTriggerEnter2D", game.BallsInPlay[0].GetComponent<Collider2D>());
 			Game.Until(() => game.LeaderBoardResults != null, "the leaderboard arrives");
 			Assert.Equal("+20", game.AwardAmount.text);
 			Assert.Equal(coins + 20, Player.Instance.Coins);
 			Assert.Equal(Game.Account(server).Coins, Player.Instance.Coins);
 			Assert.Equal(spins + 1, Player.Instance.Spins);
+			game.OkayButton();
+			Game.Frames(2);
+
+			// quitting ends the game once: its leaderboard is built once
+			game = StartBrickTapper(false);
+			int built = game.Scroller.countInitialized;
+			game.ClosePressed();
+			ModalManager.Instance.GetReferenceToModal(ModalTypes.YesNoModal).PositiveButtonPressed();
+			Game.Until(() => game.LeaderBoardResults != null, "the leaderboard arrives");
+			EngineLoop.Run(1f);
+			Assert.Equal(built + 1, game.Scroller.countInitialized);
 		}
 
 		[Fact]
@@ -309,8 +348,17 @@ namespace AlmeRia.Tests
 			Assert.Equal(250, Player.Instance.Coins);
 			Assert.Equal(250, Game.Account(server).Coins);
 
-			// bells on the middle line from the left: 3 in a row pay 400 per 100 bet
+			// a bet the server refuses (the coins spent meanwhile on another device): the reels stop and the bet comes back
 			machine.BetClicked();
+			var account = Game.Account(server);
+			lock (server.Sync) account.Coins = 50;
+			machine.pullHandle();
+			Game.Until(() => machine.IsSpinningReels, "the reels spin");
+			Game.Until(() => !machine.IsSpinningReels, "the reels stop");
+			Assert.Equal(250, Player.Instance.Coins);
+			lock (server.Sync) account.Coins = 250;
+
+			// bells on the middle line from the left: 3 in a row pay 400 per 100 bet
 			Spin(server, machine, new[] { new[] { 0, 4, 2 }, new[] { 1, 4, 3 }, new[] { 2, 4, 0 }, new[] { 3, 0, 5 }, new[] { 5, 1, 1 } });
 			Assert.Equal("400 COINS!", machine.ReelsController.WinAmountText.text);
 			Assert.Equal(550, Player.Instance.Coins);
