@@ -496,6 +496,7 @@ public class GameManager2D : MonoBehaviour
 	public void GiveUp(string data)
 	{
 		_lives = 0;
+		if (!_isPlaying) { DonePlaying(); }
 		CheckGameOver();
 	}
 
