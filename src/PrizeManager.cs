@@ -834,7 +834,7 @@ public sealed class PrizeManager
 
             if ((prize.IsLocal) && prize.Status != PrizeStatus.Ended && !prize.IsTapOff && !prizeIDs.Contains(prize.Id))
             {
-                prizeIDs.Insert(1, prize.Id);
+                prizeIDs.Insert(Math.Min(1, prizeIDs.Count), prize.Id);
             }
         }
 
@@ -845,7 +845,7 @@ public sealed class PrizeManager
 
             if (prize.IsPrivate && prize.Status != PrizeStatus.Ended && !prize.IsTapOff && !prizeIDs.Contains(prize.Id))
             {
-                prizeIDs.Insert(1, prize.Id);
+                prizeIDs.Insert(Math.Min(1, prizeIDs.Count), prize.Id);
             }
         }
 
@@ -856,7 +856,7 @@ public sealed class PrizeManager
 
             if (prize.Status == PrizeStatus.Ended && !prize.IsTapOff && !prizeIDs.Contains(prize.Id))
             {
-                prizeIDs.Insert(1, prize.Id);
+                prizeIDs.Insert(Math.Min(1, prizeIDs.Count), prize.Id);
             }
         }
 
@@ -864,7 +864,7 @@ public sealed class PrizeManager
         foreach (var p in prizes.Where(x => x.Value.IsTapOff))
         {
             if (!prizeIDs.Contains(p.Value.Id))
-                prizeIDs.Insert(1, p.Value.Id);
+                prizeIDs.Insert(Math.Min(1, prizeIDs.Count), p.Value.Id);
         }
 
         this._runningPrizeIds = prizeIDs;

@@ -19,6 +19,12 @@ namespace AlmeRia.Tests
 			Launch.Serve(FirstLaunch);
 		}
 
+		[Fact]
+		public void FirstLaunchWhereOnlyLocalPrizesRunLoadsThem()
+		{
+			Launch.Serve(data => data.Prizes.RemoveAll(p => !p.IsLocal), FirstLaunch);
+		}
+
 		private static void FirstLaunch(GameServer server, string folder)
 		{
 			Game.Start(folder, server.Port);
