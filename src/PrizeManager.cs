@@ -525,7 +525,7 @@ public sealed class PrizeManager
         Prizes.Add(newID, prize);
         this.SortPrizeList();
 
-        JSONNode data2 = JSONNode.Parse(data);
+        JSONNode data2 = JSONNode.Parse(data ?? string.Empty);
         if (data2 == null)
         {
             return;
@@ -765,12 +765,13 @@ public sealed class PrizeManager
             prize.ParseTapOffAvatarIDs(json);
 
             string savedPrize = DataStorage.Instance.LoadData(prize.GetFileName(), FilePath.Prize);
-            JSONNode container = JSONNode.Parse(savedPrize);
+            JSONNode container = JSONNode.Parse(savedPrize ?? string.Empty);
             if (container != null && json["TapoffPlayers"] != null)
             {
                 container["TapoffPlayers"] = json["TapoffPlayers"];
             }
-            DataStorage.Instance.SaveData(container.ToString(), prize.GetFileName(), FilePath.Prize, false);
+            if (container != null)
+                DataStorage.Instance.SaveData(container.ToString(), prize.GetFileName(), FilePath.Prize, false);
 
             prize.SetStatus(UtilityFunctions.GetDataInt(json, "PrizeStatus", 0), true);
         }

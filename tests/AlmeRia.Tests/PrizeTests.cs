@@ -134,6 +134,7 @@ namespace AlmeRia.Tests
 			Swipe(true);
 			var offer = PrizeManager.Instance.GetCurrentPrize();
 			Assert.Equal(-100, offer.Id);
+			DataStorage.Instance.DeleteDataFile(offer.GetFileName()); // its saved file is gone
 			Tap(false);
 			ModalManager.Instance.GetReferenceToModal(ModalTypes.TapOffJoin).PositiveButtonPressed();
 			Game.Until(() => offer.Id != -100, "the offer becomes the player's tap-off");
