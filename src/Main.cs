@@ -453,7 +453,7 @@ public class Main : MonoBehaviour {
 		{
 			PrizeManager.Instance.StartTimeOnPrize = DateTime.UtcNow;
 			_hasSavedPrize = false;
-			var leaveDate = DateTime.UtcNow.Ticks - _leaveTicks;
+			var leaveDate = _leaveTicks == 0 ? 0 : DateTime.UtcNow.Ticks - _leaveTicks;
 			var leaveTime = new TimeSpan(leaveDate);
 
 			TopBar.RemoveTimer((int)leaveTime.TotalSeconds);

@@ -164,6 +164,9 @@ namespace AlmeRia.Tests
 			Game.Until(() => answered, "the server answers");
 			Assert.Equal(new[] { spins, spins }, new[] { Player.Instance.Spins, Balances(server)[0] });
 			Assert.False(Main.Instance.TopBar.countDown.FinishedCountdown);
+			EngineLoop.Pause(false); // a resume with no pause before it, as a device sends one at start
+			Game.Frames(1);
+			Assert.False(Main.Instance.TopBar.countDown.FinishedCountdown);
 		}
 
 		private static void BonusDue(GameServer server, string folder)
