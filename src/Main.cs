@@ -141,7 +141,7 @@ public class Main : MonoBehaviour {
 		}
 		if(AdManager.alreadyShowingVideo)
 		{
-			if(AdManager.startVideoTime < DateTime.UtcNow.AddSeconds(30))
+			if(AdManager.startVideoTime < DateTime.UtcNow.AddSeconds(-30))
 			{
 				AdManager.alreadyShowingVideo = false;
 			}

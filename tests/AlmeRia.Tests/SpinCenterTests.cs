@@ -219,6 +219,8 @@ namespace AlmeRia.Tests
 			var option = Option("WatchVideo");
 			EngineLoop.RealFrameSeconds = 1f / 60; // the reward needs 12 real seconds of video
 			Tap(option);
+			Game.Frames(2);
+			Assert.True(AdManager.alreadyShowingVideo); // for 30 seconds from the video's start
 			Game.Until(() => Player.Instance.Videos == videos - 1, "the video ends and its reward arrives", 60);
 			Assert.Equal(spins + CurrencyManager.Instance.SpinsForWatchingVideo, Player.Instance.Spins);
 			var account = Game.Account(server);
