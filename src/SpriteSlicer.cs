@@ -4,7 +4,7 @@ public class SpriteSlicer
 {
     public static Sprite sliceTexture(Texture2D sprite, Rect imageSpot)
     {
-        Vector2 pivot = new Vector2(imageSpot.x + imageSpot.width / 2, imageSpot.y + imageSpot.height / 2);
+        Vector2 pivot = new Vector2(0.5f, 0.5f);
 
         Sprite newSprite = Sprite.Create(sprite, imageSpot, pivot);
 

@@ -118,6 +118,8 @@ namespace AlmeRia.Tests
 			Assert.Equal(11, Player.Instance.GetAvatar());
 			Assert.Equal(11, Account(server).AvatarId);
 			Assert.Equal("11", DataStorage.Instance.LoadData("UserData.txt").Split(';')[4]);
+			var pivot = Main.Instance.GetComponentInChildren<AvatarController>().Avatar.sprite.pivot; // its centre, as a fraction of the cut-out (as Sprite.Create takes it)
+			Assert.Equal(new[] { 0.5f, 0.5f }, new[] { pivot.x, pivot.y });
 		}
 
 		[Fact]
