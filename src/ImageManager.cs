@@ -403,7 +403,7 @@ public sealed class ImageManager
             }
             else
             {
-                Sprite retText = CreateSpriteFromTexture(myText, 0, 0, myText.width, myText.height);
+                Sprite retText = myText == null ? null : CreateSpriteFromTexture(myText, 0, 0, myText.width, myText.height);
 
                 yield return new WaitForEndOfFrame();
 
@@ -443,7 +443,7 @@ public sealed class ImageManager
                 }
                 else
                 {
-                    Sprite retText = CreateSpriteFromTexture(myText, 0, 0, myText.width, myText.height);
+                    Sprite retText = myText == null ? null : CreateSpriteFromTexture(myText, 0, 0, myText.width, myText.height);
 
                     yield return new WaitForEndOfFrame();
 
