@@ -134,6 +134,7 @@ public class GlobalOptimizations : MonoBehaviour
         }
 
         GameObject[] menus = GameObject.FindGameObjectsWithTag("menu");
+        System.Array.Sort(menus, (a, b) => a.transform.GetSiblingIndex().CompareTo(b.transform.GetSiblingIndex()));
 
         if (menus.Length == 0)
         {

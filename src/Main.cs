@@ -169,7 +169,7 @@ public class Main : MonoBehaviour {
 		}
 		else
 		{
-			var gameObjects = GameObject.FindGameObjectsWithTag ("menu");
+			var gameObjects = GameObject.FindGameObjectsWithTag ("menu").OrderBy (g => g.transform.GetSiblingIndex ()).ToArray ();
 
 			if (gameObjects.Length > 0)
 			{

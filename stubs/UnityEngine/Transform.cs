@@ -86,6 +86,8 @@ namespace UnityEngine
 
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
+		public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
+
 		// Finds a child by name or by a path of names; a placeholder answers with a placeholder child.
 		public Transform Find(string name)
 		{
