@@ -420,6 +420,7 @@ public sealed class DataManager {
             LoggingManager.Instance.LogEvent("Finished the load of the prize lists");
             for(int i = 0; i < data.Count; i++) {
                 string prizeString = data[i];
+                if(prizeString == null) { continue; }
                 //split the json if needed:
                 if(prizeString.Contains("|||")) {
                     string[] splitString = prizeString.Split(new string[] { "|||" }, 2, StringSplitOptions.None);
@@ -430,7 +431,7 @@ public sealed class DataManager {
                     }
                 }
                 JSONNode jsonData = JSONNode.Parse(prizeString);
-                if(jsonData == null) { return; }
+                if(jsonData == null) { continue; }
 
                 //create reset of the data from the files and store into the prizes
                 PrizeManager.CreatePrizeFromJson(jsonData, ref PrizeManager.Instance.Prizes, ref _idsToUpdate);
@@ -444,10 +445,10 @@ public sealed class DataManager {
             data = DataStorage.Instance.LoadPrizeOrBoostData(FilePath.Boost);
             LoggingManager.Instance.LogEvent("Finished the load of the boost list");
             foreach(string boostValue in data) {
-                if(boostValue == null) { return; }
+                if(boostValue == null) { continue; }
 
                 JSONNode jsonData = JSONNode.Parse(boostValue);
-                if(jsonData == null) { return; }
+                if(jsonData == null) { continue; }
 
                 //create and add the boost to the list
                 BoostManager.CreateBoostFromJson(jsonData, ref BoostManager.Instance.Boosts, true);
