@@ -207,7 +207,7 @@ public sealed class PrizeManager
 
                 if (jsonData["V"] != null || jsonData["Version"] != null)
                 {
-                    int prizeVersion = (jsonData["V"] ?? jsonData["Version"]).AsInt;
+                    int prizeVersion = (jsonData["V"] != null ? jsonData["V"] : jsonData["Version"]).AsInt;
 
                     if (prizes.ContainsKey(id))
                     {
