@@ -141,7 +141,7 @@ public class Main : MonoBehaviour {
 		}
 		if(AdManager.alreadyShowingVideo)
 		{
-			if(AdManager.startVideoTime < DateTime.UtcNow.AddSeconds(30))
+			if(AdManager.startVideoTime < DateTime.UtcNow.AddSeconds(-30))
 			{
 				AdManager.alreadyShowingVideo = false;
 			}
@@ -169,7 +169,7 @@ public class Main : MonoBehaviour {
 		}
 		else
 		{
-			var gameObjects = GameObject.FindGameObjectsWithTag ("menu");
+			var gameObjects = GameObject.FindGameObjectsWithTag ("menu").OrderBy (g => g.transform.GetSiblingIndex ()).ToArray ();
 
 			if (gameObjects.Length > 0)
 			{
@@ -453,7 +453,7 @@ public class Main : MonoBehaviour {
 		{
 			PrizeManager.Instance.StartTimeOnPrize = DateTime.UtcNow;
 			_hasSavedPrize = false;
-			var leaveDate = DateTime.UtcNow.Ticks - _leaveTicks;
+			var leaveDate = _leaveTicks == 0 ? 0 : DateTime.UtcNow.Ticks - _leaveTicks;
 			var leaveTime = new TimeSpan(leaveDate);
 
 			TopBar.RemoveTimer((int)leaveTime.TotalSeconds);

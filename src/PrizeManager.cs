@@ -207,7 +207,7 @@ public sealed class PrizeManager
 
                 if (jsonData["V"] != null || jsonData["Version"] != null)
                 {
-                    int prizeVersion = (jsonData["V"] ?? jsonData["Version"]).AsInt;
+                    int prizeVersion = (jsonData["V"] != null ? jsonData["V"] : jsonData["Version"]).AsInt;
 
                     if (prizes.ContainsKey(id))
                     {
@@ -525,7 +525,7 @@ public sealed class PrizeManager
         Prizes.Add(newID, prize);
         this.SortPrizeList();
 
-        JSONNode data2 = JSONNode.Parse(data);
+        JSONNode data2 = JSONNode.Parse(data ?? string.Empty);
         if (data2 == null)
         {
             return;
@@ -765,12 +765,13 @@ public sealed class PrizeManager
             prize.ParseTapOffAvatarIDs(json);
 
             string savedPrize = DataStorage.Instance.LoadData(prize.GetFileName(), FilePath.Prize);
-            JSONNode container = JSONNode.Parse(savedPrize);
+            JSONNode container = JSONNode.Parse(savedPrize ?? string.Empty);
             if (container != null && json["TapoffPlayers"] != null)
             {
                 container["TapoffPlayers"] = json["TapoffPlayers"];
             }
-            DataStorage.Instance.SaveData(container.ToString(), prize.GetFileName(), FilePath.Prize, false);
+            if (container != null)
+                DataStorage.Instance.SaveData(container.ToString(), prize.GetFileName(), FilePath.Prize, false);
 
             prize.SetStatus(UtilityFunctions.GetDataInt(json, "PrizeStatus", 0), true);
         }
@@ -834,7 +835,7 @@ public sealed class PrizeManager
 
             if ((prize.IsLocal) && prize.Status != PrizeStatus.Ended && !prize.IsTapOff && !prizeIDs.Contains(prize.Id))
             {
-                prizeIDs.Insert(1, prize.Id);
+                prizeIDs.Insert(Math.Min(1, prizeIDs.Count), prize.Id);
             }
         }
 
@@ -845,7 +846,7 @@ public sealed class PrizeManager
 
             if (prize.IsPrivate && prize.Status != PrizeStatus.Ended && !prize.IsTapOff && !prizeIDs.Contains(prize.Id))
             {
-                prizeIDs.Insert(1, prize.Id);
+                prizeIDs.Insert(Math.Min(1, prizeIDs.Count), prize.Id);
             }
         }
 
@@ -856,7 +857,7 @@ public sealed class PrizeManager
 
             if (prize.Status == PrizeStatus.Ended && !prize.IsTapOff && !prizeIDs.Contains(prize.Id))
             {
-                prizeIDs.Insert(1, prize.Id);
+                prizeIDs.Insert(Math.Min(1, prizeIDs.Count), prize.Id);
             }
         }
 
@@ -864,7 +865,7 @@ public sealed class PrizeManager
         foreach (var p in prizes.Where(x => x.Value.IsTapOff))
         {
             if (!prizeIDs.Contains(p.Value.Id))
-                prizeIDs.Insert(1, p.Value.Id);
+                prizeIDs.Insert(Math.Min(1, prizeIDs.Count), p.Value.Id);
         }
 
         this._runningPrizeIds = prizeIDs;

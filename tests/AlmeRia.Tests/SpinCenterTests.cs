@@ -192,6 +192,9 @@ namespace AlmeRia.Tests
 			Game.Until(() => answered, "the server answers");
 			Assert.Equal(new[] { spins, spins }, new[] { Player.Instance.Spins, Balances(server)[0] });
 			Assert.False(Main.Instance.TopBar.countDown.FinishedCountdown);
+			EngineLoop.Pause(false); // a resume with no pause before it, as a device sends one at start
+			Game.Frames(1);
+			Assert.False(Main.Instance.TopBar.countDown.FinishedCountdown);
 		}
 
 		private static void BonusDue(GameServer server, string folder)
@@ -244,6 +247,8 @@ namespace AlmeRia.Tests
 			var option = Option("WatchVideo");
 			EngineLoop.RealFrameSeconds = 1f / 60; // the reward needs 12 real seconds of video
 			Tap(option);
+			Game.Frames(2);
+			Assert.True(AdManager.alreadyShowingVideo); // for 30 seconds from the video's start
 			Game.Until(() => Player.Instance.Videos == videos - 1, "the video ends and its reward arrives", 60);
 			Assert.Equal(spins + CurrencyManager.Instance.SpinsForWatchingVideo, Player.Instance.Spins);
 			var account = Game.Account(server);
