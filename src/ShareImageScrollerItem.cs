@@ -138,7 +138,7 @@ public class ShareImageScrollerItem : ScrollerItem{
 		bool success = N != null && N.GetDataBool ("Success");
 
 		if (success) {
-			if (prize.ImageKeys != null) {
+			if (prize.ImageKeys != null && prize.ImageKeys.Count > 0) {
 				if (prize.ImageKeys.Count > 1) {
 				makeFBCall (APIManager.Instance.ImageURL + "facebook-cards/" + Path.GetFileNameWithoutExtension (prize.ImageKeys [0]) + "/" + Path.GetFileNameWithoutExtension (prize.ImageKeys [1]) + ".jpg");
 				} else {

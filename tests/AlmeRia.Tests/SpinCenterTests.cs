@@ -280,6 +280,12 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void APrizeWithoutImagesIsSharedToo()
+		{
+			Launch.Serve(data => data.Prizes.ForEach(p => p.ImageKeys.Clear()), Share);
+		}
+
+		[Fact]
 		public void AShareOfAPrizeThatEndedMeanwhileIsRefusedWithTheServersMessage()
 		{
 			Launch.Serve(ShareEnded);
