@@ -25,8 +25,7 @@ public sealed class PushNotificationManager
 	public void Start()
     {
         LoggingManager.Instance.debugLog("PushNotificationManager.cs Start");
-        if(Player.Instance.Notifications)
-			InitAndroid();
+        InitAndroid();
 		
 		RegisterForNotifications();
 		Player.Instance.NotificationsChanged -= RegisterForNotifications;
@@ -74,6 +73,7 @@ public sealed class PushNotificationManager
 			LoggingManager.Instance.LogEvent("Registered for push notification: " + registrationId);
 			LoggingManager.Instance.debugLog("Registered!!! " + registrationId);
 			notificationToken = registrationId;
+			NotifyServerAboutNotifications(notificationToken);
 		});
 		
 		GCM.SetUnregisteredCallback((string registrationId) =>

@@ -31,6 +31,30 @@ namespace AlmeRia.Tests
 			Assert.False(GCM.IsRegistered());
 		}
 
+		[Fact]
+		public void NotificationsOffAtStartAndThenTurnedOnSendTheToken()
+		{
+			Launch.Serve(OffBeforeSignIn, TurnOn);
+		}
+
+		// turned off before the guest signs in, which saves the preference
+		private static void OffBeforeSignIn(GameServer server, string folder)
+		{
+			Game.Start(folder, server.Port);
+			PushNotificationManager.Instance.TurnOffNotifications();
+			Game.RegisterGuest();
+		}
+
+		private static void TurnOn(GameServer server, string folder)
+		{
+			Game.Start(folder, server.Port);
+			var account = Game.Account(server);
+			Game.Until(() => { lock (server.Sync) return account.NotificationToken == ""; }, "the server knows notifications are off");
+			Player.Instance.Notifications = true;
+			Game.Until(() => { lock (server.Sync) return account.NotificationsOn && account.NotificationToken == GCM.GetRegistrationId(); }, "the server has the token");
+			Assert.Equal(GCM.GetRegistrationId(), PushNotificationManager.Instance.notificationToken);
+		}
+
 		private static bool AppStateSaved(string folder) { return File.Exists(Path.Combine(folder, "Persistent", "AppState.txt")); }
 
 		private static void Resume()
