@@ -97,6 +97,8 @@ public class InvitesScrollerItem : ScrollerItem
         this.Pos = pos;
         this.CheckPos();
         this.invite = MyInvitesPage.Instance.MyInvites[MyInvitesPage.Instance.MyInviteIds[this.Pos]];
+        this.TicketsPanel.SetActive(false);
+        this.SpinsPanel.SetActive(false);
 
         // if no rewards unclaimed disable the claim button
         if (this.invite.PendingSpins == 0 && this.invite.PendingTickets == 0)
@@ -244,6 +246,7 @@ public class InvitesScrollerItem : ScrollerItem
             this.ClaimGroup.alpha = 0f;
             this.ClaimGroup.interactable = false;
             this.ClaimGroup.blocksRaycasts = false;
+            this.ButtonClick = this.BtnShowStatus;
         }
         else
         {

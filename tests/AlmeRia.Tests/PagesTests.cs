@@ -29,6 +29,22 @@ namespace AlmeRia.Tests
 
 		private static T[] Rows<T>() { return GameObject.FindWithTag("Modals").GetComponentsInChildren<T>(); }
 
+		// a finger put down on a row, moved up the screen a frame at a time and lifted: its list scrolls on
+		private static void DragUp(ScrollerItem row, int distance)
+		{
+			var finger = new UnityEngine.EventSystems.PointerEventData { position = new Vector2(500, 500) };
+			Input.mousePosition = finger.position;
+			row.OnDragUp(finger);
+			for (var y = 520; y <= 500 + distance; y += 20)
+			{
+				Input.mousePosition = new Vector3(500, y);
+				Game.Frames(1);
+			}
+			finger.position = Input.mousePosition;
+			row.OnDragDown(finger);
+			Game.Frames(120);
+		}
+
 		private static T Top<T>(ModalTypes type)
 		{
 			Game.Until(() => ModalManager.Instance.GetTopModalType() == type, type + " is on top");
@@ -284,14 +300,42 @@ namespace AlmeRia.Tests
 			Menu().changeScene("MyInvites");
 			var bob = Row<InvitesScrollerItem>(i => i.PlayerName.text == "BuddyBob");
 			bob.ButtonClick(string.Empty);
-			Game.Until(() => Player.Instance.Spins == spins + 5, "the spins are added");
-			bob.ButtonClick(string.Empty);
+			bob.ButtonClick(string.Empty); // tapped again before the answer
 			Assert.Equal("There is nothing to claim for this invite.", Text(ModalTypes.ErrorOneLine, "Subtitle"));
+			Game.Until(() => Player.Instance.Spins == spins + 5, "the spins are added");
 			Assert.Equal(spins + 5, Player.Instance.Spins);
 			Assert.Equal(new[] { spins + 5, 1 }, new[] { Account(server).Spins, Account(server).RaffleTickets });
+			// claimed, its tap shows its status
+			bob.ButtonClick(string.Empty);
+			Assert.Equal("20 BONUS DAYS LEFT", Text(ModalTypes.InviteStatusModal, "BonusDaysLeft"));
+			Top<Modal>(ModalTypes.InviteStatusModal).CloseButtonPressed();
 
 			Row<InvitesScrollerItem>(i => i.PlayerName.text == "PalPam").ButtonClick(string.Empty);
 			Assert.Equal("28 BONUS DAYS LEFT", Text(ModalTypes.InviteStatusModal, "BonusDaysLeft"));
+		}
+
+		[Fact]
+		public void RowsScrolledOntoOlderInvitesShowOnlyTheirOwnRewards()
+		{
+			Launch.Serve(data => data.Invites = Enumerable.Range(1, 40).Select(i => new GameServer.InviteData
+			{
+				InviteId = i, DisplayName = "Friend" + i, DaysLeft = 20, PendingTickets = 1, PendingSpins = i <= 10 ? 5 : 0,
+				DateAcceptedInvite = new DateTime(2025, 5, 1).AddHours(-i).ToString("s") + "Z"
+			}).ToList(), ScrolledInvites);
+		}
+
+		// the ten newest invites have spins to claim; the rows scrolled off the top are used again for older ones
+		private static void ScrolledInvites(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			Menu().changeScene("MyInvites");
+			Row<InvitesScrollerItem>(i => i.PlayerName.text == "Friend10");
+			MyInvitesPage.Instance.GetComponentInChildren<AvatarScroller>().GetMoreRight();
+			Game.Until(() => MyInvitesPage.Instance.MyInviteIds.Count == 40, "the older invites are listed");
+			DragUp(Rows<InvitesScrollerItem>()[0], 1400);
+			DragUp(Rows<InvitesScrollerItem>()[0], 1400);
+			Row<InvitesScrollerItem>(i => i.PlayerName.text == "Friend35");
+			Assert.All(Rows<InvitesScrollerItem>(), r => Assert.Equal(r.Pos < 10, r.SpinsPanel.activeSelf));
 		}
 
 		[Fact]
