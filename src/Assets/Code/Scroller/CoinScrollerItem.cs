@@ -37,7 +37,7 @@ namespace Assets.Code.Scroller
                 Category.text = "MERCHANDISE";
                 CategoryImage.sprite = MerchandiseSprite;
             }
-            ButtonClick += ClickMe;
+            ButtonClick = ClickMe;
         }
 
         protected override void CheckPos()
@@ -46,7 +46,7 @@ namespace Assets.Code.Scroller
             {
                 Pos = 3 + Pos;
             }
-            else if (Pos > 3)
+            else if (Pos > 2)
             {
                 Pos = 0 + (Pos - 3);
             }
