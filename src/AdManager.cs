@@ -41,6 +41,7 @@ public sealed class AdManager
 			_videoAds = new VideoAdPlayer ();
 			_videoAds.SetMonobehvario (_monoBehabior);
 			_videoAds.Init ();
+			createdAds = true;
 			DataManager.Instance.UpdateFinished -= Instance.CreateAds;
         }
 	}
@@ -226,7 +227,7 @@ public sealed class AdManager
         }
         else
         {
-            ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, "Subtitle", json["Message"]);
+            ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, json["Message"], "Subtitle");
         }
     }
 

@@ -136,7 +136,6 @@ zoneString = "YOUR_ADCOLONY_ZONE_ID";
 
                 if(!adPriority.ContainsKey(i))
                 {
-                    videoIndex++;
                     yield return null;
                 }
                 else if(adPriority[i] == "Unity")
@@ -338,7 +337,7 @@ zoneString = "YOUR_ADCOLONY_ZONE_ID";
         else
         {
             LoggingManager.Instance.debugLog("Ad View Finished JSON: " + outerJSON);
-            ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, outerJSON["Message"] ?? "An Unknown Error Occurred.", "Subtitle");
+            ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, outerJSON.GetDataString("Message") ?? "An Unknown Error Occurred.", "Subtitle");
         }
     }
 
