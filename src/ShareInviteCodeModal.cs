@@ -50,6 +50,7 @@ public class ShareInviteCodeModal : MonoBehaviour
         var body = "Use the invite code " + Player.Instance.MyInviteCode + " to play AlmeRia with me and we can win an extra $10 GIFT CARD when you win a prize!  AlmeRia is available on the Google Play Store, Apple App Store, or from www.gamesite.example/download.html";
         
         var imageCoded = image.EncodeToPNG();
+        Destroy(texture);
         var destination = Path.Combine(Application.persistentDataPath, System.DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".png");
         File.WriteAllBytes(destination, imageCoded);
 
@@ -63,7 +64,7 @@ public class ShareInviteCodeModal : MonoBehaviour
             intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), body);
             intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TITLE"), subject);
             intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uriObject);
-            intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
+            intentObject.Call<AndroidJavaObject>("setType", "image/png");
             AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");
             currentActivity.Call("startActivity", intentObject);
