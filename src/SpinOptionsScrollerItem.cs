@@ -350,7 +350,7 @@ public class SpinOptionsScrollerItem : ScrollerItem
             }
             else
             {
-                if (Player.Instance.Taps > 0 && PrizeManager.Instance.Prizes.Any(x => ((x.Value.BoostActive && x.Value.ActiveBoostId == 2) || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
+                if (Player.Instance.Taps > 0 && PrizeManager.Instance.Prizes.Any(x => x.Value.BoostActive && (x.Value.ActiveBoostId == 2 || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
                 {
                     var modal = ModalManager.Instance.InstanceModal(
                         ModalTypes.YesNoModal,
@@ -367,7 +367,7 @@ public class SpinOptionsScrollerItem : ScrollerItem
         }
         else if (typeName == "Offers")
         {
-            if (Player.Instance.Taps > 0 && PrizeManager.Instance.Prizes.Any(x => ((x.Value.BoostActive && x.Value.ActiveBoostId == 2) || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
+            if (Player.Instance.Taps > 0 && PrizeManager.Instance.Prizes.Any(x => x.Value.BoostActive && (x.Value.ActiveBoostId == 2 || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
             {
                 var modal = ModalManager.Instance.InstanceModal(
                     ModalTypes.YesNoModal,
@@ -388,7 +388,7 @@ public class SpinOptionsScrollerItem : ScrollerItem
         }
         else if (typeName == "BuySpinsOne")
         {
-            if (Player.Instance.Taps > 0 && PrizeManager.Instance.Prizes.Any(x => ((x.Value.BoostActive && x.Value.ActiveBoostId == 2) || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
+            if (Player.Instance.Taps > 0 && PrizeManager.Instance.Prizes.Any(x => x.Value.BoostActive && (x.Value.ActiveBoostId == 2 || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
             {
                 var modal = ModalManager.Instance.InstanceModal(
                     ModalTypes.YesNoModal,
@@ -409,7 +409,7 @@ public class SpinOptionsScrollerItem : ScrollerItem
         }
         else if (typeName == "BuySpinsTwo")
         {
-            if (Player.Instance.Taps > 0 && PrizeManager.Instance.Prizes.Any(x => ((x.Value.BoostActive && x.Value.ActiveBoostId == 2) || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
+            if (Player.Instance.Taps > 0 && PrizeManager.Instance.Prizes.Any(x => x.Value.BoostActive && (x.Value.ActiveBoostId == 2 || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
             {
                 var modal = ModalManager.Instance.InstanceModal(
                     ModalTypes.YesNoModal,
@@ -665,6 +665,7 @@ public class SpinOptionsScrollerItem : ScrollerItem
 
     private void DestroySpinner()
     {
+        CancelInvoke("DestroySpinner");
         if (_spinner != null)
         {
             Destroy(_spinner.gameObject);

@@ -169,7 +169,7 @@ namespace Assets.Code.Scroller
                 }
                 if (Player.Instance.Taps > 0)
                 {
-                    if (PrizeManager.Instance.Prizes.Any(x => x.Value.BoostActive && x.Value.ActiveBoostId == 2 || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7))
+                    if (PrizeManager.Instance.Prizes.Any(x => x.Value.BoostActive && (x.Value.ActiveBoostId == 2 || x.Value.ActiveBoostId == 5 || x.Value.ActiveBoostId == 7)))
                     {
                         Modal modal = ModalManager.Instance.InstanceModal(ModalTypes.YesNoModal, "Your AUTO TAP Boost will be interrupted.", "Subtitle");
                         modal.PositiveCallback = PlayVideo;
