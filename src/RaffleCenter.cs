@@ -227,7 +227,7 @@ public class RaffleCenter : MonoBehaviour
   {
     ShouldShowImageSpinner = false;
     DestroySpinner(imageSpinner);
-    if (texture == null || id != ID || ProductImage.Equals("null")) return;
+    if (texture == null || id != ID || ProductImage == null) return;
     ProductImage.texture = texture;
   }
 

@@ -22,7 +22,6 @@ public class RaffleFillbarController : MonoBehaviour
     else
     {
       FirstTime();
-      Player.Instance.NextRaffleTicketChanged += SetRaffleFill;
     }
   }
 
