@@ -82,6 +82,7 @@ public class BoostScrollerItem : ScrollerItem
         //have we already initialized this button?
         if (ID == boost.ID)
         {
+            boost.Updated += CountChanged;
             return;
         }
 
