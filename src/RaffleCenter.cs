@@ -165,7 +165,7 @@ public class RaffleCenter : MonoBehaviour
     }
     GotFirstCall = true;
     var winner = UtilityFunctions.GetDataString(jsonNode, "WinnerDisplayName", false);
-    if (!winner.Equals(string.Empty))
+    if (!string.IsNullOrEmpty(winner))
     {
       var winnerCustomImageId = UtilityFunctions.GetDataInt(jsonNode, "WinnerAvatarId");
       ImageManager.Instance.GetAvatar(winnerCustomImageId, ReturnAvatar);

@@ -90,6 +90,16 @@ namespace AlmeRia.Tests
 		}
 
 		[Fact]
+		public void ARaffleWithNoWinnerYetIsShown() { Launch.Serve(data => data.Raffle.LastWinnerName = null, FirstRaffle); }
+
+		private static void FirstRaffle(GameServer server, string folder)
+		{
+			Game.StartAsGuest(folder, server.Port);
+			TopBarController.Instance.GoToRaffleCenter();
+			Game.Until(() => RaffleCenter.Instance != null && RaffleCenter.Instance.ID == server.Data.Raffle.Id, "the raffle is shown");
+		}
+
+		[Fact]
 		public void TapCenterShowsTheTapTotals() { Launch.Serve(TapTotals); }
 
 		private static void TapTotals(GameServer server, string folder)
