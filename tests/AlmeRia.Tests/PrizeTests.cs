@@ -128,16 +128,34 @@ namespace AlmeRia.Tests
 			}
 		}
 
-		private static void TapOff(GameServer server, string folder)
+		// Starts a new guest and joins the tap-off offer, one swipe from the first prize (its saved file gone first, if asked).
+		private static Prize JoinTheOffer(GameServer server, string folder, bool withoutItsFile = false)
 		{
 			Game.StartAsGuest(folder, server.Port);
 			Swipe(true);
 			var offer = PrizeManager.Instance.GetCurrentPrize();
 			Assert.Equal(-100, offer.Id);
-			DataStorage.Instance.DeleteDataFile(offer.GetFileName()); // its saved file is gone
+			if (withoutItsFile) DataStorage.Instance.DeleteDataFile(offer.GetFileName());
 			Tap(false);
 			ModalManager.Instance.GetReferenceToModal(ModalTypes.TapOffJoin).PositiveButtonPressed();
 			Game.Until(() => offer.Id != -100, "the offer becomes the player's tap-off");
+			return offer;
+		}
+
+		// A tap-off whose saved file is gone is still joined and followed by its ping.
+		[Fact]
+		public void ATapOffWhoseSavedFileIsGoneIsStillFollowed() { Launch.Serve(TapOffWithoutItsFile); }
+
+		private static void TapOffWithoutItsFile(GameServer server, string folder)
+		{
+			var offer = JoinTheOffer(server, folder, true);
+			for (var i = 0; i < 3; i++) OtherPlayerJoins(server);
+			Game.Until(() => offer.Status == PrizeStatus.Running, "the ping finds the tap-off running", 30);
+		}
+
+		private static void TapOff(GameServer server, string folder)
+		{
+			var offer = JoinTheOffer(server, folder);
 			var game = ServerPrize(server, offer.Id);
 			Assert.Equal(offer.Id, PrizeManager.Instance.CurrentlySelectedPrizeID);
 			Assert.Equal(PrizeStatus.Queued, offer.Status);
