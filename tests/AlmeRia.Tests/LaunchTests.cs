@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using Assets;
 using Assets.Code;
-using Assets.Code.Managers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -139,13 +138,8 @@ namespace AlmeRia.Tests
 			scroller.OnDrag(new PointerEventData { position = new Vector2(300, 900) });
 			scroller.OnEndDrag(new PointerEventData { position = new Vector2(300, 900) });
 			Game.Until(() => PrizeManager.Instance.CurrentlySelectedPrizeID != first, "the swipe selects the next prize");
-			TopBarController.Instance.GoToSpinCenter();
-			Game.Until(() => SpinCenter.Instance != null && SpinWheelManager.Instance.NextSpinID != 0, "the Spin Center opens");
-			var wheel = SpinCenter.Instance.GetComponentInChildren<SpinWheel>();
-			Func<float, PointerEventData> at = a => new PointerEventData { position = new Vector2((float)Math.Cos(a * Math.PI / 180), (float)Math.Sin(a * Math.PI / 180)) * 300f };
-			wheel.OnBeginDrag(at(0));
-			for (var a = 1; a <= 10; a++) wheel.OnDrag(at(a)); // too slow to spin: the wheel only turns
-			wheel.OnEndDrag(at(10));
+			var wheel = SpinCenterTests.OpenSpinCenter().GetComponentInChildren<SpinWheel>();
+			SpinCenterTests.Drag(wheel, 0, 10, 1); // too slow to spin: the wheel only turns
 			Main.Instance.BackButtonPressed();
 			Game.Until(() => wheel == null, "the Spin Center closes, keeping the wheel's place");
 			var place = Player.Instance.LastSpinLocation;

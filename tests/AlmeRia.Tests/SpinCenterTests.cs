@@ -20,7 +20,7 @@ namespace AlmeRia.Tests
 		}
 
 		// Opens the Spin Center as the top bar does, and runs until its wheel has the server's prepared spin.
-		private static SpinCenter OpenSpinCenter()
+		internal static SpinCenter OpenSpinCenter()
 		{
 			TopBarController.Instance.GoToSpinCenter();
 			Game.Until(() => SpinCenter.Instance != null && SpinWheelManager.Instance.NextSpinID != 0, "the Spin Center opens with a prepared spin");
@@ -41,7 +41,7 @@ namespace AlmeRia.Tests
 		}
 
 		// A finger dragged round the wheel's centre from one angle to another, a step of degrees per move.
-		private static void Drag(SpinWheel wheel, float from, float to, float step)
+		internal static void Drag(SpinWheel wheel, float from, float to, float step)
 		{
 			Func<float, PointerEventData> at = a => new PointerEventData { position = new Vector2((float)Math.Cos(a * Math.PI / 180), (float)Math.Sin(a * Math.PI / 180)) * 300f };
 			wheel.OnBeginDrag(at(from));

@@ -131,7 +131,8 @@ namespace Assets.Code.Managers
                         ParseSpinnerSlices(jData["SpinnerSlices"].AsArray);
                         SpinPrepared = false;
                     }
-                    else {
+                    else
+                    {
                         SpinPrepared = true;
                     }
                 }
