@@ -15,7 +15,7 @@ namespace Assets.Code.Modals
 			ImageManager.Instance.GetAvatar(Player.Instance.GetAvatar(), SpriteReturn);
 		}
 
-		public void SpriteReturn(Sprite sprite, int id, Texture text)
+		public void SpriteReturn(Sprite sprite, int id, Texture texture)
 		{
 			Image img = GetComponent<Image>();
 			if (sprite != null && (id == Player.Instance.GetAvatar()) && img != null)
