@@ -122,7 +122,7 @@ public class AvatarController : MonoBehaviour {
 			
 			
 			
-			GameObject menuObj = (GameObject)Instantiate(Menu);
+			GameObject menuObj = Instantiate(Menu);
 			
 			menuObj.transform.SetParent(menuLocation.transform, false);
 			menuObj.transform.localScale = new Vector3(1, 1,1);
