@@ -381,7 +381,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
     }
 
     private GameObject CreateNewObject(GameObject prefabToUse) {
-        GameObject newObject = GameObject.Instantiate(prefabToUse, prefabToUse.transform.position, prefabToUse.transform.rotation) as GameObject;
+        GameObject newObject = GameObject.Instantiate(prefabToUse, prefabToUse.transform.position, prefabToUse.transform.rotation);
 
         if(newObject == null) {
             return null;
