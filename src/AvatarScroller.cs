@@ -191,8 +191,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
     public void UpdateItemsKeepLocation() {
 
         List<ScrollerItem> itemsToRemove = new List<ScrollerItem>();
-        int newCount = 0;
-        newCount = _items[0].GetTotalItemsInList(null);
+        int newCount = _items[0].GetTotalItemsInList(null);
         _totalItemsExistant = newCount;
 
         if(newCount > _items.Count) {
@@ -207,9 +206,8 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
         }
 
         foreach(var item in _items.ToList()) {
-            var currItem = item;
-            if(currItem.Pos < newCount) {
-                currItem.UpdateToNew(currItem.Pos, currItem.PosInItemsList);
+            if(item.Pos < newCount) {
+                item.UpdateToNew(item.Pos, item.PosInItemsList);
             } else if( _items.Count > newCount - itemsToRemove.Count) {
                     itemsToRemove.Add(item);
             }else if( _items.First().GetNext(false, IsInfinit) != null) {
