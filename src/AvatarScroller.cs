@@ -344,9 +344,9 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
             //the new items are in front, each set up as the one before its right neighbour; the center item stays
             _center += numCreated;
             for(int count = numCreated - 1; count >= 0; count--) {
-                var pos2 = _items[count + 1].GetNext(false, IsInfinit);
-                if(pos2 != null) {
-                    _items[count].UpdateToNew((int)pos2, count);
+                var prevPos = _items[count + 1].GetNext(false, IsInfinit);
+                if(prevPos != null) {
+                    _items[count].UpdateToNew((int)prevPos, count);
                 }
             }
             return;
@@ -408,20 +408,20 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
         return newObject;
     }
 
-    private void SetupItem(int i, int pos, ScrollerItem scrollerItem, bool useGivenLocation, bool isFirst = false) {
-        if(i == 0 && isFirst) {
+    private void SetupItem(int pos, int posInItemsList, ScrollerItem scrollerItem, bool useGivenLocation, bool isFirst = false) {
+        if(pos == 0 && isFirst) {
             _totalItemsExistant = scrollerItem.GetTotalItemsInList(new ScrollerItem.ReturnFunction(SetupScroller));
             _centerInResourceList = scrollerItem.GetCenter();
             if(_totalItemsExistant > 0 && _items != null) {
-                scrollerItem.UpdateToNew(i, _items.Count);
+                scrollerItem.UpdateToNew(pos, _items.Count);
             }
-        }else if(_items.Count > pos && !useGivenLocation) {
-            var pos2 = _items[pos - 1].GetNext(true, IsInfinit);
-            if(pos2 != null) {
-                scrollerItem.UpdateToNew((int)pos2, pos);
+        }else if(_items.Count > posInItemsList && !useGivenLocation) {
+            var nextPos = _items[posInItemsList - 1].GetNext(true, IsInfinit);
+            if(nextPos != null) {
+                scrollerItem.UpdateToNew((int)nextPos, posInItemsList);
             }
         } else {
-            scrollerItem.UpdateToNew(i, pos);
+            scrollerItem.UpdateToNew(pos, posInItemsList);
         }
     }
 
