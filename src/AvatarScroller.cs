@@ -918,7 +918,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
 
         if(pos == 0) {
             value = pos - (IsVertical ? _items[_center].transform.localPosition.y : _items[_center].transform.localPosition.x);
-            if(!IsVertical && !IsVertical) {
+            if(!IsVertical) {
                 Vector3 newValue = Vector3.Lerp(_items[_center].transform.localPosition, new Vector3(pos, pos), 0.5f);
                 value = newValue.x - _items[_center].transform.localPosition.x;
             }
