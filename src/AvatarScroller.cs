@@ -391,12 +391,12 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
         newObject.transform.position = new Vector3(0, 0, 0);
         newObject.transform.localPosition = new Vector3(0, 0, 0);
 
-        RectTransform myNewObject = newObject.transform.GetComponent<RectTransform>(); 
+        RectTransform newObjectRect = newObject.transform.GetComponent<RectTransform>(); 
         RectTransform prefabRect = (prefabToUse.transform ).GetComponent<RectTransform>(); 
 
-        myNewObject.offsetMax = prefabRect.offsetMax;
-        myNewObject.offsetMin = prefabRect.offsetMin;
-        myNewObject.anchoredPosition = prefabRect.anchoredPosition;
+        newObjectRect.offsetMax = prefabRect.offsetMax;
+        newObjectRect.offsetMin = prefabRect.offsetMin;
+        newObjectRect.anchoredPosition = prefabRect.anchoredPosition;
 
         var t = newObject.transform.GetComponent<ScrollerItem>();
         if(t == null) {
