@@ -12,7 +12,6 @@ public class GenericSprite : MonoBehaviour
 
 	public void Start ()
     {
-        Image im = GetComponent<Image>();        
         ImageManager.Instance.GetAvatar((int)type, SpriteReturn);
     }
 
