@@ -191,8 +191,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
     public void UpdateItemsKeepLocation() {
 
         List<ScrollerItem> itemsToRemove = new List<ScrollerItem>();
-        int newCount = 0;
-        newCount = _items[0].GetTotalItemsInList(null);
+        int newCount = _items[0].GetTotalItemsInList(null);
         _totalItemsExistant = newCount;
 
         if(newCount > _items.Count) {
@@ -207,9 +206,8 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
         }
 
         foreach(var item in _items.ToList()) {
-            var currItem = item;
-            if(currItem.Pos < newCount) {
-                currItem.UpdateToNew(currItem.Pos, currItem.PosInItemsList);
+            if(item.Pos < newCount) {
+                item.UpdateToNew(item.Pos, item.PosInItemsList);
             } else if( _items.Count > newCount - itemsToRemove.Count) {
                     itemsToRemove.Add(item);
             }else if( _items.First().GetNext(false, IsInfinit) != null) {
@@ -346,9 +344,9 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
             //the new items are in front, each set up as the one before its right neighbour; the center item stays
             _center += numCreated;
             for(int count = numCreated - 1; count >= 0; count--) {
-                var pos2 = _items[count + 1].GetNext(false, IsInfinit);
-                if(pos2 != null) {
-                    _items[count].UpdateToNew((int)pos2, count);
+                var prevPos = _items[count + 1].GetNext(false, IsInfinit);
+                if(prevPos != null) {
+                    _items[count].UpdateToNew((int)prevPos, count);
                 }
             }
             return;
@@ -381,7 +379,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
     }
 
     private GameObject CreateNewObject(GameObject prefabToUse) {
-        GameObject newObject = GameObject.Instantiate(prefabToUse, prefabToUse.transform.position, prefabToUse.transform.rotation) as GameObject;
+        GameObject newObject = GameObject.Instantiate(prefabToUse, prefabToUse.transform.position, prefabToUse.transform.rotation);
 
         if(newObject == null) {
             return null;
@@ -393,12 +391,12 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
         newObject.transform.position = new Vector3(0, 0, 0);
         newObject.transform.localPosition = new Vector3(0, 0, 0);
 
-        RectTransform myNewObject = newObject.transform.GetComponent<RectTransform>(); 
+        RectTransform newObjectRect = newObject.transform.GetComponent<RectTransform>(); 
         RectTransform prefabRect = (prefabToUse.transform ).GetComponent<RectTransform>(); 
 
-        myNewObject.offsetMax = prefabRect.offsetMax;
-        myNewObject.offsetMin = prefabRect.offsetMin;
-        myNewObject.anchoredPosition = prefabRect.anchoredPosition;
+        newObjectRect.offsetMax = prefabRect.offsetMax;
+        newObjectRect.offsetMin = prefabRect.offsetMin;
+        newObjectRect.anchoredPosition = prefabRect.anchoredPosition;
 
         var t = newObject.transform.GetComponent<ScrollerItem>();
         if(t == null) {
@@ -410,20 +408,20 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
         return newObject;
     }
 
-    private void SetupItem(int i, int pos, ScrollerItem scrollerItem, bool useGivenLocation, bool isFirst = false) {
-        if(i == 0 && isFirst) {
+    private void SetupItem(int pos, int posInItemsList, ScrollerItem scrollerItem, bool useGivenLocation, bool isFirst = false) {
+        if(pos == 0 && isFirst) {
             _totalItemsExistant = scrollerItem.GetTotalItemsInList(new ScrollerItem.ReturnFunction(SetupScroller));
             _centerInResourceList = scrollerItem.GetCenter();
             if(_totalItemsExistant > 0 && _items != null) {
-                scrollerItem.UpdateToNew(i, _items.Count);
+                scrollerItem.UpdateToNew(pos, _items.Count);
             }
-        }else if(_items.Count > pos && !useGivenLocation) {
-            var pos2 = _items[pos - 1].GetNext(true, IsInfinit);
-            if(pos2 != null) {
-                scrollerItem.UpdateToNew((int)pos2, pos);
+        }else if(_items.Count > posInItemsList && !useGivenLocation) {
+            var nextPos = _items[posInItemsList - 1].GetNext(true, IsInfinit);
+            if(nextPos != null) {
+                scrollerItem.UpdateToNew((int)nextPos, posInItemsList);
             }
         } else {
-            scrollerItem.UpdateToNew(i, pos);
+            scrollerItem.UpdateToNew(pos, posInItemsList);
         }
     }
 
@@ -920,7 +918,7 @@ public class AvatarScroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IE
 
         if(pos == 0) {
             value = pos - (IsVertical ? _items[_center].transform.localPosition.y : _items[_center].transform.localPosition.x);
-            if(!IsVertical && !IsVertical) {
+            if(!IsVertical) {
                 Vector3 newValue = Vector3.Lerp(_items[_center].transform.localPosition, new Vector3(pos, pos), 0.5f);
                 value = newValue.x - _items[_center].transform.localPosition.x;
             }
