@@ -101,8 +101,8 @@ public class BonusAnimationControllerScript : MonoBehaviour {
 		}
 	}
 
-	private IEnumerator DisableActiveSelf(int delaySeconds){
-		Thread.Sleep(delaySeconds);
+	private IEnumerator DisableActiveSelf(int msDelay){
+		Thread.Sleep(msDelay);
 		yield return Ninja.JumpToUnity;
 
 		if(StartSpinner != null){
