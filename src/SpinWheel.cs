@@ -72,8 +72,8 @@ public class SpinWheel : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDra
             for (int i = 0; i < SpinWheelManager.Instance.SpinnerSlices.Count; i++) 
 			{
                 int tapOrCoin = 0;
-				int sliceIndex = SpinWheelManager.Instance.SliceIds[i];
-				SpinWheelManager.SpinnerSlice slice = SpinWheelManager.Instance.SpinnerSlices[sliceIndex];
+				int sliceId = SpinWheelManager.Instance.SliceIds[i];
+				SpinWheelManager.SpinnerSlice slice = SpinWheelManager.Instance.SpinnerSlices[sliceId];
 
                 try
                 {
@@ -480,9 +480,9 @@ public class SpinWheel : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDra
         }
 
         //This has been moved here from the Callback to insure animations finish before any updates occur.
-        int sliceShift, itemId;
-        int spinnerWheelSlice;
-        bool result = SpinWheelManager.Instance.ParseSpinReturn(spinResultCallBackData, out sliceShift, out itemId, out spinnerWheelSlice);
+        int tapsRewarded, coinsRewarded;
+        int spinsRewarded;
+        bool result = SpinWheelManager.Instance.ParseSpinReturn(spinResultCallBackData, out tapsRewarded, out coinsRewarded, out spinsRewarded);
 
         if (!result)
         {
