@@ -659,20 +659,20 @@ public class SlideGameManager : MonoBehaviour
     void ShufflePieces(int placeX, int placeY, int newX, int newY, bool x)
     {
         _shuffledAmount++;
-        float delay = 0.00000001f;
-        float delay2 = 0f;
+        float time = 0.00000001f;
+        float delay = 0f;
        
         if (_shuffledAmount < 6)
         {
-            delay = .001f * _shuffledAmount;
+            time = .001f * _shuffledAmount;
         }
         else if (_shuffledAmount < 10)
         {
-            delay = .003f * _shuffledAmount;
+            time = .003f * _shuffledAmount;
         }
         else
         {
-            delay = .07f;
+            time = .07f;
         }
 
         Vector3 firstLocation = _board[placeX, placeY].Rect.localPosition;
@@ -688,8 +688,8 @@ public class SlideGameManager : MonoBehaviour
             iTween.MoveTo(_board[newX, newY].gameObject, iTween.Hash(
                 "x", firstLocation.x,
                 "islocal", true,
-                "delay", delay2,
-                "time", delay,
+                "delay", delay,
+                "time", time,
                 "oncomplete", "finishShuffle",
                 "oncompletetarget", this.gameObject,
                 "oncompleteparams", table,
@@ -703,8 +703,8 @@ public class SlideGameManager : MonoBehaviour
             iTween.MoveTo(_board[newX, newY].gameObject, iTween.Hash(
                 "y", firstLocation.y,
                 "islocal", true,
-                "delay", delay2,
-                "time", delay,
+                "delay", delay,
+                "time", time,
                 "oncomplete", "finishShuffle",
                 "oncompletetarget", this.gameObject,
                 "oncompleteparams", table,
