@@ -460,11 +460,11 @@ public class SlideGameManager : MonoBehaviour
             if (_hideY < size && _lastMove != LastMove.left)  allowedNum++;
 
             int num = UnityEngine.Random.Range(1, allowedNum + 1);
-            int demNum = 0;
+            int moveNum = 0;
             if (_hideX > 0 && _lastMove != LastMove.down)
             {
-                demNum++;
-                if (demNum == num)
+                moveNum++;
+                if (moveNum == num)
                 {
                     ShufflePieces(_hideX, _hideY, _hideX - 1, _hideY, false);
                     --_hideX;
@@ -475,8 +475,8 @@ public class SlideGameManager : MonoBehaviour
 
             if (_hideY > 0 && _lastMove != LastMove.right)
             {
-                demNum++;
-                if (demNum == num)
+                moveNum++;
+                if (moveNum == num)
                 {
                     ShufflePieces(_hideX, _hideY, _hideX, _hideY - 1, true);
                     --_hideY;
@@ -487,8 +487,8 @@ public class SlideGameManager : MonoBehaviour
 
             if (_hideX < size && _lastMove != LastMove.up)
             {
-                demNum++;
-                if (demNum == num)
+                moveNum++;
+                if (moveNum == num)
                 {
                     ShufflePieces(_hideX, _hideY, _hideX + 1, _hideY, false);
                     ++_hideX;
@@ -499,8 +499,8 @@ public class SlideGameManager : MonoBehaviour
 
             if (_hideY < size && _lastMove != LastMove.left)
             {
-                demNum++;
-                if (demNum == num)
+                moveNum++;
+                if (moveNum == num)
                 {
                     ShufflePieces(_hideX, _hideY, _hideX, _hideY + 1, true);
                     ++_hideY;
