@@ -365,7 +365,7 @@ public class SlideGameManager : MonoBehaviour
         
         leadersBoard = new Dictionary<int, LeaderBoard>();
         int rank = 0;
-        int tick = 0;
+        int index = 0;
         int count = 0;
         float total = _countTimer.GetSeconds();
         double userTime = System.Math.Round(total, 4);
@@ -377,18 +377,18 @@ public class SlideGameManager : MonoBehaviour
                 for (var i = 0; i < leaderArray.Count; i++)
                 {
                     JSONNode leader = leaderArray[i];
-                    LeaderBoard leaders = new LeaderBoard();
-                    leaders.userId = UtilityFunctions.GetDataInt(leader, "UserId", 0);
-                    leaders.avatarid = UtilityFunctions.GetDataInt(leader, "UserAvatarId", 0);
-                    leaders.username = UtilityFunctions.GetDataString(leader, "UserDisplayName", false, "Empty");
-                    leaders.userScore = UtilityFunctions.GetDataFloat(leader, "UserScore", 0);
-                    leaders.rank = ++count;
-                    double scoreTime = System.Math.Round(leaders.userScore, 4);
-                    if (leaders.userId == Player.Instance.UserID && userTime == scoreTime)
+                    LeaderBoard entry = new LeaderBoard();
+                    entry.userId = UtilityFunctions.GetDataInt(leader, "UserId", 0);
+                    entry.avatarid = UtilityFunctions.GetDataInt(leader, "UserAvatarId", 0);
+                    entry.username = UtilityFunctions.GetDataString(leader, "UserDisplayName", false, "Empty");
+                    entry.userScore = UtilityFunctions.GetDataFloat(leader, "UserScore", 0);
+                    entry.rank = ++count;
+                    double scoreTime = System.Math.Round(entry.userScore, 4);
+                    if (entry.userId == Player.Instance.UserID && userTime == scoreTime)
                     {
                         rank = count;
                     }
-                    leadersBoard.Add(tick++, leaders);
+                    leadersBoard.Add(index++, entry);
                 }
             }
         }
@@ -409,14 +409,14 @@ public class SlideGameManager : MonoBehaviour
         
         for (int i = count; i < CurrencyManager.Instance.MiniGameLeaderboardCount; ++i)
         {
-            LeaderBoard leaders = new LeaderBoard();
-            leaders.userId = 0;
-            leaders.avatarid = -1;
-            leaders.username = "Empty";
-            leaders.userScore = -1;
-            leaders.rank = ++count;
+            LeaderBoard entry = new LeaderBoard();
+            entry.userId = 0;
+            entry.avatarid = -1;
+            entry.username = "Empty";
+            entry.userScore = -1;
+            entry.rank = ++count;
 
-            leadersBoard.Add(tick++, leaders);
+            leadersBoard.Add(index++, entry);
         }
 
         scroller.SetupScroller();
