@@ -616,20 +616,20 @@ public class GameManager2D : MonoBehaviour
 				for (int i = 0; i < leaders.Count; i++)
 				{
 					var user = leaders[i];
-					var data2 = new LeaderBoard();
-					data2.userId = UtilityFunctions.GetDataInt(user, "UserId");
-					data2.avatarid = UtilityFunctions.GetDataInt(user, "UserAvatarId");
-					data2.username = UtilityFunctions.GetDataString(user, "UserDisplayName", false, "Empty");
-					data2.userScore = UtilityFunctions.GetDataFloat(user, "UserScore");
-					data2.rank = ++rank;
+					var entry = new LeaderBoard();
+					entry.userId = UtilityFunctions.GetDataInt(user, "UserId");
+					entry.avatarid = UtilityFunctions.GetDataInt(user, "UserAvatarId");
+					entry.username = UtilityFunctions.GetDataString(user, "UserDisplayName", false, "Empty");
+					entry.userScore = UtilityFunctions.GetDataFloat(user, "UserScore");
+					entry.rank = ++rank;
 
-					var score = Math.Round(data2.userScore, 4);
-					if (data2.userId == Player.Instance.UserID && timeD == score)
+					var score = Math.Round(entry.userScore, 4);
+					if (entry.userId == Player.Instance.UserID && timeD == score)
 					{
 						playerRank = rank;
 					}
 
-					LeaderBoardResults.Add(index++, data2);
+					LeaderBoardResults.Add(index++, entry);
 				}
 			}
 		}
@@ -649,7 +649,7 @@ public class GameManager2D : MonoBehaviour
 		}
 		for (int i = rank; i < CurrencyManager.Instance.MiniGameLeaderboardCount; i++)
 		{
-			var data2 = new LeaderBoard
+			var entry = new LeaderBoard
 			{
 				userId = 0,
 				avatarid = -1,
@@ -658,7 +658,7 @@ public class GameManager2D : MonoBehaviour
 				rank = ++rank
 			};
 
-			LeaderBoardResults.Add(index++, data2);
+			LeaderBoardResults.Add(index++, entry);
 		}
 		Scroller.SetupScroller();
 		LeaderboardTime.text = String.Format("The leaderboard will reset in {0}.\nLeaders will receive TICKETS to the weekly RAFFLE.", UtilityFunctions.TimeTillMidnightAZ().Trim());
