@@ -404,12 +404,12 @@ public class GameManager2D : MonoBehaviour
 		}
 	}
 
-	public void StartButton(bool b)
+	public void StartButton(bool threeLives)
 	{
-		_lives = b ? 3 : 1;
-		_spinReward = b ? 1 : 2;
+		_lives = threeLives ? 3 : 1;
+		_spinReward = threeLives ? 1 : 2;
 
-		_endGameText = b ? @"1 SPIN!" : @"2 SPINS!";
+		_endGameText = threeLives ? @"1 SPIN!" : @"2 SPINS!";
 
 		LivesText.text = "LIVES: " + _lives;
 
