@@ -319,7 +319,7 @@ public class SlideGameManager : MonoBehaviour
 
         if (!success)
         {
-            Modal modal = ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, (string)node["Message"], "Subtitle");
+            ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, node["Message"], "Subtitle");
             _hitStart = false;
             return;
         }
@@ -355,7 +355,7 @@ public class SlideGameManager : MonoBehaviour
 
         if (!success)
         {
-            Modal modal = ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, (string)node["Message"], "Subtitle");
+            ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, node["Message"], "Subtitle");
             
             return;
         }
