@@ -198,12 +198,12 @@ public class SlotMachineReels : MonoBehaviour
         foreach (JSONNode wheel in json["Wheels"].AsArray)
         {
             reelResultIndex = 0;
-            var reels = new spriteTypes[3];
-            foreach (JSONNode reel in wheel.AsArray)
+            var sprites = new spriteTypes[3];
+            foreach (JSONNode sprite in wheel.AsArray)
             {
-                reels[reelResultIndex++] = (spriteTypes)reel.AsInt;
+                sprites[reelResultIndex++] = (spriteTypes)sprite.AsInt;
             }
-            reelResults[reelKey++] = reels;
+            reelResults[reelKey++] = sprites;
         }
 
         IsJackpot = json["IsJackpot"].AsBool;
