@@ -319,7 +319,7 @@ public class SlideGameManager : MonoBehaviour
 
         if (!success)
         {
-            Modal modal = ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, (string)node["Message"], "Subtitle");
+            ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, node["Message"], "Subtitle");
             _hitStart = false;
             return;
         }
@@ -355,7 +355,7 @@ public class SlideGameManager : MonoBehaviour
 
         if (!success)
         {
-            Modal modal = ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, (string)node["Message"], "Subtitle");
+            ModalManager.Instance.InstanceModal(ModalTypes.ErrorOneLine, node["Message"], "Subtitle");
             
             return;
         }
@@ -365,7 +365,7 @@ public class SlideGameManager : MonoBehaviour
         
         leadersBoard = new Dictionary<int, LeaderBoard>();
         int rank = 0;
-        int tick = 0;
+        int index = 0;
         int count = 0;
         float total = _countTimer.GetSeconds();
         double userTime = System.Math.Round(total, 4);
@@ -377,18 +377,18 @@ public class SlideGameManager : MonoBehaviour
                 for (var i = 0; i < leaderArray.Count; i++)
                 {
                     JSONNode leader = leaderArray[i];
-                    LeaderBoard leaders = new LeaderBoard();
-                    leaders.userId = UtilityFunctions.GetDataInt(leader, "UserId", 0);
-                    leaders.avatarid = UtilityFunctions.GetDataInt(leader, "UserAvatarId", 0);
-                    leaders.username = UtilityFunctions.GetDataString(leader, "UserDisplayName", false, "Empty");
-                    leaders.userScore = UtilityFunctions.GetDataFloat(leader, "UserScore", 0);
-                    leaders.rank = ++count;
-                    double scoreTime = System.Math.Round(leaders.userScore, 4);
-                    if (leaders.userId == Player.Instance.UserID && userTime == scoreTime)
+                    LeaderBoard entry = new LeaderBoard();
+                    entry.userId = UtilityFunctions.GetDataInt(leader, "UserId", 0);
+                    entry.avatarid = UtilityFunctions.GetDataInt(leader, "UserAvatarId", 0);
+                    entry.username = UtilityFunctions.GetDataString(leader, "UserDisplayName", false, "Empty");
+                    entry.userScore = UtilityFunctions.GetDataFloat(leader, "UserScore", 0);
+                    entry.rank = ++count;
+                    double scoreTime = System.Math.Round(entry.userScore, 4);
+                    if (entry.userId == Player.Instance.UserID && userTime == scoreTime)
                     {
                         rank = count;
                     }
-                    leadersBoard.Add(tick++, leaders);
+                    leadersBoard.Add(index++, entry);
                 }
             }
         }
@@ -409,14 +409,14 @@ public class SlideGameManager : MonoBehaviour
         
         for (int i = count; i < CurrencyManager.Instance.MiniGameLeaderboardCount; ++i)
         {
-            LeaderBoard leaders = new LeaderBoard();
-            leaders.userId = 0;
-            leaders.avatarid = -1;
-            leaders.username = "Empty";
-            leaders.userScore = -1;
-            leaders.rank = ++count;
+            LeaderBoard entry = new LeaderBoard();
+            entry.userId = 0;
+            entry.avatarid = -1;
+            entry.username = "Empty";
+            entry.userScore = -1;
+            entry.rank = ++count;
 
-            leadersBoard.Add(tick++, leaders);
+            leadersBoard.Add(index++, entry);
         }
 
         scroller.SetupScroller();
@@ -460,11 +460,11 @@ public class SlideGameManager : MonoBehaviour
             if (_hideY < size && _lastMove != LastMove.left)  allowedNum++;
 
             int num = UnityEngine.Random.Range(1, allowedNum + 1);
-            int demNum = 0;
+            int moveNum = 0;
             if (_hideX > 0 && _lastMove != LastMove.down)
             {
-                demNum++;
-                if (demNum == num)
+                moveNum++;
+                if (moveNum == num)
                 {
                     ShufflePieces(_hideX, _hideY, _hideX - 1, _hideY, false);
                     --_hideX;
@@ -475,8 +475,8 @@ public class SlideGameManager : MonoBehaviour
 
             if (_hideY > 0 && _lastMove != LastMove.right)
             {
-                demNum++;
-                if (demNum == num)
+                moveNum++;
+                if (moveNum == num)
                 {
                     ShufflePieces(_hideX, _hideY, _hideX, _hideY - 1, true);
                     --_hideY;
@@ -487,8 +487,8 @@ public class SlideGameManager : MonoBehaviour
 
             if (_hideX < size && _lastMove != LastMove.up)
             {
-                demNum++;
-                if (demNum == num)
+                moveNum++;
+                if (moveNum == num)
                 {
                     ShufflePieces(_hideX, _hideY, _hideX + 1, _hideY, false);
                     ++_hideX;
@@ -499,8 +499,8 @@ public class SlideGameManager : MonoBehaviour
 
             if (_hideY < size && _lastMove != LastMove.left)
             {
-                demNum++;
-                if (demNum == num)
+                moveNum++;
+                if (moveNum == num)
                 {
                     ShufflePieces(_hideX, _hideY, _hideX, _hideY + 1, true);
                     ++_hideY;
@@ -659,20 +659,20 @@ public class SlideGameManager : MonoBehaviour
     void ShufflePieces(int placeX, int placeY, int newX, int newY, bool x)
     {
         _shuffledAmount++;
-        float delay = 0.00000001f;
-        float delay2 = 0f;
+        float time = 0.00000001f;
+        float delay = 0f;
        
         if (_shuffledAmount < 6)
         {
-            delay = .001f * _shuffledAmount;
+            time = .001f * _shuffledAmount;
         }
         else if (_shuffledAmount < 10)
         {
-            delay = .003f * _shuffledAmount;
+            time = .003f * _shuffledAmount;
         }
         else
         {
-            delay = .07f;
+            time = .07f;
         }
 
         Vector3 firstLocation = _board[placeX, placeY].Rect.localPosition;
@@ -688,8 +688,8 @@ public class SlideGameManager : MonoBehaviour
             iTween.MoveTo(_board[newX, newY].gameObject, iTween.Hash(
                 "x", firstLocation.x,
                 "islocal", true,
-                "delay", delay2,
-                "time", delay,
+                "delay", delay,
+                "time", time,
                 "oncomplete", "finishShuffle",
                 "oncompletetarget", this.gameObject,
                 "oncompleteparams", table,
@@ -703,8 +703,8 @@ public class SlideGameManager : MonoBehaviour
             iTween.MoveTo(_board[newX, newY].gameObject, iTween.Hash(
                 "y", firstLocation.y,
                 "islocal", true,
-                "delay", delay2,
-                "time", delay,
+                "delay", delay,
+                "time", time,
                 "oncomplete", "finishShuffle",
                 "oncompletetarget", this.gameObject,
                 "oncompleteparams", table,
