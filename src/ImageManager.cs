@@ -36,7 +36,7 @@ public sealed class ImageManager
     {
         _monoBehavior = monoBehavior;
 
-        Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false) as Texture2D;
+        Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
         _spriteText = Resources.Load("Textures/TF_Watermark_V34") as Texture2D;
 
@@ -215,7 +215,7 @@ public sealed class ImageManager
 
     IEnumerator GetSprite(string filename, int x, int y, int w, int h, ReturnFunction returnFunc, int id)
     {
-        Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false) as Texture2D;
+        Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
         _spriteText = Resources.Load(filename) as Texture2D;
 
@@ -387,7 +387,7 @@ public sealed class ImageManager
 
         if (myTextByte != null)
         {
-            Texture2D myText = new Texture2D(0, 0, TextureFormat.RGBA32, false) as Texture2D;
+            Texture2D myText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
             yield return new WaitForEndOfFrame();
 
@@ -427,7 +427,7 @@ public sealed class ImageManager
             if (myTextByte != null)
             {
 
-                Texture2D myText = new Texture2D(0, 0, TextureFormat.RGBA32, false) as Texture2D;
+                Texture2D myText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
                 yield return new WaitForEndOfFrame();
 
@@ -476,7 +476,7 @@ public sealed class ImageManager
 
         if (myTextByte != null)
         {
-            Texture2D myText = new Texture2D(0, 0, TextureFormat.RGB24, false) as Texture2D;
+            Texture2D myText = new Texture2D(0, 0, TextureFormat.RGB24, false);
 
             myText.LoadImage(myTextByte);
 
@@ -495,7 +495,7 @@ public sealed class ImageManager
 
             if (myTextByte != null)
             {
-                Texture2D myText = new Texture2D(0, 0, TextureFormat.RGB24, false) as Texture2D;
+                Texture2D myText = new Texture2D(0, 0, TextureFormat.RGB24, false);
                 myText.LoadImage(myTextByte);
 
                 return myText;
@@ -642,7 +642,7 @@ public sealed class ImageManager
     {
         if (includeSprite)
         {
-            Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false) as Texture2D;
+            Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
             _spriteText.LoadImage(bytes);
 
