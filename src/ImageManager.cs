@@ -36,15 +36,15 @@ public sealed class ImageManager
     {
         _monoBehavior = monoBehavior;
 
-        Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
+        Texture2D spriteTexture = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
-        _spriteText = Resources.Load("Textures/TF_Watermark_V34") as Texture2D;
+        spriteTexture = Resources.Load("Textures/TF_Watermark_V34") as Texture2D;
 
 
-        var width = _spriteText.width;
-        var height = _spriteText.height;
+        var width = spriteTexture.width;
+        var height = spriteTexture.height;
     
-        DefaultSprite = CreateSpriteFromTexture(_spriteText, 0, 0, width, height);
+        DefaultSprite = CreateSpriteFromTexture(spriteTexture, 0, 0, width, height);
         DefaultTexture = DefaultSprite.texture;
     }
 
@@ -215,18 +215,18 @@ public sealed class ImageManager
 
     IEnumerator GetSprite(string filename, int x, int y, int w, int h, ReturnFunction returnFunc, int id)
     {
-        Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
+        Texture2D spriteTexture = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
-        _spriteText = Resources.Load(filename) as Texture2D;
+        spriteTexture = Resources.Load(filename) as Texture2D;
 
         yield return new WaitForEndOfFrame();
 
         Rect spriteRect = new Rect(x, y, w, h);
 
-        var tSprite = SpriteSlicer.sliceTexture(_spriteText, spriteRect);
+        var tSprite = SpriteSlicer.sliceTexture(spriteTexture, spriteRect);
         yield return new WaitForEndOfFrame();
 
-        returnFunc(tSprite, id, _spriteText);
+        returnFunc(tSprite, id, spriteTexture);
     }
 
     private void ImageFinishedDownload(ImageToDownload imageToDownload)
@@ -403,11 +403,11 @@ public sealed class ImageManager
             }
             else
             {
-                Sprite retText = myText == null ? null : CreateSpriteFromTexture(myText, 0, 0, myText.width, myText.height);
+                Sprite sprite = myText == null ? null : CreateSpriteFromTexture(myText, 0, 0, myText.width, myText.height);
 
                 yield return new WaitForEndOfFrame();
 
-                returnFunction(retText, ID, myText);
+                returnFunction(sprite, ID, myText);
             }
         }
         else
@@ -443,11 +443,11 @@ public sealed class ImageManager
                 }
                 else
                 {
-                    Sprite retText = myText == null ? null : CreateSpriteFromTexture(myText, 0, 0, myText.width, myText.height);
+                    Sprite sprite = myText == null ? null : CreateSpriteFromTexture(myText, 0, 0, myText.width, myText.height);
 
                     yield return new WaitForEndOfFrame();
 
-                    returnFunction(retText, ID, myText);
+                    returnFunction(sprite, ID, myText);
                 }
             }
 
@@ -642,27 +642,27 @@ public sealed class ImageManager
     {
         if (includeSprite)
         {
-            Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
+            Texture2D spriteTexture = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
-            _spriteText.LoadImage(bytes);
+            spriteTexture.LoadImage(bytes);
 
             if (imageToDownload.ReturnTexure)
             {
-                imageToDownload.texture = _spriteText;
+                imageToDownload.texture = spriteTexture;
             }
 
-            Sprite tSprite = Sprite.Create(_spriteText, new Rect(0f, 0f, _spriteText.width, _spriteText.height), new Vector2(0f, 0f));
+            Sprite tSprite = Sprite.Create(spriteTexture, new Rect(0f, 0f, spriteTexture.width, spriteTexture.height), new Vector2(0f, 0f));
 
             imageToDownload.Sprite = tSprite;
         }
         else if (bytes.Length > 2)
         {
-            Texture2D _spriteText = new Texture2D(0, 0, TextureFormat.RGBA32, false);
+            Texture2D spriteTexture = new Texture2D(0, 0, TextureFormat.RGBA32, false);
 
-            _spriteText.LoadImage(bytes);
+            spriteTexture.LoadImage(bytes);
 
             imageToDownload.ReturnTexure = true;
-            imageToDownload.texture = _spriteText;
+            imageToDownload.texture = spriteTexture;
         }
 
         return imageToDownload;
