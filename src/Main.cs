@@ -400,8 +400,8 @@ public class Main : MonoBehaviour {
 			NeedsToRunOnMainThread = true,
 			IsRepeating = true,
 			ID = "UpdateAdPriorityTask",
-			MinutesToUpdate = 60,
-			StartTime = DateTime.UtcNow.AddMinutes(60)
+			MinutesToUpdate = MINUTES_TO_UPDATE_ADS,
+			StartTime = DateTime.UtcNow.AddMinutes(MINUTES_TO_UPDATE_ADS)
 		};
 
 		MainBackgroundThread.Instance.AddTask(adPriorityTask);
@@ -462,7 +462,7 @@ public class Main : MonoBehaviour {
 
 			HTTP.Request.connectionPool.Clear();
 			if(this.LoadingScreen == null){
-				if (BackgroundUpdateTask != null && DateTime.UtcNow > leftTime.AddMinutes (1))
+				if (BackgroundUpdateTask != null && DateTime.UtcNow > leftTime.AddMinutes (MINUTES_TO_UPDATE))
 				{
 					BackgroundUpdateTask.StartTime = DateTime.UtcNow;
 				}
@@ -478,7 +478,7 @@ public class Main : MonoBehaviour {
 		}else{
 			if(this.LoadingScreen == null){
 				MainBackgroundThread.Instance.StopRunning();
-				BackgroundUpdateTask.StartTime = DateTime.UtcNow.AddMinutes(1);
+				BackgroundUpdateTask.StartTime = DateTime.UtcNow.AddMinutes(MINUTES_TO_UPDATE);
 			}
 			leftTime = DateTime.UtcNow;
 			_leaveTicks = DateTime.UtcNow.Ticks;
