@@ -291,9 +291,9 @@ public class Main : MonoBehaviour {
 		if(data != null)
 		{
 			state = data.Split(':');
-			var tempVal = 0;
-			Int32.TryParse(state[0], out tempVal);
-			switch((AppStates)tempVal)
+			var appState = 0;
+			Int32.TryParse(state[0], out appState);
+			switch((AppStates)appState)
 			{
 				case AppStates.StateNormal:
 					ModalManager.Instance.RemoveAllModals();
@@ -422,17 +422,17 @@ public class Main : MonoBehaviour {
 
 		foreach (var id in ids)
 		{
-			var temp = PrizeManager.Instance.GetPrize (id);
+			var prize = PrizeManager.Instance.GetPrize (id);
 
-			if (temp == null)
+			if (prize == null)
 			{
 				continue;
 			}
 
-			if (DataStorage.Instance.CanFileBePurged (temp.GetFileName (), FilePath.Prize))
+			if (DataStorage.Instance.CanFileBePurged (prize.GetFileName (), FilePath.Prize))
 			{
 				yield return Ninja.JumpToUnity;
-				DataStorage.Instance.DeleteDataFile (temp.GetFileName ());
+				DataStorage.Instance.DeleteDataFile (prize.GetFileName ());
 				yield return Ninja.JumpBack;
 			}
 
@@ -453,8 +453,8 @@ public class Main : MonoBehaviour {
 		{
 			PrizeManager.Instance.StartTimeOnPrize = DateTime.UtcNow;
 			_hasSavedPrize = false;
-			var leaveDate = _leaveTicks == 0 ? 0 : DateTime.UtcNow.Ticks - _leaveTicks;
-			var leaveTime = new TimeSpan(leaveDate);
+			var ticksAway = _leaveTicks == 0 ? 0 : DateTime.UtcNow.Ticks - _leaveTicks;
+			var leaveTime = new TimeSpan(ticksAway);
 
 			TopBar.RemoveTimer((int)leaveTime.TotalSeconds);
 
