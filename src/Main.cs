@@ -85,28 +85,28 @@ public class Main : MonoBehaviour {
 		TutorialManager.ParseData ();
 		yield return new WaitForEndOfFrame();
 
-		LoggingManager.Instance.debugLog((("Awaking Prize Manager: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Awaking Prize Manager: " + Time.realtimeSinceStartup);
 		PrizeManager.Instance.Awake();
-		LoggingManager.Instance.debugLog((("Prize Manager Awoke: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Prize Manager Awoke: " + Time.realtimeSinceStartup);
 
-		LoggingManager.Instance.debugLog((("Awaking Boost Manager: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Awaking Boost Manager: " + Time.realtimeSinceStartup);
 		BoostManager.Instance.Awake ();
-		LoggingManager.Instance.debugLog((("Boost Manager Awoke: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Boost Manager Awoke: " + Time.realtimeSinceStartup);
 
-		LoggingManager.Instance.debugLog((("Loading prizes and boosts from disk in Data Manager: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Loading prizes and boosts from disk in Data Manager: " + Time.realtimeSinceStartup);
 		DataManager.Instance.LoadPrizesAndBoostsFromDisk ();
-		LoggingManager.Instance.debugLog((("Finished loading prizes and boost in Data Manager: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Finished loading prizes and boost in Data Manager: " + Time.realtimeSinceStartup);
 
-		LoggingManager.Instance.debugLog((("Starting player instance: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Starting player instance: " + Time.realtimeSinceStartup);
 		Player.Instance.Start ();
-		LoggingManager.Instance.debugLog((("Finished starting player instance: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Finished starting player instance: " + Time.realtimeSinceStartup);
 
 		LoadingBar.UpdateProgress ("Powering Up....");
 		yield return new WaitForEndOfFrame();
 		leftTime = DateTime.UtcNow;
-		LoggingManager.Instance.debugLog((("Getting base URL: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Getting base URL: " + Time.realtimeSinceStartup);
 		APIManager.Instance.GetBaseURL(string.Empty);
-		LoggingManager.Instance.debugLog((("Finished GetBaseURL: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Finished GetBaseURL: " + Time.realtimeSinceStartup);
 		GetPlayerAvatar();
 	}
 
@@ -202,9 +202,9 @@ public class Main : MonoBehaviour {
 	{
 		LoadingBar.UpdateProgress("Connecting to Servers.");
 		PushNotificationManager.Instance.Start();
-		LoggingManager.Instance.debugLog((("In GotBaseUrl: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("In GotBaseUrl: " + Time.realtimeSinceStartup);
 		StartMainBackgroundThread();
-		LoggingManager.Instance.debugLog((("Finsihed start main backgroundThread: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Finsihed start main backgroundThread: " + Time.realtimeSinceStartup);
 	}
 
 	public void StartMainBackgroundThread ()
@@ -236,7 +236,7 @@ public class Main : MonoBehaviour {
 	{
 		if(this.LoadingScreen != null)
 		{
-			LoggingManager.Instance.debugLog((("This is close loading Screen with a loading Screen")));
+			LoggingManager.Instance.debugLog("This is close loading Screen with a loading Screen");
 			try
 			{
 				PrizeScroller.LoadInitalScreen();
@@ -247,7 +247,7 @@ public class Main : MonoBehaviour {
 					LoadingScreenClosed.DynamicInvoke();
 				}
 
-				LoggingManager.Instance.debugLog((("Closing loading screen: ") + Time.time));
+				LoggingManager.Instance.debugLog("Closing loading screen: " + Time.time);
 				ProcessAppStateRedirect();
 				StartAdPriorityCall();
 
@@ -285,7 +285,7 @@ public class Main : MonoBehaviour {
 		}
 
 		String data = DataStorage.Instance.LoadData ("AppState.txt", FilePath.Basic);
-		Debug.Log (("AppState " + data));
+		Debug.Log ("AppState " + data);
 		string[] state = null;
 		var shouldDeleteFile = true;
 		if(data != null)
