@@ -249,13 +249,13 @@ public sealed class PrizeManager
 
     public void UpdatePrizes(Dictionary<int, Prize> prizeList)
     {
-        float bg = Time.realtimeSinceStartup;
+        float startTime = Time.realtimeSinceStartup;
 
         Prizes.Clear();
         Prizes = null;
         Prizes = prizeList;
 
-        TimeSpent += Time.realtimeSinceStartup - bg;
+        TimeSpent += Time.realtimeSinceStartup - startTime;
 
         var id = CurrentlySelectedPrizeID;
     }
@@ -330,7 +330,7 @@ public sealed class PrizeManager
 
     public void AddBasicDataToPrizes(JSONArray jsonData)
     {
-        float bg = Time.realtimeSinceStartup;
+        float startTime = Time.realtimeSinceStartup;
 
         for (int i = 0; i < jsonData.Count; i++)
         {
@@ -343,12 +343,12 @@ public sealed class PrizeManager
             SortPrizeList();
         }
 
-        TimeSpent += Time.realtimeSinceStartup - bg;
+        TimeSpent += Time.realtimeSinceStartup - startTime;
     }
 
     public void AddBasicDataToPrize(JSONNode details, bool isSavedToFile = false)
     {
-        float bg = Time.realtimeSinceStartup;
+        float startTime = Time.realtimeSinceStartup;
 
         if (details["Id"] != null)
         {
@@ -366,7 +366,7 @@ public sealed class PrizeManager
             }
         }
 
-        TimeSpent += Time.realtimeSinceStartup - bg;
+        TimeSpent += Time.realtimeSinceStartup - startTime;
     }
     
     private void SetBasicDataAndAddToRunningPrizes(int id, JSONNode details, bool isSavedToFile)
