@@ -525,19 +525,19 @@ public sealed class PrizeManager
         Prizes.Add(newID, prize);
         this.SortPrizeList();
 
-        JSONNode data2 = JSONNode.Parse(data ?? string.Empty);
-        if (data2 == null)
+        JSONNode json = JSONNode.Parse(data ?? string.Empty);
+        if (json == null)
         {
             return;
         }
-        data2["Id"] = prize.Id.ToString();
+        json["Id"] = prize.Id.ToString();
 
         if (tapOffAvatars != null)
         {
-            data2["TapoffPlayers"] = tapOffAvatars;
+            json["TapoffPlayers"] = tapOffAvatars;
         }
 
-        DataStorage.Instance.SaveData(data2.ToString(), prize.GetFileName(), FilePath.Prize, false);
+        DataStorage.Instance.SaveData(json.ToString(), prize.GetFileName(), FilePath.Prize, false);
 
     }
 
@@ -620,33 +620,33 @@ public sealed class PrizeManager
                     int prizeID = int.Parse(subItems[1]);
                     if (subItems.Count() > 4 && Prizes.ContainsKey(prizeID))
                     {
-                        Prize t = Prizes[prizeID];
+                        Prize prize = Prizes[prizeID];
 
                         if (int.Parse(subItems[2]) < 0)
                         {
-                            t.TimesPrizeViewed = 0;
+                            prize.TimesPrizeViewed = 0;
                         }
                         else
                         {
-                            t.TimesPrizeViewed = int.Parse(subItems[2]);
+                            prize.TimesPrizeViewed = int.Parse(subItems[2]);
                         }
 
                         if (float.Parse(subItems[3]) < 0f)
                         {
-                            t.MsTimeOnPrize = 0;
+                            prize.MsTimeOnPrize = 0;
                         }
                         else
                         {
-                            t.MsTimeOnPrize = float.Parse(subItems[3]);
+                            prize.MsTimeOnPrize = float.Parse(subItems[3]);
                         }
 
                         if (int.Parse(subItems[4]) < 0)
                         {
-                            t.TimesPrizeDetailsViewed = 0;
+                            prize.TimesPrizeDetailsViewed = 0;
                         }
                         else
                         {
-                            t.TimesPrizeDetailsViewed = int.Parse(subItems[4]);
+                            prize.TimesPrizeDetailsViewed = int.Parse(subItems[4]);
                         }
                     }
                 }
