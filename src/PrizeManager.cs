@@ -673,7 +673,7 @@ public sealed class PrizeManager
             }
 
             output += "\"Views\":\"" + Prizes.ElementAt(i).Value.TimesPrizeViewed + "\",";
-            if ((double)(Prizes.ElementAt(i).Value.MsTimeOnPrize / 1000) < 0)
+            if ((Prizes.ElementAt(i).Value.MsTimeOnPrize / 1000) < 0)
             {
                 LoggingManager.Instance.debugLog("(Prizes.ElementAt(i).Value.MsTimeOnPrize/1000) is less than 0");
             }
