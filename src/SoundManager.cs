@@ -177,15 +177,15 @@ public class SoundManager : MonoBehaviour {
         Player.Instance.SoundEffects = !Player.Instance.SoundEffects;
         SoundToggle.image.sprite = Player.Instance.SoundEffects ? SoundOn : SoundOff;
         Player.Instance.SaveData();
-        foreach (var shouldLoop in _soundEffectsAudio.Where(x => x.IsLoop))
+        foreach (var loopingSound in _soundEffectsAudio.Where(x => x.IsLoop))
         {
             if (Player.Instance.SoundEffects)
             {
-                shouldLoop.TurnOn();
+                loopingSound.TurnOn();
             }
             else
             {
-                shouldLoop.TurnedSoundOff();
+                loopingSound.TurnedSoundOff();
             }
         }
     }
