@@ -85,28 +85,28 @@ public class Main : MonoBehaviour {
 		TutorialManager.ParseData ();
 		yield return new WaitForEndOfFrame();
 
-		LoggingManager.Instance.debugLog((("Awaking Prize Manager: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Awaking Prize Manager: " + Time.realtimeSinceStartup);
 		PrizeManager.Instance.Awake();
-		LoggingManager.Instance.debugLog((("Prize Manager Awoke: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Prize Manager Awoke: " + Time.realtimeSinceStartup);
 
-		LoggingManager.Instance.debugLog((("Awaking Boost Manager: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Awaking Boost Manager: " + Time.realtimeSinceStartup);
 		BoostManager.Instance.Awake ();
-		LoggingManager.Instance.debugLog((("Boost Manager Awoke: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Boost Manager Awoke: " + Time.realtimeSinceStartup);
 
-		LoggingManager.Instance.debugLog((("Loading prizes and boosts from disk in Data Manager: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Loading prizes and boosts from disk in Data Manager: " + Time.realtimeSinceStartup);
 		DataManager.Instance.LoadPrizesAndBoostsFromDisk ();
-		LoggingManager.Instance.debugLog((("Finished loading prizes and boost in Data Manager: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Finished loading prizes and boost in Data Manager: " + Time.realtimeSinceStartup);
 
-		LoggingManager.Instance.debugLog((("Starting player instance: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Starting player instance: " + Time.realtimeSinceStartup);
 		Player.Instance.Start ();
-		LoggingManager.Instance.debugLog((("Finished starting player instance: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Finished starting player instance: " + Time.realtimeSinceStartup);
 
 		LoadingBar.UpdateProgress ("Powering Up....");
 		yield return new WaitForEndOfFrame();
 		leftTime = DateTime.UtcNow;
-		LoggingManager.Instance.debugLog((("Getting base URL: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Getting base URL: " + Time.realtimeSinceStartup);
 		APIManager.Instance.GetBaseURL(string.Empty);
-		LoggingManager.Instance.debugLog((("Finished GetBaseURL: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Finished GetBaseURL: " + Time.realtimeSinceStartup);
 		GetPlayerAvatar();
 	}
 
@@ -202,9 +202,9 @@ public class Main : MonoBehaviour {
 	{
 		LoadingBar.UpdateProgress("Connecting to Servers.");
 		PushNotificationManager.Instance.Start();
-		LoggingManager.Instance.debugLog((("In GotBaseUrl: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("In GotBaseUrl: " + Time.realtimeSinceStartup);
 		StartMainBackgroundThread();
-		LoggingManager.Instance.debugLog((("Finsihed start main backgroundThread: ") + Time.realtimeSinceStartup));
+		LoggingManager.Instance.debugLog("Finsihed start main backgroundThread: " + Time.realtimeSinceStartup);
 	}
 
 	public void StartMainBackgroundThread ()
@@ -236,7 +236,7 @@ public class Main : MonoBehaviour {
 	{
 		if(this.LoadingScreen != null)
 		{
-			LoggingManager.Instance.debugLog((("This is close loading Screen with a loading Screen")));
+			LoggingManager.Instance.debugLog("This is close loading Screen with a loading Screen");
 			try
 			{
 				PrizeScroller.LoadInitalScreen();
@@ -247,7 +247,7 @@ public class Main : MonoBehaviour {
 					LoadingScreenClosed.DynamicInvoke();
 				}
 
-				LoggingManager.Instance.debugLog((("Closing loading screen: ") + Time.time));
+				LoggingManager.Instance.debugLog("Closing loading screen: " + Time.time);
 				ProcessAppStateRedirect();
 				StartAdPriorityCall();
 
@@ -285,15 +285,15 @@ public class Main : MonoBehaviour {
 		}
 
 		String data = DataStorage.Instance.LoadData ("AppState.txt", FilePath.Basic);
-		Debug.Log (("AppState " + data));
+		Debug.Log ("AppState " + data);
 		string[] state = null;
 		var shouldDeleteFile = true;
 		if(data != null)
 		{
 			state = data.Split(':');
-			var tempVal = 0;
-			Int32.TryParse(state[0], out tempVal);
-			switch((AppStates)tempVal)
+			var appState = 0;
+			Int32.TryParse(state[0], out appState);
+			switch((AppStates)appState)
 			{
 				case AppStates.StateNormal:
 					ModalManager.Instance.RemoveAllModals();
@@ -400,8 +400,8 @@ public class Main : MonoBehaviour {
 			NeedsToRunOnMainThread = true,
 			IsRepeating = true,
 			ID = "UpdateAdPriorityTask",
-			MinutesToUpdate = 60,
-			StartTime = DateTime.UtcNow.AddMinutes(60)
+			MinutesToUpdate = MINUTES_TO_UPDATE_ADS,
+			StartTime = DateTime.UtcNow.AddMinutes(MINUTES_TO_UPDATE_ADS)
 		};
 
 		MainBackgroundThread.Instance.AddTask(adPriorityTask);
@@ -422,17 +422,17 @@ public class Main : MonoBehaviour {
 
 		foreach (var id in ids)
 		{
-			var temp = PrizeManager.Instance.GetPrize (id);
+			var prize = PrizeManager.Instance.GetPrize (id);
 
-			if (temp == null)
+			if (prize == null)
 			{
 				continue;
 			}
 
-			if (DataStorage.Instance.CanFileBePurged (temp.GetFileName (), FilePath.Prize))
+			if (DataStorage.Instance.CanFileBePurged (prize.GetFileName (), FilePath.Prize))
 			{
 				yield return Ninja.JumpToUnity;
-				DataStorage.Instance.DeleteDataFile (temp.GetFileName ());
+				DataStorage.Instance.DeleteDataFile (prize.GetFileName ());
 				yield return Ninja.JumpBack;
 			}
 
@@ -453,8 +453,8 @@ public class Main : MonoBehaviour {
 		{
 			PrizeManager.Instance.StartTimeOnPrize = DateTime.UtcNow;
 			_hasSavedPrize = false;
-			var leaveDate = _leaveTicks == 0 ? 0 : DateTime.UtcNow.Ticks - _leaveTicks;
-			var leaveTime = new TimeSpan(leaveDate);
+			var ticksAway = _leaveTicks == 0 ? 0 : DateTime.UtcNow.Ticks - _leaveTicks;
+			var leaveTime = new TimeSpan(ticksAway);
 
 			TopBar.RemoveTimer((int)leaveTime.TotalSeconds);
 
@@ -462,7 +462,7 @@ public class Main : MonoBehaviour {
 
 			HTTP.Request.connectionPool.Clear();
 			if(this.LoadingScreen == null){
-				if (BackgroundUpdateTask != null && DateTime.UtcNow > leftTime.AddMinutes (1))
+				if (BackgroundUpdateTask != null && DateTime.UtcNow > leftTime.AddMinutes (MINUTES_TO_UPDATE))
 				{
 					BackgroundUpdateTask.StartTime = DateTime.UtcNow;
 				}
@@ -478,7 +478,7 @@ public class Main : MonoBehaviour {
 		}else{
 			if(this.LoadingScreen == null){
 				MainBackgroundThread.Instance.StopRunning();
-				BackgroundUpdateTask.StartTime = DateTime.UtcNow.AddMinutes(1);
+				BackgroundUpdateTask.StartTime = DateTime.UtcNow.AddMinutes(MINUTES_TO_UPDATE);
 			}
 			leftTime = DateTime.UtcNow;
 			_leaveTicks = DateTime.UtcNow.Ticks;

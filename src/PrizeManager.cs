@@ -249,13 +249,13 @@ public sealed class PrizeManager
 
     public void UpdatePrizes(Dictionary<int, Prize> prizeList)
     {
-        float bg = Time.realtimeSinceStartup;
+        float startTime = Time.realtimeSinceStartup;
 
         Prizes.Clear();
         Prizes = null;
         Prizes = prizeList;
 
-        TimeSpent += Time.realtimeSinceStartup - bg;
+        TimeSpent += Time.realtimeSinceStartup - startTime;
 
         var id = CurrentlySelectedPrizeID;
     }
@@ -330,7 +330,7 @@ public sealed class PrizeManager
 
     public void AddBasicDataToPrizes(JSONArray jsonData)
     {
-        float bg = Time.realtimeSinceStartup;
+        float startTime = Time.realtimeSinceStartup;
 
         for (int i = 0; i < jsonData.Count; i++)
         {
@@ -343,12 +343,12 @@ public sealed class PrizeManager
             SortPrizeList();
         }
 
-        TimeSpent += Time.realtimeSinceStartup - bg;
+        TimeSpent += Time.realtimeSinceStartup - startTime;
     }
 
     public void AddBasicDataToPrize(JSONNode details, bool isSavedToFile = false)
     {
-        float bg = Time.realtimeSinceStartup;
+        float startTime = Time.realtimeSinceStartup;
 
         if (details["Id"] != null)
         {
@@ -366,7 +366,7 @@ public sealed class PrizeManager
             }
         }
 
-        TimeSpent += Time.realtimeSinceStartup - bg;
+        TimeSpent += Time.realtimeSinceStartup - startTime;
     }
     
     private void SetBasicDataAndAddToRunningPrizes(int id, JSONNode details, bool isSavedToFile)
@@ -525,19 +525,19 @@ public sealed class PrizeManager
         Prizes.Add(newID, prize);
         this.SortPrizeList();
 
-        JSONNode data2 = JSONNode.Parse(data ?? string.Empty);
-        if (data2 == null)
+        JSONNode json = JSONNode.Parse(data ?? string.Empty);
+        if (json == null)
         {
             return;
         }
-        data2["Id"] = prize.Id.ToString();
+        json["Id"] = prize.Id.ToString();
 
         if (tapOffAvatars != null)
         {
-            data2["TapoffPlayers"] = tapOffAvatars;
+            json["TapoffPlayers"] = tapOffAvatars;
         }
 
-        DataStorage.Instance.SaveData(data2.ToString(), prize.GetFileName(), FilePath.Prize, false);
+        DataStorage.Instance.SaveData(json.ToString(), prize.GetFileName(), FilePath.Prize, false);
 
     }
 
@@ -620,33 +620,33 @@ public sealed class PrizeManager
                     int prizeID = int.Parse(subItems[1]);
                     if (subItems.Count() > 4 && Prizes.ContainsKey(prizeID))
                     {
-                        Prize t = Prizes[prizeID];
+                        Prize prize = Prizes[prizeID];
 
                         if (int.Parse(subItems[2]) < 0)
                         {
-                            t.TimesPrizeViewed = 0;
+                            prize.TimesPrizeViewed = 0;
                         }
                         else
                         {
-                            t.TimesPrizeViewed = int.Parse(subItems[2]);
+                            prize.TimesPrizeViewed = int.Parse(subItems[2]);
                         }
 
                         if (float.Parse(subItems[3]) < 0f)
                         {
-                            t.MsTimeOnPrize = 0;
+                            prize.MsTimeOnPrize = 0;
                         }
                         else
                         {
-                            t.MsTimeOnPrize = float.Parse(subItems[3]);
+                            prize.MsTimeOnPrize = float.Parse(subItems[3]);
                         }
 
                         if (int.Parse(subItems[4]) < 0)
                         {
-                            t.TimesPrizeDetailsViewed = 0;
+                            prize.TimesPrizeDetailsViewed = 0;
                         }
                         else
                         {
-                            t.TimesPrizeDetailsViewed = int.Parse(subItems[4]);
+                            prize.TimesPrizeDetailsViewed = int.Parse(subItems[4]);
                         }
                     }
                 }
@@ -673,7 +673,7 @@ public sealed class PrizeManager
             }
 
             output += "\"Views\":\"" + Prizes.ElementAt(i).Value.TimesPrizeViewed + "\",";
-            if ((double)(Prizes.ElementAt(i).Value.MsTimeOnPrize / 1000) < 0)
+            if ((Prizes.ElementAt(i).Value.MsTimeOnPrize / 1000) < 0)
             {
                 LoggingManager.Instance.debugLog("(Prizes.ElementAt(i).Value.MsTimeOnPrize/1000) is less than 0");
             }
