@@ -289,11 +289,11 @@ public class TapButtonController : MonoBehaviour
                 return;
             }
 
-            var ms = prize.GetTapTime();
+            var remainingTapTime = prize.GetTapTime();
 
-            if (ms > 0 && ms < 0.3f)
+            if (remainingTapTime > 0 && remainingTapTime < 0.3f)
             {
-                base.Invoke("PlayerTapped", ms + 0.05f);
+                base.Invoke("PlayerTapped", remainingTapTime + 0.05f);
                 return;
             }
 
@@ -628,7 +628,7 @@ public class TapButtonController : MonoBehaviour
         prize.DateWonUtc = DateTime.UtcNow;
         prize.SetStatus(PrizeStatus.Ended);
 
-        Sprite randBoy = null;
+        Sprite winnerAvatar = null;
         if (isSelectedPrize)
         {
             Instance.avatarGroup.alpha = 1f;
@@ -645,7 +645,7 @@ public class TapButtonController : MonoBehaviour
             ModalManager.Instance.InstanceModal(ModalTypes.RateModal, null);
         }
 
-        ModalManager.Instance.SpawnWonModal(prize.Id, WonText, randBoy);
+        ModalManager.Instance.SpawnWonModal(prize.Id, WonText, winnerAvatar);
 
         return 0;
     }
