@@ -206,7 +206,7 @@ public class TapButtonController : MonoBehaviour
         if (RemainingTapTime > 0)
         {
             Prize p = PrizeManager.Instance.GetCurrentPrize();
-            bool isElectricTap = p != null ? p.ButtonStatus == 1 : false;
+            bool isElectricTap = p != null ? p.ButtonStatus == ButtonStatus.PendingFulfillment : false;
 
             ButtonFillImage.fillAmount = RemainingTapTime;
 
@@ -388,15 +388,15 @@ public class TapButtonController : MonoBehaviour
             Instance.isTapped = true;
             Instance.PlayTapBarAnimation();
             if (tapButtonSpecialFunctionality != prize.ButtonStatus ||
-                prize.ButtonStatus == 1 && Instance.TapLightningEffectStopping ||
-                prize.ButtonStatus != 1 && Instance.TapGlowEffectStopping)
+                prize.ButtonStatus == ButtonStatus.PendingFulfillment && Instance.TapLightningEffectStopping ||
+                prize.ButtonStatus != ButtonStatus.PendingFulfillment && Instance.TapGlowEffectStopping)
             {
                 prize.ButtonStatus = tapButtonSpecialFunctionality;
-                PlayTapButtonEffect(tapButtonSpecialFunctionality == 1);
+                PlayTapButtonEffect(tapButtonSpecialFunctionality == ButtonStatus.PendingFulfillment);
             }
             if (shouldPlaySoundAndEffect)
             {
-                if (prize.ButtonStatus == 1)
+                if (prize.ButtonStatus == ButtonStatus.PendingFulfillment)
                 {
                     SoundManager.Instance.PlaySound(SoundManager.SoundEffectsList.ElectricShock, 0, 0.9f);
                 }
@@ -470,7 +470,7 @@ public class TapButtonController : MonoBehaviour
             Instance.fillbarController.PrizeTappedUpdate(prize.Id);
         }
 
-        if (isTapForCurrentPrize && prize.ButtonStatus == 1)
+        if (isTapForCurrentPrize && prize.ButtonStatus == ButtonStatus.PendingFulfillment)
         {
             TapLightningSubEffect.maxParticles = 0;
             if (shouldPlaySoundAndEffect)
@@ -844,7 +844,7 @@ public class TapButtonController : MonoBehaviour
 
     public static void TryPlayStaticSound()
     {
-        if (Main.Instance.LoadingScreen == null && Instance != null && Instance.prize.ButtonStatus == 1 &&
+        if (Main.Instance.LoadingScreen == null && Instance != null && Instance.prize.ButtonStatus == ButtonStatus.PendingFulfillment &&
             Instance.prize.Status != PrizeStatus.Ended)
             SoundManager.Instance.PlaySound(SoundManager.SoundEffectsList.Electricity, 0, 0.1f, true);
         else
