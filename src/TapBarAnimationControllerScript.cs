@@ -80,7 +80,7 @@ public class TapBarAnimationControllerScript : MonoBehaviour {
                 {
                     float deltaTime = Time.deltaTime;
 
-                    if (deltaTime > (float)0.02f)
+                    if (deltaTime > 0.02f)
                     {
                         deltaTime = 0.02f;
                     }
