@@ -120,7 +120,7 @@ public class SponsorModal : MonoBehaviour
 		}
 		else if (PG != null)
 		{
-			SplitPrize(PG, logo);
+			SetupPrivateGameSponsor(PG, logo);
 		}
 	}
 
@@ -231,7 +231,7 @@ public class SponsorModal : MonoBehaviour
 		ButtonCenter();
     }
 
-    public void SplitPrize(PrivateGame pg, Sprite logo)
+    public void SetupPrivateGameSponsor(PrivateGame pg, Sprite logo)
     {
         if (pg.SponsoredByText != string.Empty)
         {
