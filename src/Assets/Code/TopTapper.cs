@@ -37,7 +37,7 @@ namespace Assets.Code
             currencyType = type;
         }
 
-        public TopTapper(JSONNode data, bool isCurrentTappers, string stuff = null)
+        public TopTapper(JSONNode data, bool isCurrentTappers)
         {
             if (isCurrentTappers)
             {
