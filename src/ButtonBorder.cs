@@ -12,13 +12,13 @@ public class ButtonBorder : MonoBehaviour
     {
         if (Resources.Load("Prefabs/Border"))
         {
-            var temp = Instantiate(Resources.Load("Prefabs/Border"));
+            var border = Instantiate(Resources.Load("Prefabs/Border")) as GameObject;
 
-            (temp as GameObject).transform.SetParent(buttonTranform);
-            (temp as GameObject).transform.localScale = new Vector3(1, 1, 1);
-            (temp as GameObject).transform.localPosition = new Vector3();
+            border.transform.SetParent(buttonTranform);
+            border.transform.localScale = new Vector3(1, 1, 1);
+            border.transform.localPosition = new Vector3();
 
-            var rTransform = (temp as GameObject).GetComponent<RectTransform>();
+            var rTransform = border.GetComponent<RectTransform>();
             rTransform.anchorMax = new Vector2(1, 1);
             rTransform.anchorMin = new Vector2(0, 0);
             rTransform.offsetMin = new Vector2(-leftPadding, -bottomPadding);
