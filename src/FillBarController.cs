@@ -37,9 +37,7 @@ public class FillBarController : MonoBehaviour
 
     public void PrizeChangeUpdate()
     {
-        Prize p = PrizeManager.Instance.GetCurrentPrize();
-
-        prize = p;
+        prize = PrizeManager.Instance.GetCurrentPrize();
 
         if (prize != null)
         {
@@ -253,7 +251,7 @@ public class FillBarController : MonoBehaviour
                         milestoneAmount = prize.TapsRequired - prize.Milestones[passedMilestoneCount].MilestoneTapNumber; 
                         tapSectionTotal = (.99f - MilestoneSpots[(passedMilestoneCount)]);
                         relativeTapsPerMilestone = ((float) lastTapPositionFilled / (float) milestoneAmount);
-                        progressInSection = ((float) relativeTapsPerMilestone * (float) tapSectionTotal);
+                        progressInSection = (relativeTapsPerMilestone * tapSectionTotal);
                         fill = MilestoneSpots[(passedMilestoneCount)] + progressInSection;
                     }
                     else
@@ -262,7 +260,7 @@ public class FillBarController : MonoBehaviour
                         milestoneAmount = prize.Milestones[passedMilestoneCount].MilestoneTapNumber - prize.Milestones[passedMilestoneCount - 1].MilestoneTapNumber;
                         tapSectionTotal = (MilestoneSpots[(passedMilestoneCount)] - MilestoneSpots[(passedMilestoneCount - 1)]);
                         relativeTapsPerMilestone = ((float) lastTapPositionFilled / (float) milestoneAmount);
-                        progressInSection = ((float) relativeTapsPerMilestone * (float) tapSectionTotal);
+                        progressInSection = (relativeTapsPerMilestone * tapSectionTotal);
                         fill = (MilestoneSpots[(passedMilestoneCount - 1)]) + progressInSection;
                     }
                 }
@@ -272,7 +270,7 @@ public class FillBarController : MonoBehaviour
                     milestoneAmount = prize.Milestones[passedMilestoneCount].MilestoneTapNumber;
                     tapSectionTotal = (MilestoneSpots[(passedMilestoneCount)] - .025f);
                     relativeTapsPerMilestone = ((float) lastTapPositionFilled / (float) milestoneAmount);
-                    progressInSection = ((float) relativeTapsPerMilestone * (float) tapSectionTotal);
+                    progressInSection = (relativeTapsPerMilestone * tapSectionTotal);
                     fill = .025f + progressInSection;
                 }
 
