@@ -17,7 +17,7 @@ public class FillBarController : MonoBehaviour
     private bool isShowingWait = false;
     private bool isRunningCoRoutineToFlip = false;
     private Counter counter;
-    private CanvasGroup TapPositionGameObject;
+    private CanvasGroup TapPositionCanvasGroup;
 
     public CanvasGroup BarGroup;
     public CanvasGroup RibbionGroup;
@@ -30,7 +30,7 @@ public class FillBarController : MonoBehaviour
 
     private void Start()
     {
-        TapPositionGameObject = TapPosition.GetComponentInParent<CanvasGroup>();
+        TapPositionCanvasGroup = TapPosition.GetComponentInParent<CanvasGroup>();
         counter = TapPosition.gameObject.GetComponent<Counter>();
         DataManager.Instance.UpdateFinished += PrizeChangeUpdate;
     }
@@ -145,7 +145,7 @@ public class FillBarController : MonoBehaviour
     public void FlipWaitTime()
     {
         isRunningCoRoutineToFlip = true;
-        StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionGameObject, 1f, 0f, 1.0f, FadeBack));
+        StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionCanvasGroup, 1f, 0f, 1.0f, FadeBack));
     }
     public void FadeBack()
     {
@@ -163,12 +163,12 @@ public class FillBarController : MonoBehaviour
                 isShowingWait = false;
             }
             StartCoroutine(WaitAndReturn());
-            StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionGameObject, 0f, 1f, 1.0f, null));
+            StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionCanvasGroup, 0f, 1f, 1.0f, null));
         }
         else
         {
             isRunningCoRoutineToFlip = false;
-            TapPositionGameObject.alpha = 1f;
+            TapPositionCanvasGroup.alpha = 1f;
         } 
     }
 
