@@ -226,7 +226,7 @@ namespace Assets.Code.Scroller
                 }
                 else if (cached.ThisGameObject != null)
                 {
-                    newPrefab = (GameObject)Instantiate(cached.ThisGameObject);
+                    newPrefab = Instantiate(cached.ThisGameObject);
                     isCopy = true;
                 }
             }
@@ -234,7 +234,7 @@ namespace Assets.Code.Scroller
             if (newPrefab == null)
             {
                 wasCached = false;
-                newPrefab = Instantiate(PrefabsToUse[Pos], PrefabsToUse[Pos].transform.position, PrefabsToUse[Pos].transform.rotation) as GameObject;
+                newPrefab = Instantiate(PrefabsToUse[Pos], PrefabsToUse[Pos].transform.position, PrefabsToUse[Pos].transform.rotation);
             }
 
             if (newPrefab == null)
@@ -393,7 +393,7 @@ namespace Assets.Code.Scroller
             yield return Ninja.JumpToUnity;
             if (_shouldShowSpinner && Spinner == null && SpinnerCenter != null)
             {
-                Spinner = (SpinnerRotation)Instantiate((UnityEngine.Object)Resources.Load("Prefabs/Spinner", typeof(SpinnerRotation)));
+                Spinner = (SpinnerRotation)Instantiate(Resources.Load("Prefabs/Spinner", typeof(SpinnerRotation)));
                 Spinner.transform.SetParent(SpinnerCenter.transform, false);
                 Spinner.transform.localScale = new Vector3(1f, 1f, 1f);
                 Spinner.transform.localPosition = new Vector3();
