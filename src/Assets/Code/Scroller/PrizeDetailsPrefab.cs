@@ -124,11 +124,11 @@ namespace Assets.Code.Scroller
                 var scrollrect = ScrollArea.gameObject.GetComponent<RectTransform>();
                 var imagerect = Image.gameObject.GetComponent<RectTransform>();
 
-                float a = textrect.anchorMin.y - scrollrect.anchorMax.y;
-                float h1 = textrect.anchorMax.y - textrect.anchorMin.y;
+                float gap = textrect.anchorMin.y - scrollrect.anchorMax.y;
+                float textHeight = textrect.anchorMax.y - textrect.anchorMin.y;
                 textrect.anchorMax = new Vector2(textrect.anchorMax.x, imagerect.anchorMax.y);
-                textrect.anchorMin = new Vector2(textrect.anchorMin.x, imagerect.anchorMax.y - h1);
-                scrollrect.anchorMax = new Vector2(scrollrect.anchorMax.x, textrect.anchorMin.y - a);
+                textrect.anchorMin = new Vector2(textrect.anchorMin.x, imagerect.anchorMax.y - textHeight);
+                scrollrect.anchorMax = new Vector2(scrollrect.anchorMax.x, textrect.anchorMin.y - gap);
             }
             if (image4Sprite != null && Image != null)
             {
