@@ -533,7 +533,7 @@ namespace Assets.Code.Scroller
             }
         }
 
-        public void ImageReturn(Sprite sprite, int id, Texture2D text)
+        public void ImageReturn(Sprite sprite, int id, Texture2D texture)
         {
             ShouldShowLogoSpinner = false;
             DestroySpinner(imageSpinner);
@@ -569,7 +569,7 @@ namespace Assets.Code.Scroller
             }
         }
 
-        public void ImageReturn2(Sprite sprite, int id, Texture2D text)
+        public void ImageReturn2(Sprite sprite, int id, Texture2D texture)
         {
             if (sprite != null && Image2 != null)
             {
