@@ -136,9 +136,9 @@ public class Scroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
 
 		animateItem(dir, PrizeWindow, 0, animationTime);
 
-		int dIt = 0;
+		int timingIndex = 0;
 		foreach (GameObject item in TapOffAvatar) {
-			animateItem(dir, item, TapOffTiming[dIt++], animationTime, false);
+			animateItem(dir, item, TapOffTiming[timingIndex++], animationTime, false);
 		}		
 
 		animateItem(dir, TapsMeter, 0.06f, animationTime, true);
@@ -491,19 +491,19 @@ public class Scroller : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
 		targetXPosition = targetXPosition + (posX - previousXPosition) * dpiRatio;
 		PrizeWindow.transform.localPosition = Vector3.Lerp (PrizeWindow.transform.localPosition, new Vector3(targetXPosition, PrizeWindow.transform.localPosition.y), 0.185f * dpiConpensation);
 		TapsMeter.transform.localPosition = Vector3.Lerp (TapsMeter.transform.localPosition, new Vector3(targetXPosition, TapsMeter.transform.localPosition.y), 0.090f * dpiConpensation);
-		int dt = 0;
+		int timingIndex = 0;
 		foreach (GameObject item in TapOffAvatar) {
-			item.transform.localPosition = Vector3.Lerp (item.transform.localPosition, new Vector3(targetXPosition, item.transform.localPosition.y), TapOffTiming[dt++] * dpiConpensation);
+			item.transform.localPosition = Vector3.Lerp (item.transform.localPosition, new Vector3(targetXPosition, item.transform.localPosition.y), TapOffTiming[timingIndex++] * dpiConpensation);
 		}
 
 		previousXPosition = posX;
 	}
 
 	private void seedTapOffTiming(){
-		int dIt = 0;
+		int timingIndex = 0;
 		foreach (GameObject item in TapOffAvatar) {
 			float timing = UnityEngine.Random.Range(0.05f, 0.10f);
-			TapOffTiming[dIt++] = timing;
+			TapOffTiming[timingIndex++] = timing;
         }
 	}
 
