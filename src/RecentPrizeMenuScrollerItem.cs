@@ -24,7 +24,7 @@ public class RecentPrizeMenuScrollerItem : ScrollerItem
     /// </summary>
     public Text Title;
 
-    private RecentPrizePage _recentPrizes;
+    private RecentPrizePage _recentPrizePage;
 
     private string[] _recentPrizeMenuItem = new string[8];
 
@@ -75,13 +75,13 @@ public class RecentPrizeMenuScrollerItem : ScrollerItem
     // Use this for initialization
     private void Start()
     {
-        _recentPrizes = transform.parent.transform.parent.transform.parent.transform.parent.transform.GetComponent<RecentPrizePage>();
+        _recentPrizePage = transform.parent.transform.parent.transform.parent.transform.parent.transform.GetComponent<RecentPrizePage>();
     }
 
     public void OpenRecentPrizePage(string data)
     {
         if (isDragging) return;
-        _recentPrizes.ButtonClick(_recentPrizeMenuItem[Pos]);
+        _recentPrizePage.ButtonClick(_recentPrizeMenuItem[Pos]);
     }
 
     #endregion Methods
