@@ -17,7 +17,7 @@ public class FillBarController : MonoBehaviour
     private bool isShowingWait = false;
     private bool isRunningCoRoutineToFlip = false;
     private Counter counter;
-    private CanvasGroup TapPositionGameObject;
+    private CanvasGroup TapPositionCanvasGroup;
 
     public CanvasGroup BarGroup;
     public CanvasGroup RibbionGroup;
@@ -30,16 +30,14 @@ public class FillBarController : MonoBehaviour
 
     private void Start()
     {
-        TapPositionGameObject = TapPosition.GetComponentInParent<CanvasGroup>();
+        TapPositionCanvasGroup = TapPosition.GetComponentInParent<CanvasGroup>();
         counter = TapPosition.gameObject.GetComponent<Counter>();
         DataManager.Instance.UpdateFinished += PrizeChangeUpdate;
     }
 
     public void PrizeChangeUpdate()
     {
-        Prize p = PrizeManager.Instance.GetCurrentPrize();
-
-        prize = p;
+        prize = PrizeManager.Instance.GetCurrentPrize();
 
         if (prize != null)
         {
@@ -147,7 +145,7 @@ public class FillBarController : MonoBehaviour
     public void FlipWaitTime()
     {
         isRunningCoRoutineToFlip = true;
-        StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionGameObject, 1f, 0f, 1.0f, FadeBack));
+        StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionCanvasGroup, 1f, 0f, 1.0f, FadeBack));
     }
     public void FadeBack()
     {
@@ -165,12 +163,12 @@ public class FillBarController : MonoBehaviour
                 isShowingWait = false;
             }
             StartCoroutine(WaitAndReturn());
-            StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionGameObject, 0f, 1f, 1.0f, null));
+            StartCoroutine(UtilityFunctions.fadeAlphaOnGroup(TapPositionCanvasGroup, 0f, 1f, 1.0f, null));
         }
         else
         {
             isRunningCoRoutineToFlip = false;
-            TapPositionGameObject.alpha = 1f;
+            TapPositionCanvasGroup.alpha = 1f;
         } 
     }
 
@@ -253,7 +251,7 @@ public class FillBarController : MonoBehaviour
                         milestoneAmount = prize.TapsRequired - prize.Milestones[passedMilestoneCount].MilestoneTapNumber; 
                         tapSectionTotal = (.99f - MilestoneSpots[(passedMilestoneCount)]);
                         relativeTapsPerMilestone = ((float) lastTapPositionFilled / (float) milestoneAmount);
-                        progressInSection = ((float) relativeTapsPerMilestone * (float) tapSectionTotal);
+                        progressInSection = (relativeTapsPerMilestone * tapSectionTotal);
                         fill = MilestoneSpots[(passedMilestoneCount)] + progressInSection;
                     }
                     else
@@ -262,7 +260,7 @@ public class FillBarController : MonoBehaviour
                         milestoneAmount = prize.Milestones[passedMilestoneCount].MilestoneTapNumber - prize.Milestones[passedMilestoneCount - 1].MilestoneTapNumber;
                         tapSectionTotal = (MilestoneSpots[(passedMilestoneCount)] - MilestoneSpots[(passedMilestoneCount - 1)]);
                         relativeTapsPerMilestone = ((float) lastTapPositionFilled / (float) milestoneAmount);
-                        progressInSection = ((float) relativeTapsPerMilestone * (float) tapSectionTotal);
+                        progressInSection = (relativeTapsPerMilestone * tapSectionTotal);
                         fill = (MilestoneSpots[(passedMilestoneCount - 1)]) + progressInSection;
                     }
                 }
@@ -272,7 +270,7 @@ public class FillBarController : MonoBehaviour
                     milestoneAmount = prize.Milestones[passedMilestoneCount].MilestoneTapNumber;
                     tapSectionTotal = (MilestoneSpots[(passedMilestoneCount)] - .025f);
                     relativeTapsPerMilestone = ((float) lastTapPositionFilled / (float) milestoneAmount);
-                    progressInSection = ((float) relativeTapsPerMilestone * (float) tapSectionTotal);
+                    progressInSection = (relativeTapsPerMilestone * tapSectionTotal);
                     fill = .025f + progressInSection;
                 }
 

@@ -206,7 +206,7 @@ public class TapButtonController : MonoBehaviour
         if (RemainingTapTime > 0)
         {
             Prize p = PrizeManager.Instance.GetCurrentPrize();
-            bool isElectricTap = p != null ? p.ButtonStatus == 1 : false;
+            bool isElectricTap = p != null ? p.ButtonStatus == ButtonStatus.PendingFulfillment : false;
 
             ButtonFillImage.fillAmount = RemainingTapTime;
 
@@ -289,11 +289,11 @@ public class TapButtonController : MonoBehaviour
                 return;
             }
 
-            var ms = prize.GetTapTime();
+            var remainingTapTime = prize.GetTapTime();
 
-            if (ms > 0 && ms < 0.3f)
+            if (remainingTapTime > 0 && remainingTapTime < 0.3f)
             {
-                base.Invoke("PlayerTapped", ms + 0.05f);
+                base.Invoke("PlayerTapped", remainingTapTime + 0.05f);
                 return;
             }
 
@@ -388,15 +388,15 @@ public class TapButtonController : MonoBehaviour
             Instance.isTapped = true;
             Instance.PlayTapBarAnimation();
             if (tapButtonSpecialFunctionality != prize.ButtonStatus ||
-                prize.ButtonStatus == 1 && Instance.TapLightningEffectStopping ||
-                prize.ButtonStatus != 1 && Instance.TapGlowEffectStopping)
+                prize.ButtonStatus == ButtonStatus.PendingFulfillment && Instance.TapLightningEffectStopping ||
+                prize.ButtonStatus != ButtonStatus.PendingFulfillment && Instance.TapGlowEffectStopping)
             {
                 prize.ButtonStatus = tapButtonSpecialFunctionality;
-                PlayTapButtonEffect(tapButtonSpecialFunctionality == 1);
+                PlayTapButtonEffect(tapButtonSpecialFunctionality == ButtonStatus.PendingFulfillment);
             }
             if (shouldPlaySoundAndEffect)
             {
-                if (prize.ButtonStatus == 1)
+                if (prize.ButtonStatus == ButtonStatus.PendingFulfillment)
                 {
                     SoundManager.Instance.PlaySound(SoundManager.SoundEffectsList.ElectricShock, 0, 0.9f);
                 }
@@ -470,7 +470,7 @@ public class TapButtonController : MonoBehaviour
             Instance.fillbarController.PrizeTappedUpdate(prize.Id);
         }
 
-        if (isTapForCurrentPrize && prize.ButtonStatus == 1)
+        if (isTapForCurrentPrize && prize.ButtonStatus == ButtonStatus.PendingFulfillment)
         {
             TapLightningSubEffect.maxParticles = 0;
             if (shouldPlaySoundAndEffect)
@@ -628,7 +628,7 @@ public class TapButtonController : MonoBehaviour
         prize.DateWonUtc = DateTime.UtcNow;
         prize.SetStatus(PrizeStatus.Ended);
 
-        Sprite randBoy = null;
+        Sprite winnerAvatar = null;
         if (isSelectedPrize)
         {
             Instance.avatarGroup.alpha = 1f;
@@ -645,7 +645,7 @@ public class TapButtonController : MonoBehaviour
             ModalManager.Instance.InstanceModal(ModalTypes.RateModal, null);
         }
 
-        ModalManager.Instance.SpawnWonModal(prize.Id, WonText, randBoy);
+        ModalManager.Instance.SpawnWonModal(prize.Id, WonText, winnerAvatar);
 
         return 0;
     }
@@ -844,7 +844,7 @@ public class TapButtonController : MonoBehaviour
 
     public static void TryPlayStaticSound()
     {
-        if (Main.Instance.LoadingScreen == null && Instance != null && Instance.prize.ButtonStatus == 1 &&
+        if (Main.Instance.LoadingScreen == null && Instance != null && Instance.prize.ButtonStatus == ButtonStatus.PendingFulfillment &&
             Instance.prize.Status != PrizeStatus.Ended)
             SoundManager.Instance.PlaySound(SoundManager.SoundEffectsList.Electricity, 0, 0.1f, true);
         else
