@@ -112,7 +112,7 @@ namespace Assets.Code.Managers{
 		}
 
 		private void SetValueWithName(JSONNode valueWithName) {
-            if(valueWithName["name"] == (JSONNode) null || valueWithName["value"] == (JSONNode) null) {
+            if(valueWithName["name"] == null || valueWithName["value"] == null) {
                 return;
             }
 
