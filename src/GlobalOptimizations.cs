@@ -62,7 +62,7 @@ public class GlobalOptimizations : MonoBehaviour
         if (ModalManager.Instance.modals.Count == 0 && GameObject.FindGameObjectsWithTag("menu").Length == 0 && 
             GameObject.FindGameObjectsWithTag("Minigame").Length == 0)
         {
-            if (Player.Instance.Coins >= 1000)
+            if (Player.Instance.Coins >= TutorialManager.COINS_TIL_SHOW)
             {
                 TutorialManager.TryTriggerTutorial(TutorialManager.Tutorials.OneThousandCoins);
             }            
@@ -80,7 +80,7 @@ public class GlobalOptimizations : MonoBehaviour
         if (ModalManager.Instance.modals.Count == 0 && GameObject.FindGameObjectsWithTag("menu").Length == 0 &&
             GameObject.FindGameObjectsWithTag("Minigame").Length == 0)
         {
-            if (Player.Instance.Coins >= 1000)
+            if (Player.Instance.Coins >= TutorialManager.COINS_TIL_SHOW)
             {
                 TutorialManager.TryTriggerTutorial(TutorialManager.Tutorials.OneThousandCoins);
             }            
