@@ -175,9 +175,9 @@ public class GlobalOptimizations : MonoBehaviour
 
     public void ToggleElementTypesInObject(GameObject obj, System.Type type, bool enable = false)
     {
-        Component[] ElementTypes = obj.GetComponentsInChildren(type);
+        Component[] elements = obj.GetComponentsInChildren(type);
 
-        foreach(MonoBehaviour mb in ElementTypes){
+        foreach(MonoBehaviour mb in elements){
             mb.enabled = enable;
         }
     }
