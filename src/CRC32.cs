@@ -26,7 +26,7 @@ public class CRC32 {
             temp = i;
             for (int j = 8; j > 0; --j) {
                 if ((temp & 1) == 1) {
-                    temp = (uint)((temp >> 1) ^ polynomial);
+                    temp = (temp >> 1) ^ polynomial;
                 }
                 else {
                     temp >>= 1;
