@@ -4,7 +4,7 @@ using System;
 
 public class CountUpTimer : MonoBehaviour {
 	
-	private float countDownTime;
+	private float countUpTime;
 	
 	public bool enabled;
 
@@ -14,20 +14,20 @@ public class CountUpTimer : MonoBehaviour {
 	private int displayMinutes;
 
 	public void setTimer( float seconds ) {
-		this.countDownTime = seconds;
+		this.countUpTime = seconds;
 		this.enabled = true;
 		
 	} 
 	// Update is called once per frame
 	public void Update () {
-		this.countDownTime += Time.deltaTime;
+		this.countUpTime += Time.deltaTime;
 		this.enabled = false;
 	}
 	
 	public string getTime()
 	{
-		displaySeconds = ((int)countDownTime % 60);
-		displayMinutes = ((int)countDownTime / 60);
+		displaySeconds = ((int)countUpTime % 60);
+		displayMinutes = ((int)countUpTime / 60);
 		
 		string text = String.Format("{0:00}:{1:00}", displayMinutes, displaySeconds);
 		this.enabled = true;
@@ -35,14 +35,14 @@ public class CountUpTimer : MonoBehaviour {
 	}
 
 	public float GetSeconds(){
-		return countDownTime;
+		return countUpTime;
 	}
 
 	public void AddTime(float time){
-		this.countDownTime += time;
+		this.countUpTime += time;
 	}
 
 	public void RemoveTime(int time){
-		this.countDownTime -= time;
+		this.countUpTime -= time;
 	}
 }
