@@ -15,13 +15,13 @@ namespace Assets.Code
         private Vector3 startPos;
         private Vector3 startPosWorld;
 
-        private CanvasGroup obj;
+        private CanvasGroup canvasGroup;
 
         public void Start()
         {
             this.startPos = this.transform.localPosition;
-            this.obj = transform.GetComponent<CanvasGroup>();
-            this.obj.alpha = 0f;
+            this.canvasGroup = transform.GetComponent<CanvasGroup>();
+            this.canvasGroup.alpha = 0f;
         }
 
         public void Update()
@@ -33,28 +33,28 @@ namespace Assets.Code
 
                 if (this.transform.position.y > this.startPos.y + this.StartFadePosition)
                 {
-                    this.obj.alpha = this.obj.alpha - this.AlphaSpeedEnd * Time.deltaTime;
+                    this.canvasGroup.alpha = this.canvasGroup.alpha - this.AlphaSpeedEnd * Time.deltaTime;
                 }
-                else if (this.obj.alpha < 1)
+                else if (this.canvasGroup.alpha < 1)
                 {
-                    this.obj.alpha = this.obj.alpha + this.AlphaSpeedUp * Time.deltaTime;
+                    this.canvasGroup.alpha = this.canvasGroup.alpha + this.AlphaSpeedUp * Time.deltaTime;
                 }
                 else
                 {
-                    this.obj.alpha = 1;
+                    this.canvasGroup.alpha = 1;
                 }
             }
             else
             {
                 this.transform.localPosition = this.startPos;
-                this.obj.alpha = 1;
+                this.canvasGroup.alpha = 1;
                 this.transform.localScale = new Vector2(1, 1);
 
                 this.SetAllItemsActive(typeof(Image));
                 this.SetAllItemsActive(typeof(Text));
                 this.SetAllItemsActive(typeof(RawImage));
                 gameObject.SetActive(false);
-                this.obj.alpha = 0f;
+                this.canvasGroup.alpha = 0f;
             }
         }
 
