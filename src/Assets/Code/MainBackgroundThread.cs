@@ -18,7 +18,7 @@ namespace Assets.Code
 
         private int _runCount;
 
-        private List<string> TaskList; 
+        private List<string> TaskIDs; 
     
         private List<Task> Tasks;
 
@@ -29,7 +29,7 @@ namespace Assets.Code
         private MainBackgroundThread()
         {
             Tasks = new List<Task>();
-            TaskList = new List<string>();
+            TaskIDs = new List<string>();
             LastRun = DateTime.UtcNow;
         }
 
@@ -45,14 +45,14 @@ namespace Assets.Code
 
         public void AddTask(Task task)
         {
-            if (TaskList.Contains(task.ID))
+            if (TaskIDs.Contains(task.ID))
             {
                 Tasks.FirstOrDefault(x => x.ID == task.ID).StartTime = DateTime.UtcNow;
             }
             else
             {
                 Tasks.Add(task);
-                TaskList.Add(task.ID);
+                TaskIDs.Add(task.ID);
                 if (task.StartTime < _earliestTaskTime)
                 {
                     _earliestTaskTime = task.StartTime;
@@ -180,7 +180,7 @@ namespace Assets.Code
         {
             task.EndTask();
             Tasks.Remove(task);
-            TaskList.Remove(task.ID);
+            TaskIDs.Remove(task.ID);
         }
 
         public void Update()
