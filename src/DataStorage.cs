@@ -712,16 +712,16 @@ public sealed class DataStorage
     //////////////////////////////////////////////////////////////////////////
     public void UpdateBoostFiles()
     {
-        int[] temp;                                                 //Holds Current Status
-        BoostManager.Instance.getBoostListCopy(out temp);           //gets local list of Boosts
+        int[] boostIds;                                             //Holds Current Status
+        BoostManager.Instance.getBoostListCopy(out boostIds);       //gets local list of Boosts
 
         string[] dataFiles = Directory.GetFiles(_persistantBoostFilePath, "*.txt").ToList().Select(Path.GetFileName).ToArray();//Get Boost Files
 
         foreach (string fName in dataFiles) //Loop through boost files.
         {
-            int gametempInt;
-            string[] pIDandVersion = fName.Split('.');                              //For each Boost we have saved.
-            if (!int.TryParse(pIDandVersion[0], out gametempInt))
+            int boostId;
+            string[] idAndExtension = fName.Split('.');                             //For each Boost we have saved.
+            if (!int.TryParse(idAndExtension[0], out boostId))
             {
                 DeleteDataFile(fName);                              //Error try to delete it
                 LoggingManager.Instance.logError("Failed to convert string to int. updatePrizeFiles() in DataStorage.cs");
@@ -729,9 +729,9 @@ public sealed class DataStorage
             }
             else
             {
-                if(!temp.Contains(gametempInt))
+                if(!boostIds.Contains(boostId))
                 {
-                    LoggingManager.Instance.debugLog("Deleting Boost: " + gametempInt + " From Disk."); //debug
+                    LoggingManager.Instance.debugLog("Deleting Boost: " + boostId + " From Disk."); //debug
                     DeleteDataFile(fName);                              //delete the file.
                 }
             }
