@@ -260,16 +260,16 @@ public sealed class DataStorage
     public void SaveAppState(string data)
     {        
         var isReset = data.Split(':')[0] == "0"; // the state 0 (AppStates.StateNormal) is the reset
-        string tempUserData;
-        if ((tempUserData = Instance.LoadData("AppState.txt")) != null)
+        string savedState;
+        if ((savedState = Instance.LoadData("AppState.txt")) != null)
         {
-            var tempUserDataArray = tempUserData.Split(':');
+            var savedStateParts = savedState.Split(':');
 
-            if(data.Contains(tempUserDataArray[0]) && !isReset) // Data already exists and not reset method
+            if(data.Contains(savedStateParts[0]) && !isReset) // Data already exists and not reset method
             {
                 return;
             }
-            else if(!data.Contains(tempUserDataArray[0]) && !isReset)
+            else if(!data.Contains(savedStateParts[0]) && !isReset)
             {
                 SaveData(data, "/AppState.txt", FilePath.Basic, false);
             }
