@@ -632,8 +632,8 @@ public sealed class DataStorage
 
     public void UpdatePrizeFiles()
     {
-        Dictionary<int, int> temp;                          //Holds Current Status
-        PrizeManager.Instance.GetListCopy(out temp);        //gets local list of prizes
+        Dictionary<int, int> prizeVersions;                 //Holds Current Status
+        PrizeManager.Instance.GetListCopy(out prizeVersions); //gets local list of prizes
 
         string[] dataFiles = Directory.GetFiles(_persistantPrizeFilePath).ToList().Select(Path.GetFileName).ToArray();//Get Prize Files
 
@@ -659,9 +659,9 @@ public sealed class DataStorage
             }
             else
             {
-                if (temp.ContainsKey(prizeId))
+                if (prizeVersions.ContainsKey(prizeId))
                 {
-                    if (temp[prizeId] != pVersion)
+                    if (prizeVersions[prizeId] != pVersion)
                     {
                         LoggingManager.Instance.debugLog("Deleting Prize: " + prizeId + " From Disk. Version did not match"); //debug
                         DeleteDataFile(fName);                          //delete the file it doesn't match
