@@ -584,9 +584,9 @@ public sealed class DataStorage
 
     public void DeleteList(List<string> filenames)
     {
-        foreach (var app in filenames)
+        foreach (var filename in filenames)
         {
-            Instance.DeleteDataFile(app);
+            Instance.DeleteDataFile(filename);
         }
     }
 
