@@ -246,21 +246,21 @@ public sealed class DataManager {
             PrizeManager.Instance.AddBonusToPrizes(userProperties["BuyNowBonusIds"].AsArray);
         }
 
-        Dictionary<int, int> _boostCount = new Dictionary<int, int>();
+        Dictionary<int, int> boostCounts = new Dictionary<int, int>();
         if(userProperties["BoostCounts"] != null) {
             //load the count of each boost
             JSONArray boostJson = userProperties["BoostCounts"].AsArray;
             if(boostJson != null) {
                 for(int i = 0; i < boostJson.Count; i++) {
                     JSONNode child = boostJson[i];
-                    _boostCount.Add(child["id"].AsInt, child["c"].AsInt);
+                    boostCounts.Add(child["id"].AsInt, child["c"].AsInt);
                 }
             }
         }
 
         yield return ThreadNinja.Ninja.JumpToUnity;
 
-        BoostManager.Instance.CreateBoostWithCount(_boostCount);
+        BoostManager.Instance.CreateBoostWithCount(boostCounts);
 	    
         LoadingBar.UpdateProgress("Powering-up TAP Button");
         yield return new WaitForEndOfFrame();
