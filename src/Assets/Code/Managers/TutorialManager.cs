@@ -190,10 +190,10 @@ namespace Assets.Code.Managers
 
             if (modal == null) return false;
             if (objToTake == null) return true;
-            var OGObjParent = objToTake.transform.parent;
+            var oldParent = objToTake.transform.parent;
             modal.OldLocalPosition = objToTake.transform.localPosition;
             objToTake.transform.parent = modal.transform;
-            modal.OldParentForObj = OGObjParent;
+            modal.OldParentForObj = oldParent;
             modal.ObjToSendBack = objToTake;
             if (!string.IsNullOrEmpty(text))
             {
