@@ -15,7 +15,7 @@ public class ConnectionFailed : MonoBehaviour
     {
         modalGroup.alpha = 1f;
         myRequest.Add(request);
-        @Assert.Debug ("Error Calling with " + request.url);
+        Assert.Debug ("Error Calling with " + request.url);
     }
 
     public void RunRequest()
