@@ -260,16 +260,16 @@ public sealed class DataStorage
     public void SaveAppState(string data)
     {        
         var isReset = data.Split(':')[0] == "0"; // the state 0 (AppStates.StateNormal) is the reset
-        string tempUserData;
-        if ((tempUserData = Instance.LoadData("AppState.txt")) != null)
+        string savedState;
+        if ((savedState = Instance.LoadData("AppState.txt")) != null)
         {
-            var tempUserDataArray = tempUserData.Split(':');
+            var savedStateParts = savedState.Split(':');
 
-            if(data.Contains(tempUserDataArray[0]) && !isReset) // Data already exists and not reset method
+            if(data.Contains(savedStateParts[0]) && !isReset) // Data already exists and not reset method
             {
                 return;
             }
-            else if(!data.Contains(tempUserDataArray[0]) && !isReset)
+            else if(!data.Contains(savedStateParts[0]) && !isReset)
             {
                 SaveData(data, "/AppState.txt", FilePath.Basic, false);
             }
@@ -584,9 +584,9 @@ public sealed class DataStorage
 
     public void DeleteList(List<string> filenames)
     {
-        foreach (var app in filenames)
+        foreach (var filename in filenames)
         {
-            Instance.DeleteDataFile(app);
+            Instance.DeleteDataFile(filename);
         }
     }
 
@@ -632,8 +632,8 @@ public sealed class DataStorage
 
     public void UpdatePrizeFiles()
     {
-        Dictionary<int, int> temp;                          //Holds Current Status
-        PrizeManager.Instance.GetListCopy(out temp);        //gets local list of prizes
+        Dictionary<int, int> prizeVersions;                 //Holds Current Status
+        PrizeManager.Instance.GetListCopy(out prizeVersions); //gets local list of prizes
 
         string[] dataFiles = Directory.GetFiles(_persistantPrizeFilePath).ToList().Select(Path.GetFileName).ToArray();//Get Prize Files
 
@@ -659,9 +659,9 @@ public sealed class DataStorage
             }
             else
             {
-                if (temp.ContainsKey(prizeId))
+                if (prizeVersions.ContainsKey(prizeId))
                 {
-                    if (temp[prizeId] != pVersion)
+                    if (prizeVersions[prizeId] != pVersion)
                     {
                         LoggingManager.Instance.debugLog("Deleting Prize: " + prizeId + " From Disk. Version did not match"); //debug
                         DeleteDataFile(fName);                          //delete the file it doesn't match
@@ -712,16 +712,16 @@ public sealed class DataStorage
     //////////////////////////////////////////////////////////////////////////
     public void UpdateBoostFiles()
     {
-        int[] temp;                                                 //Holds Current Status
-        BoostManager.Instance.getBoostListCopy(out temp);           //gets local list of Boosts
+        int[] boostIds;                                             //Holds Current Status
+        BoostManager.Instance.getBoostListCopy(out boostIds);       //gets local list of Boosts
 
         string[] dataFiles = Directory.GetFiles(_persistantBoostFilePath, "*.txt").ToList().Select(Path.GetFileName).ToArray();//Get Boost Files
 
         foreach (string fName in dataFiles) //Loop through boost files.
         {
-            int gametempInt;
-            string[] pIDandVersion = fName.Split('.');                              //For each Boost we have saved.
-            if (!int.TryParse(pIDandVersion[0], out gametempInt))
+            int boostId;
+            string[] idAndExtension = fName.Split('.');                             //For each Boost we have saved.
+            if (!int.TryParse(idAndExtension[0], out boostId))
             {
                 DeleteDataFile(fName);                              //Error try to delete it
                 LoggingManager.Instance.logError("Failed to convert string to int. updatePrizeFiles() in DataStorage.cs");
@@ -729,9 +729,9 @@ public sealed class DataStorage
             }
             else
             {
-                if(!temp.Contains(gametempInt))
+                if(!boostIds.Contains(boostId))
                 {
-                    LoggingManager.Instance.debugLog("Deleting Boost: " + gametempInt + " From Disk."); //debug
+                    LoggingManager.Instance.debugLog("Deleting Boost: " + boostId + " From Disk."); //debug
                     DeleteDataFile(fName);                              //delete the file.
                 }
             }
