@@ -149,7 +149,7 @@ public sealed class AdManager
         PlayAd(string.Empty);
     }
 
-	public void PlayAd(string String)
+	public void PlayAd(string data)
 	{
 		LoggingManager.Instance.debugLog("Starting coroutine to play ad...");
 		_monoBehabior.StartCoroutine (_videoAds.playAd (videoAdPriority, false));
@@ -169,7 +169,7 @@ public sealed class AdManager
         InstallApp(string.Empty);
 	}
 
-    public void InstallApp(string String)
+    public void InstallApp(string data)
     {
         if (SoundManager.Instance != null)
         {
