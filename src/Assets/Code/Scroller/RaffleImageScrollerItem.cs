@@ -207,8 +207,8 @@ namespace Assets.Code.Scroller
             Canvas canvas = Main.Instance.GetComponentInParent<Canvas>();
 
             imageButton.interactable = false;
-            Object modalDepablo = Resources.Load("Prefabs/Modals/Individual/PrizeDetailPages/LargeImage", typeof(Modal));
-            modal = (Modal)Instantiate(modalDepablo);
+            Object largeImagePrefab = Resources.Load("Prefabs/Modals/Individual/PrizeDetailPages/LargeImage", typeof(Modal));
+            modal = (Modal)Instantiate(largeImagePrefab);
             modal.transform.GetComponentInChildren<RawImage>().texture = image.texture;
             modal.NegativeCallback += DestroyLargeImage;
             modal.transform.SetParent(canvas.transform, false);
