@@ -87,8 +87,7 @@ public class InvitesScrollerItem : ScrollerItem
     /// <inheritdoc />
     public override int GetTotalItemsInList(ScrollerItem.ReturnFunction returnFunc)
     {
-        int count = MyInvitesPage.Instance.MyInvites.Count;
-        return count;
+        return MyInvitesPage.Instance.MyInvites.Count;
     }
 
     /// <inheritdoc />

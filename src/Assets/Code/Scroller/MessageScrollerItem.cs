@@ -29,8 +29,7 @@ namespace Assets.Code.Scroller
         /// <returns>count of messages</returns>
         public override int GetTotalItemsInList(ReturnFunction returnFunc)
         {
-            var count = MessagesPage.Instance.Messages.Count;
-            return count;
+            return MessagesPage.Instance.Messages.Count;
         }
 
         /// <summary>
