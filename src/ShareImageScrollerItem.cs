@@ -25,9 +25,7 @@ public class ShareImageScrollerItem : ScrollerItem{
 
 	public override int GetTotalItemsInList(ScrollerItem.ReturnFunction returnFunc){
 
-		int pCount = PrizeManager.Instance.GetSharePrizeList().Count;
-
-		return pCount;
+		return PrizeManager.Instance.GetSharePrizeList().Count;
 
 	}
 
@@ -87,8 +85,6 @@ public class ShareImageScrollerItem : ScrollerItem{
 			return;
 
 
-		RawImage ri = PrizeImage;
-
 		if (texture != null && PrizeImage != null) {
 			PrizeImage.texture = texture;
 		}
@@ -98,8 +94,6 @@ public class ShareImageScrollerItem : ScrollerItem{
 
 	public override int GetCenter()
 	{
-		PrizeManager PM = PrizeManager.Instance;
-
 		return 0;
 	}
 
@@ -121,7 +115,7 @@ public class ShareImageScrollerItem : ScrollerItem{
 
 	}
 
-	public void ShareOk(string something){
+	public void ShareOk(string data){
 		
 		StartCoroutine (APIManager.Instance.MakeAPICall (APIManager.URLs.shareprize, ShareReturn,
 			new List<object>{ prize.Id,0 }));
@@ -169,12 +163,12 @@ public class ShareImageScrollerItem : ScrollerItem{
 	public void SharePrizeCallback(FBResult result){
 		if (result.Text.Contains("cancelled")) {
 		} else {
-			string s1 = JSON.Parse (result.Text) ["id"].ToString ();
-			s1 = s1.Replace ("\\", string.Empty);
-			s1 = s1.Replace ("\"", string.Empty);
+			string postId = JSON.Parse (result.Text) ["id"].ToString ();
+			postId = postId.Replace ("\\", string.Empty);
+			postId = postId.Replace ("\"", string.Empty);
 
 			StartCoroutine (APIManager.Instance.MakeAPICall (APIManager.URLs.shareprizeconfirm, ShareConfirmReturn
-				, new List<object>{ prize.Id, 0, s1 }));
+				, new List<object>{ prize.Id, 0, postId }));
 		}
 	}
 
