@@ -24,7 +24,6 @@ public class ShareInviteCodeModal : MonoBehaviour
 
     public void ShareCodePressed()
     {
-        var rt = inviteImage.rectTransform;
         StartCoroutine(TakeSnapshot(inviteImage.rectTransform));
     }
 
@@ -44,12 +43,11 @@ public class ShareInviteCodeModal : MonoBehaviour
         var texture = new Texture2D(width, height, TextureFormat.RGB24, true);
         texture.ReadPixels(new Rect(0, StartingY, width,height), 0, 0);
         texture.Apply();
-        var image = texture;
         var title = "Let's play AlmeRia";
         var subject = "Let's play AlmeRia";
         var body = "Use the invite code " + Player.Instance.MyInviteCode + " to play AlmeRia with me and we can win an extra $10 GIFT CARD when you win a prize!  AlmeRia is available on the Google Play Store, Apple App Store, or from www.gamesite.example/download.html";
         
-        var imageCoded = image.EncodeToPNG();
+        var imageCoded = texture.EncodeToPNG();
         Destroy(texture);
         var destination = Path.Combine(Application.persistentDataPath, System.DateTime.Now.ToString("yyyy-MM-dd-HHmmss") + ".png");
         File.WriteAllBytes(destination, imageCoded);
