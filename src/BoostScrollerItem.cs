@@ -59,7 +59,6 @@ public class BoostScrollerItem : ScrollerItem
         }
 
         var boosts = BoostManager.Instance;
-        var _images = ImageManager.Instance;
 
         //instance arrays so they are immediately ordered correctly
         Pos = pos;
@@ -86,7 +85,7 @@ public class BoostScrollerItem : ScrollerItem
             return;
         }
 
-        Cost.text = UtilityFunctions.AddCommas(boost.CoinCost) + "\nCOINS"; ;
+        Cost.text = UtilityFunctions.AddCommas(boost.CoinCost) + "\nCOINS";
         Title.text = boost.DisplayName;
         numBoost = BoostManager.Instance.Boosts.Count;
 		boost.Updated += CountChanged;
