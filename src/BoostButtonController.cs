@@ -27,9 +27,9 @@ public class BoostButtonController : MonoBehaviour {
         PrizeManager.Instance.SelectedPrizeChanged += UpdateData;
         DataManager.Instance.UpdateFinished += UpdateData;
 
-        inactiveBackgroundColor = new Color(188 / 255f, (float)(0.7f / 255), (float)(0.7f / 255), 1);
+        inactiveBackgroundColor = new Color(188 / 255f, 0.7f / 255, 0.7f / 255, 1);
         activeBackgroundColor = new Color(80 / 255f, (80 / 255f), (80 / 255f), 1);
-        wonBackgroundColor = new Color(188 / 255f, (float)(0.7f / 255), (float)(0.7f / 255), 0f);
+        wonBackgroundColor = new Color(188 / 255f, 0.7f / 255, 0.7f / 255, 0f);
 
         ActiveBoostImage.sprite = BoostImages[0];
         BoostFillBackground.color = inactiveBackgroundColor;
@@ -62,7 +62,7 @@ public class BoostButtonController : MonoBehaviour {
             ActiveBoostFill.fillAmount = seconds;
             ActiveBoostImage.sprite = b.BoostIcon;
 
-            if (BoostFillBackground.color.r != (float)(80 / 255f)) {
+            if (BoostFillBackground.color.r != 80 / 255f) {
                 BoostFillBackground.color = activeBackgroundColor;
             }
             if (prize.Status == PrizeStatus.Ended) {
@@ -90,7 +90,7 @@ public class BoostButtonController : MonoBehaviour {
             }
             ActiveBoostFill.sprite = b.BoostBackground;
             ActiveBoostImage.sprite = b.BoostIcon;
-            if (BoostFillBackground.color.r != (float)(80 / 255f)) {
+            if (BoostFillBackground.color.r != 80 / 255f) {
                 BoostFillBackground.color = activeBackgroundColor;
             }
 
