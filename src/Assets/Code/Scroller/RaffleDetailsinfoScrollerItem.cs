@@ -132,7 +132,7 @@ namespace Assets.Code.Scroller
 
         private PrizeDetailsPrefab CreatePrefab(int index)
         {
-            var thisPrefab = Instantiate(PrefabsToUse[index], PrefabsToUse[index].transform.position, PrefabsToUse[index].transform.rotation) as GameObject;
+            var thisPrefab = Instantiate(PrefabsToUse[index], PrefabsToUse[index].transform.position, PrefabsToUse[index].transform.rotation);
             if (thisPrefab == null)
             {
                 return null;
