@@ -109,10 +109,10 @@ public class Raffle
 		this.ImageKeys = new List<string>();
 		for (int i = 1; i < 4; i++)
 		{
-			string con = UtilityFunctions.GetDataString(node, "ImageFile"+i, false, string.Empty);
-			if (con != null)
+			string imageFile = UtilityFunctions.GetDataString(node, "ImageFile"+i, false, string.Empty);
+			if (imageFile != null)
 			{
-				this.ImageKeys.Add(con);
+				this.ImageKeys.Add(imageFile);
 			}
 		}
 			
@@ -128,7 +128,6 @@ public class Raffle
 
 	public void SetStatus(int stat)
 	{
-		RaffleStatus raffleStatus = (RaffleStatus)stat;
-		this.Status = raffleStatus;
+		this.Status = (RaffleStatus)stat;
 	}
 }
