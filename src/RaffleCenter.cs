@@ -244,7 +244,7 @@ public class RaffleCenter : MonoBehaviour
     ModalManager.Instance.InstanceModal(ModalTypes.RaffleDetails);
   }
 
-  public void ReturnAvatar(Sprite sprite, int id, Texture2D text)
+  public void ReturnAvatar(Sprite sprite, int id, Texture2D texture)
   {
     if (PrevWinnerAvatarImage == null) return;
     PrevWinnerAvatarImage.sprite = sprite;
