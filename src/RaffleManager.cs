@@ -60,8 +60,7 @@ public class RaffleManager {
 
 		if(!raffleMetrics.ContainsKey(id))
 		{
-			Metrics temp = new Metrics();
-			raffleMetrics.Add(id, temp);
+			raffleMetrics.Add(id, new Metrics());
 		}
 		raffleMetrics[id].AddValue(timeOn, views, detailViews);
 		SaveRaffleMetrics();
@@ -120,16 +119,15 @@ public class RaffleManager {
 				
 				if(!raffleMetrics.ContainsKey(raffleId))
 				{
-					Metrics temp2 = new Metrics();
-					raffleMetrics.Add(raffleId, temp2);
+					raffleMetrics.Add(raffleId, new Metrics());
 				}
 				
 			   if(current.Count() >= 4) 
 			   {
-			       int teamId = int.Parse(current[2]);
-				   float views = float.Parse(current[3]);
+			       int views = int.Parse(current[2]);
+				   float msTimeOn = float.Parse(current[3]);
 			       int detailViews = int.Parse(current[4]);
-				   raffleMetrics[raffleId].AddValue(views, teamId, detailViews);
+				   raffleMetrics[raffleId].AddValue(msTimeOn, views, detailViews);
 			   }
 			} 
 		}
