@@ -101,11 +101,11 @@ public class RaffleFillbarController : MonoBehaviour
   public float GetFillAmount()
   {
     float goalFill = 0f;
-    float percentageUp = (float)CurrencyManager.Instance.TapsForRaffleTicket - (float)Player.Instance.NextTicketCount;
+    float tapsTowardTicket = (float)CurrencyManager.Instance.TapsForRaffleTicket - (float)Player.Instance.NextTicketCount;
     if (IsRaffleCenter)
-      goalFill = percentageUp / CurrencyManager.Instance.TapsForRaffleTicket;
+      goalFill = tapsTowardTicket / CurrencyManager.Instance.TapsForRaffleTicket;
     else
-      goalFill = 0.04f + (percentageUp * PercentAmount);
+      goalFill = 0.04f + (tapsTowardTicket * PercentAmount);
 
     return goalFill;
   }
