@@ -40,8 +40,8 @@ public class SpinOptionsScrollerItem : ScrollerItem
     private CanvasGroup offerGroup;
     private CanvasGroup puzzleGroup;
     private CanvasGroup breakoutGroup;
-    private CanvasGroup buyImage;
-    private CanvasGroup buyBigImage;
+    private CanvasGroup buyGroup;
+    private CanvasGroup buyBigGroup;
     private CanvasGroup watchGroup;
     private CanvasGroup shareGroup;
 
@@ -52,8 +52,8 @@ public class SpinOptionsScrollerItem : ScrollerItem
         offerGroup = OfferImage.GetComponent<CanvasGroup>();
         puzzleGroup = PuzzleImage.GetComponent<CanvasGroup>();
         breakoutGroup = BrickTapperImage.GetComponent<CanvasGroup>();
-        buyImage = BuyImage.GetComponent<CanvasGroup>();
-        buyBigImage = BuyBigImage.GetComponent<CanvasGroup>();
+        buyGroup = BuyImage.GetComponent<CanvasGroup>();
+        buyBigGroup = BuyBigImage.GetComponent<CanvasGroup>();
         watchGroup = WatchImage.GetComponent<CanvasGroup>();
         shareGroup = ShareImage.GetComponent<CanvasGroup>();
 
@@ -98,8 +98,8 @@ public class SpinOptionsScrollerItem : ScrollerItem
             offerGroup.alpha = 1;
             puzzleGroup.alpha = 0;
             breakoutGroup.alpha = 0;
-            buyImage.alpha = 0;
-            buyBigImage.alpha = 0;
+            buyGroup.alpha = 0;
+            buyBigGroup.alpha = 0;
             watchGroup.alpha = 0;
             shareGroup.alpha = 0;
         }
@@ -116,8 +116,8 @@ public class SpinOptionsScrollerItem : ScrollerItem
             offerGroup.alpha = 0;
             puzzleGroup.alpha = 0;
             breakoutGroup.alpha = 0;
-            buyImage.alpha = 1;
-            buyBigImage.alpha = 0;
+            buyGroup.alpha = 1;
+            buyBigGroup.alpha = 0;
             watchGroup.alpha = 0;
             shareGroup.alpha = 0;
         }
@@ -134,8 +134,8 @@ public class SpinOptionsScrollerItem : ScrollerItem
             offerGroup.alpha = 0;
             puzzleGroup.alpha = 0;
             breakoutGroup.alpha = 0;
-            buyImage.alpha = 0;
-            buyBigImage.alpha = 1;
+            buyGroup.alpha = 0;
+            buyBigGroup.alpha = 1;
             watchGroup.alpha = 0;
             shareGroup.alpha = 0;
         }
@@ -147,9 +147,9 @@ public class SpinOptionsScrollerItem : ScrollerItem
             player = Player.Instance;
             offerGroup.alpha = 0;
             puzzleGroup.alpha = 0;
-            buyImage.alpha = 0;
+            buyGroup.alpha = 0;
             breakoutGroup.alpha = 0;
-            buyBigImage.alpha = 0;
+            buyBigGroup.alpha = 0;
             watchGroup.alpha = 1;
             shareGroup.alpha = 0;
             VideoCount.text = Player.Instance.Videos.ToString();
@@ -161,9 +161,9 @@ public class SpinOptionsScrollerItem : ScrollerItem
             SpinsEarned.text = "+" + CurrencyManager.Instance.SpinsForSharingPrize + " SPINS";
             offerGroup.alpha = 0;
             puzzleGroup.alpha = 0;
-            buyImage.alpha = 0;
+            buyGroup.alpha = 0;
             breakoutGroup.alpha = 0;
-            buyBigImage.alpha = 0;
+            buyBigGroup.alpha = 0;
             watchGroup.alpha = 0;
             shareGroup.alpha = 1;
             player = Player.Instance;
@@ -176,9 +176,9 @@ public class SpinOptionsScrollerItem : ScrollerItem
             SpinsEarned.text = "UP TO +" + CurrencyManager.Instance.SpinsForMinigame + " SPINS";
             offerGroup.alpha = 0;
             puzzleGroup.alpha = 1;
-            buyImage.alpha = 0;
+            buyGroup.alpha = 0;
             breakoutGroup.alpha = 0;
-            buyBigImage.alpha = 0;
+            buyBigGroup.alpha = 0;
             watchGroup.alpha = 0;
             shareGroup.alpha = 0;
             player = Player.Instance;
@@ -194,9 +194,9 @@ public class SpinOptionsScrollerItem : ScrollerItem
             SpinsEarned.text = "UP TO +" + CurrencyManager.Instance.SpinsForMinigame + " SPINS";
             offerGroup.alpha = 0;
             puzzleGroup.alpha = 0;
-            buyImage.alpha = 0;
+            buyGroup.alpha = 0;
             breakoutGroup.alpha = 1;
-            buyBigImage.alpha = 0;
+            buyBigGroup.alpha = 0;
             watchGroup.alpha = 0;
             shareGroup.alpha = 0;
             player = Player.Instance;
