@@ -59,7 +59,7 @@ namespace Assets.Code.Scroller
 
             if(ID == 2) //boosts
             {
-                var modal = ModalManager.Instance.InstanceModal(ModalTypes.AvatarBoostModal);
+                ModalManager.Instance.InstanceModal(ModalTypes.AvatarBoostModal);
             }
             else if (ID == 1) //avatars
             {
