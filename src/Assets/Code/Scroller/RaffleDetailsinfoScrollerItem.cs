@@ -32,7 +32,7 @@ namespace Assets.Code.Scroller
         public static List<TopTapper> currentTappers = new List<TopTapper>();
         public static List<TopTapper> topTappers = new List<TopTapper>();
 
-        public new static event ReturnFunction TopTappersReturn;
+        public static event ReturnFunction TopTappersReturn;
 
         public override int GetTotalItemsInList(ReturnFunction returnFunc)
         {
