@@ -32,7 +32,7 @@ namespace Assets.Code.Scroller
         public static List<TopTapper> currentTappers = new List<TopTapper>();
         public static List<TopTapper> topTappers = new List<TopTapper>();
 
-        public new static event ReturnFunction TopTappersReturn;
+        public static event ReturnFunction TopTappersReturn;
 
         public override int GetTotalItemsInList(ReturnFunction returnFunc)
         {
@@ -132,7 +132,7 @@ namespace Assets.Code.Scroller
 
         private PrizeDetailsPrefab CreatePrefab(int index)
         {
-            var thisPrefab = Instantiate(PrefabsToUse[index], PrefabsToUse[index].transform.position, PrefabsToUse[index].transform.rotation) as GameObject;
+            var thisPrefab = Instantiate(PrefabsToUse[index], PrefabsToUse[index].transform.position, PrefabsToUse[index].transform.rotation);
             if (thisPrefab == null)
             {
                 return null;
