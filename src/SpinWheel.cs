@@ -559,7 +559,7 @@ public class SpinWheel : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDra
             }
             else 
             {
-                if (!Blocker.activeSelf && !Blocker.activeSelf)
+                if (!Blocker.activeSelf)
                 {
                     SpinTheWheel(true);
                 }
